@@ -1,0 +1,24 @@
+using System.Windows.Controls;
+using Unity;
+
+namespace AsteriskCallManager.MainWindow
+{
+    public partial class PhoneSelectorUserControl : UserControl
+    {
+        public PhoneSelectorUserControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Unity sets this after construction; the XAML binds through ViewModel.*PanelViewModel, so
+        /// DataContext must stay this view model or those panels stay unresolved.
+        /// </summary>
+        [Dependency]
+        public PhoneSelectorUserControlViewModel ViewModel
+        {
+            get { return DataContext as PhoneSelectorUserControlViewModel; }
+            set { DataContext = value; }
+        }
+    }
+}

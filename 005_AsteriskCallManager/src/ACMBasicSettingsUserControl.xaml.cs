@@ -1,0 +1,6 @@
+using System.Windows.Controls;
+
+namespace AsteriskCallManager {
+	public partial class ACMBasicSettingsUserControl : UserControl {
+	}
+}

@@ -1,0 +1,14 @@
+using AsteriskCallManager.Commands;
+using AsteriskCallManagerPluginAPI;
+using System.Windows.Controls;
+using static AsteriskCallManager.ApiConnections;
+
+namespace AsteriskCallManager
+{
+    /// <summary>
+    /// Interaction logic for AMIServerListItem.xaml
+    /// </summary>
+    public partial class ServerListItem : UserControl
+    {
+    }
+}

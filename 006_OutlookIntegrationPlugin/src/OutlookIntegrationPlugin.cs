@@ -1,0 +1,118 @@
+using AsteriskCallManagerPluginAPI;
+using AsteriskCallManagerPluginAPI.Events;
+using AsteriskCallManagerPluginAPI.SearchResults;
+using FileLoggerHelper;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+
+namespace OutlookIntegrationPlugin
+{
+    public class OutlookIntegrationPlugin : CallManagerPlugin
+    {
+        private readonly OutlookConnecter outlookConnecter = new OutlookConnecter();
+
+        #region CallManagerPlugin
+        public override string FriendlyName => "Outlook";
+        public override string Name => "OutlookIntegrationPlugin";
+        public override string Description => "Outlook Integration";
+        public override string Version => "1.0.0.0";
+        public override string Author => "Alex Sample";
+        public override UserControl SettingsUserControl => new SettingsUc();
+        public override List<PluginSearchSource> PluginSearchSources => new List<PluginSearchSource>();
+
+        /// <summary>
+        /// async void: exceptions here are not observed by the caller.
+        /// </summary>
+        protected async override void StartPlugin()
+        {
+            FileLoggerSimple.ReopenLog();
+            var sw = Stopwatch.StartNew();
+            OutlookPluginSettings settings = await Task.Run(() => GetPluginSetting<OutlookPluginSettings>());
+            
+            // Hours since the last import; a default LastImportTime makes this very large, so the
+            // first start always syncs.
+            var lastSync = (DateTime.Now - settings.LastImportTime).TotalHours;
+
+            // Syncs only when strictly more than SyncEvery hours have passed, e.g. 25 > 24 syncs,
+            // 24 does not.
+            if (lastSync > settings.SyncEvery)
+            {
+                await SyncContactsAsync();
+            }
+
+            sw.Stop();
+            HelperClass.Log($"Started Plugin for: {sw.Elapsed.ToLongString()}");
+
+            // The log is closed again after start-up, so later Log calls happen outside this
+            // open/close pair.
+            FileLoggerSimple.CloseLog();
+        }
+
+        protected override void StopPlugin()
+        {
+            
+        }
+        #endregion CallManagerPlugin
+
+        #region Search
+        /// <summary>
+        /// Search ignores the requested source and matches case-insensitively on last name, first
+        /// name, company or e-mail against the cached contacts.
+        /// </summary>
+        public override async Task<IEnumerable<ISearchResult>> SearchContactsAsync(string searchString, PluginSearchSource requestedSearchSource, CancellationToken cancellationToken = default)
+        {
+            var res = await Task.Run(() =>
+            {
+                var settings = GetPluginSetting<OutlookPluginSettings>();
+                // Each listed field must be non-null, and Contacts must be set, or this throws.
+                return settings.Contacts.Where(element =>
+                    element.Lastname.Contains(searchString, StringComparison.InvariantCultureIgnoreCase) ||
+                    element.Firstname.Contains(searchString, StringComparison.InvariantCultureIgnoreCase) ||
+                    element.Company.Contains(searchString, StringComparison.InvariantCultureIgnoreCase) ||
+                    element.Email.Contains(searchString, StringComparison.InvariantCultureIgnoreCase))
+                    .Select(element => (PersonSearchResult)element)
+                    .ToList();
+            });
+            return res;
+        }
+        #endregion Search
+
+        #region Sync
+
+        /// <summary>
+        /// Payload is read without checking IsError, so an error result from an overlapping sync
+        /// throws here.
+        /// </summary>
+        public async Task SyncContactsAsync()
+        {
+            var res = await outlookConnecter.SyncContactsAsync();
+            RequestStatusDescriptionChange($"Last Sync: {res.Payload.Item2.ToLongString()}: New Contacts: {res.Payload.Item1.Count()}");
+            // Replaces the whole cache with the new list and stamps the import time before saving.
+            var setting = GetPluginSetting<OutlookPluginSettings>();
+            setting.Contacts = res.Payload.Item1;
+            setting.LastImportTime = DateTime.Now;
+            await SaveCacheAsync();
+        }
+
+        #region SaveCache
+        public async Task SaveCacheAsync()
+        {
+            await SaveSettingsAsync();
+        }
+
+        #endregion SaveCache
+        #endregion Sync
+
+        public override Task<ObservableCollection<CallerIdLookupResult>> LookupCallerId(string callerIdnum, PluginSearchSource requestedSearchSource)
+        {
+            return Task.FromResult(new ObservableCollection<CallerIdLookupResult>());
+        }
+
+    }
+}

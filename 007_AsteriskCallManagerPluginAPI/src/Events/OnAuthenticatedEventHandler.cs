@@ -1,0 +1,7 @@
+namespace AsteriskCallManagerPluginAPI.Events
+{
+    /// <summary>
+    ///     OnAuthenticatedEventHandle for when the AMI client has authenticated
+    /// </summary>
+    public delegate void OnAuthenticatedEventHandler(object sender, OnAuthenticatedEventArgs e);
+}

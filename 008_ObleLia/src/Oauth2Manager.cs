@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+
+namespace ObleLia
+{
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// Class for oauth2 functions
+    /// </summary>
+    public partial class Oauth2Manager
+    {
+        /// <summary>
+        /// Requests the access code from Solvodor AMS Id server.
+        /// </summary>
+        /// <returns></returns>
+        public static async Task<string> RequestAccessCode()
+        {
+            HttpListener httpListener = new HttpListener();
+            string redirectURI = "http://127.0.0.1:8888/response/";
+            httpListener.Prefixes.Add(redirectURI);
+
+            try
+            {
+                httpListener.Start();
+            }
+            catch
+            {
+                redirectURI = "http://localhost:8888/response/";
+                httpListener.Prefixes.Add(redirectURI);
+                try
+                {
+                    httpListener.Start();
+                }
+                catch (Exception ex)
+                {
+                    MasterLogger.LogError("Auth Failed to open a listener" + ex.ToString());
+                    return null;
+                }
+            }
+            Task<HttpListenerContext> contextReceived = httpListener.GetContextAsync();
+            await contextReceived;
+            if (contextReceived.IsCompleted)
+            {
+                var context = contextReceived.Result;
+                HttpListenerRequest request = context.Request;
+
+                HttpListenerResponse response = await ReturnPageToUser(context);
+                response.Close();
+                httpListener.Stop();
+
+                string code = request.Url.ToString().Split(new string[] { "code=" }, 2, StringSplitOptions.None)[1];
+                var tokenHttpResponse = RequestAccessToken(code, redirectURI);
+                await tokenHttpResponse;
+                var result = tokenHttpResponse.Result;
+                return result;
+
+            }
+            return null;
+        }
+
+        private static async Task<string> RequestAccessToken(string code, string redirectURI)
+        {
+            var request = await AuthWebRequest(code, redirectURI, "authorization_code");
+
+            // GET THE RESPONSE
+            string responseString = string.Empty;
+            WebResponse response = null;
+            Task<WebResponse> responseTask;
+            responseTask = request.GetResponseAsync();
+            await responseTask;
+            if (responseTask.IsCompleted)
+            {
+                response = responseTask.Result;
+                using Stream stream = response.GetResponseStream();
+                using StreamReader reader = new StreamReader(stream);
+                Task<string> holder = reader.ReadToEndAsync();
+                await holder;
+                responseString = holder.Result;
+            }
+
+            // CLOSE THE RESPONSE
+            response.Close();
+            return responseString;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace ObleLia
+{
+    /// <summary>
+    /// Interaction logic for SettingsUC.xaml
+    /// </summary>
+    public partial class SettingsUc : UserControl
+    {
+    }
+}
