@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using Unity;
 using System.Windows;
 using AsteriskCallManager.Events;
-using AsteriskCallManagerPluginAPI.Interfaces;
 
 namespace AsteriskCallManager
 {

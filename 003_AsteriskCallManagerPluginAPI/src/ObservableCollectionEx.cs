@@ -11,6 +11,11 @@ namespace AsteriskCallManagerPluginAPI
         {
             return new ObservableCollectionEx<T>(coll);
         }
+
+        public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> coll)
+        {
+            return new ObservableCollection<T>(coll);
+        }
     }
 
     [Serializable]

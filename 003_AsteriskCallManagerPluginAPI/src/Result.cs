@@ -15,6 +15,17 @@ namespace AsteriskCallManagerPluginAPI {
             SetSuccess();
         }
 
+        public Result(bool success) {
+            if (success)
+                SetSuccess();
+            else
+                SetError(string.Empty, null);
+        }
+
+        public Result(Exception exception) {
+            SetError(exception.Message, exception);
+        }
+
         protected void SetError(string message, Exception exception) {
             HasError = true;
             Message = message;

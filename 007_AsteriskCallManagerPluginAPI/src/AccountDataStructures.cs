@@ -5,18 +5,18 @@ namespace AsteriskCallManagerPluginAPI
     /// </summary>
     public enum InsurancePolicyType
     {
-        WorkersComp,
-        Watercraft,
-        Surety,
-        PrivatePassengerAuto,
+        WorkersCompensation,
+        Marine,
+        Bond,
+        PersonalAuto,
         Package,
         Motorcycle,
         Monoline,
-        Homeowners,
-        GeneralLiability,
-        FireDwelling,
+        Home,
+        Liability,
+        CommercialProperty,
         BusinessAuto,
-        Bop
+        BusinessOwners
     }
 
     /// <summary>

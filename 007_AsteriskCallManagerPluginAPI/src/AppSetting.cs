@@ -37,6 +37,7 @@ namespace AsteriskCallManagerPluginAPI
 
                 var encryptedData = Cryptography.EncryptStringAes(xmlStr, GetEncryptionDecryptionKey());
 
+                Directory.CreateDirectory(Path.GetDirectoryName(FullPath));
                 await using var sw = new StreamWriter(FullPath);
                 await sw.WriteAsync(encryptedData);
 

@@ -84,12 +84,19 @@ namespace AsteriskCallManagerPluginAPI
             }
         }
 
-        public DateTime BeginTime { get; set; }
-        public DateTime? EndTime { get; set; }
-        public DateTime? HoldStartTime { get; set; }
+        private DateTime _beginTime;
+        private DateTime? _endTime;
+        private DateTime? _holdStartTime;
+        private CallState _state;
+        private bool _isSelected;
+
+        public DateTime BeginTime { get => _beginTime; set => SetField(ref _beginTime, value); }
+        public DateTime? EndTime { get => _endTime; set => SetField(ref _endTime, value); }
+        public DateTime? HoldStartTime { get => _holdStartTime; set => SetField(ref _holdStartTime, value); }
         public string UniqueId { get; set; }
-        public CallState State { get; set; }
+        public CallState State { get => _state; set => SetField(ref _state, value); }
         public bool CallIgnored { get; set; }
+        public bool IsSelected { get => _isSelected; set => SetField(ref _isSelected, value); }
 
         /// <summary>
         /// Drops The Call

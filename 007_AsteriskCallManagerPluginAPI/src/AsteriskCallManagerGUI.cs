@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 
@@ -33,58 +31,29 @@ namespace AsteriskCallManagerPluginAPI
             TabControl.Items.Remove(tabItem);
         }
 
-        public async Task<Guid> ShowNotificationAsync(UserControl userControl, int? millieSeconds = null)
+        private readonly IApp _app;
+
+        public AsteriskCallManagerGui(IApp app)
         {
-            return await Globals.MainWindow.Dispatcher.InvokeAsync(async() =>
-            {
-                var vmNotification = new DismissableNotificationViewModel(() =>
-                {
-                    Globals.MainWindow.Notifications.Remove(userControl);
-                });
-
-                userControl.DataContext = vmNotification;
-
-                Globals.MainWindow.Notifications.Insert(0, userControl);
-
-                if (millieSeconds != null)
-                    await Task.Delay(millieSeconds.Value);
-
-                return vmNotification.Id;
-            }).Task.Unwrap();
+            _app = app;
         }
 
-        public void CancelNotification(Guid guid)
-        {
-            var control = Globals.MainWindow.Notifications.Select(n => (DismissableNotification)n).Single(n => ((DismissableNotificationViewModel) n.DataContext).Id == guid);
-            Globals.MainWindow.Notifications.Remove(control);
-        }
+        /// <summary>
+        /// Shows a notification in the main window; the Guid it returns cancels it.
+        /// </summary>
+        public Task<Guid> ShowNotificationAsync(UserControl userControl, int? millieSeconds = null)
+            => _app.ShowNotificationAsync(userControl, millieSeconds);
+
+        public void CancelNotification(Guid guid) => _app.CancelNotification(guid);
 
         /// <summary>
         /// Closes The Entire Call Manager Application
         /// </summary>
-        public async Task ShutDownCallManagerAsync()
-        {
-            foreach (var plugin in AsteriskCallManager.Globals.SettingsSerialize.Plugins)
-            {
-                ((CallManagerPlugin)plugin.Value).IsRunning = false;
-            }
-
-            foreach (var plugin in AsteriskCallManager.Plugins.PluginManager.GetPlugins())
-            {
-                plugin.Stop();
-            }
-
-            await Globals.MainWindow.Dispatcher.InvokeAsync(() =>
-            {
-                Globals.MainWindow.Close();
-            });
-
-            Environment.Exit(0);
-        }
+        public Task ShutDownCallManagerAsync() => _app.ShutdownCallManagerAsync();
 
         /// <summary>
         /// Activates The Call Manager Main Window.
         /// </summary>
-        public void Activate() => Globals.MainWindow.Activate();
+        public void Activate() => _app.Activate();
     }
 }

@@ -8,16 +8,27 @@ namespace AsteriskCallManagerPluginAPI
     {
         #region Properties
 
+        private string _bridgedUniqueId;
+        private string _bridgedChannel;
+        private CallerIdLookupResult _selectedCallerIdLookupResult;
+        private string _pictureUri;
+        private bool _isFeatureCode;
+        private bool _hasUserSelectedCallerId;
+
+        public Call(IAMIClient client) : base(client)
+        {
+        }
+
         public ObservableCollection<CallerIdLookupResult> CallerIdLookupResults { get;} = new ObservableCollection<CallerIdLookupResult>();
-        public string BridgedUniqueId{ get; set; }
-        public string BridgedChannel { get; set; }
-        public CallerIdLookupResult SelectedCallerIdLookupResult { get; set; }
+        public string BridgedUniqueId{ get => _bridgedUniqueId; set => SetField(ref _bridgedUniqueId, value); }
+        public string BridgedChannel { get => _bridgedChannel; set => SetField(ref _bridgedChannel, value); }
+        public CallerIdLookupResult SelectedCallerIdLookupResult { get => _selectedCallerIdLookupResult; set { SetField(ref _selectedCallerIdLookupResult, value); InvokePropertyChanged(nameof(Title)); } }
 
-        public string PictureUri { get; set; }
+        public string PictureUri { get => _pictureUri; set => SetField(ref _pictureUri, value); }
 
-        public bool IsFeatureCode { get; set; }
+        public bool IsFeatureCode { get => _isFeatureCode; set => SetField(ref _isFeatureCode, value); }
 
-        public bool HasUserSelectedCallerId { get; set; }
+        public bool HasUserSelectedCallerId { get => _hasUserSelectedCallerId; set { SetField(ref _hasUserSelectedCallerId, value); InvokePropertyChanged(nameof(Title)); } }
 
         public string Title
         {

@@ -46,11 +46,4 @@ namespace AsteriskCallManagerPluginAPI
         void Start();
         void Stop();
     }
-    /// <summary>
-    /// Base for features tied to a phone; subclasses reach it through the protected field.
-    /// </summary>
-    public abstract class PhoneFeatureProvider
-    {
-        protected Phone Phone;
-    }
 }

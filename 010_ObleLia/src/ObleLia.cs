@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using AsteriskCallManagerPluginAPI;
 using AsteriskCallManagerPluginAPI.Events;
 using AsteriskCallManagerPluginAPI.SearchResults;
-using AsteriskCallManagerPluginAPI.Settings;
 using ObleLia.Models;
 using ObleLia.Model.Api2Client;
 using System.Linq;

@@ -1,6 +1,5 @@
 using AsteriskCallManagerPluginAPI;
 using AsteriskCallManagerPluginAPI.Events;
-using AsteriskCallManagerPluginAPI.Models;
 using AsteriskCallManager.Updater;
 using AsteriskCallManager.Commands;
 using Newtonsoft.Json;
@@ -14,7 +13,6 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Text.Json;
 using AsteriskCallManagerPluginAPI.Commands;
-using AsteriskCallManagerPluginAPI.Extensions;
 using Unity;
 using Unity.Resolution;
 

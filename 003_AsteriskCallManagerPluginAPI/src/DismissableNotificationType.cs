@@ -1,0 +1,8 @@
+namespace AsteriskCallManagerPluginAPI
+{
+    public enum DismissableNotificationType
+    {
+        Notification,
+        Error
+    }
+}

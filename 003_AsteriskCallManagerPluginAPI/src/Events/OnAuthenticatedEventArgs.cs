@@ -1,0 +1,14 @@
+using System;
+
+namespace AsteriskCallManagerPluginAPI.Events
+{
+    public class OnAuthenticatedEventArgs : EventArgs
+    {
+        public OnAuthenticatedEventArgs(IAMISocket socket)
+        {
+            Socket = socket;
+        }
+
+        public IAMISocket Socket { get; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace AsteriskCallManagerPluginAPI.Events
+{
+    public class OnConnectEventArgs : EventArgs
+    {
+        public OnConnectEventArgs(IAMISocket socket)
+        {
+            Socket = socket;
+        }
+
+        public IAMISocket Socket { get; }
+    }
+}

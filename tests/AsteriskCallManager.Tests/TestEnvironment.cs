@@ -1,0 +1,20 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace AsteriskCallManager.Tests
+{
+    /// <summary>
+    /// Points the application data folder at a new, empty temporary folder before any test runs.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        public static readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "acm-tests-" + Guid.NewGuid().ToString("N"));
+
+        [ModuleInitializer]
+        internal static void Init()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
+        }
+    }
+}
