@@ -10,6 +10,8 @@ namespace AsteriskCallManagerPluginAPI
         {
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
+        protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null) => InvokePropertyChanged(propertyName);
+
         /// <summary>
         /// Equal values are skipped, so no event fires. The property name comes from the calling
         /// property, e.g. Name for Name's setter.

@@ -8,6 +8,6 @@ namespace AsteriskCallManagerPluginAPI.SearchResults
         public string Number { get; set; }
         public string SubTitle { get; set; }
         public string Type { get; set; }
-        public int Rank { get; set; }
+        public double Rank { get; set; }
     }
 }
