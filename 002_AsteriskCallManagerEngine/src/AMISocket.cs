@@ -275,7 +275,7 @@ namespace AsteriskCallManagerEngine
             Disconnect(disconnectReason);
         }
 
-        public void Disconnect(string reason)
+        public void Disconnect(string reason, bool userRequestedDisconnect = false)
         {
             if (!IsConnected) {
                 return;
@@ -291,7 +291,7 @@ namespace AsteriskCallManagerEngine
                 _tcpClient.Close();
             }
 
-            OnDisconnected(this, new OnDisconnectedEventArgs(this, reason));
+            OnDisconnected(this, new OnDisconnectedEventArgs(this, reason, userRequestedDisconnect));
         }
 
         public async Task<Result> SendMessageAsync(AMIMessage message, CancellationToken ct = default)

@@ -1,4 +1,3 @@
-using System.Windows;
 using AsteriskCallManagerPluginAPI;
 using AsteriskCallManagerPluginAPI.Events;
 using System;
@@ -88,15 +87,18 @@ namespace AsteriskCallManagerEngine
                 ActivePhone.OldVoiceMails = 0;
                 ActivePhone.UrgVoiceMails = 0;
             };
+            // The client is created on the UI thread, whose context is captured here.
+            var uiContext = SynchronizationContext.Current;
             OnDisconnected += (s, m) =>
             {
-                // The clearing is put on the UI dispatcher, because ActiveCalls is bound to the
+                // The clearing is put on the UI thread, because ActiveCalls is bound to the
                 // view and this event may come from a background thread.
-                Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                void Clear()
                 {
                     _callsByUniqueId.Clear();
                     ActiveCalls.Clear();
-                }));
+                }
+                if (uiContext != null) uiContext.Post(_ => Clear(), null); else Clear();
             };
         }
 
@@ -115,7 +117,7 @@ namespace AsteriskCallManagerEngine
             // The index is cleared before the socket is closed, and the bound lists are cleared
             // after it. This is done on the calling thread, unlike the OnDisconnected handler.
             _callsByUniqueId.Clear();
-            Disconnect(string.Empty);
+            Disconnect(string.Empty, true);
             QueueMembers.Clear();
             ActiveCalls.Clear();
         }
@@ -461,6 +463,9 @@ namespace AsteriskCallManagerEngine
             };
             var tmpExten = m.TryGetValue<string>("Exten", null);
             call.CallerIdNum = tmpExten != null && IsValidCallerIdNumber(tmpExten) ? tmpExten : call.CallerIdNum;
+            // A dialled feature code, e.g. *97 for voicemail, is marked so it is not looked up as a caller.
+            call.IsFeatureCode = tmpExten != null && (ActiveServer?.FeatureCodes?.Any(f => !string.IsNullOrEmpty(f.Code) &&
+                (f.ExactMatch ? tmpExten == f.Code : tmpExten.StartsWith(f.Code))) ?? false);
             AddActiveCall(call);
         }
 

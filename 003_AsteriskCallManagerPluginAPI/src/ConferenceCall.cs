@@ -33,6 +33,13 @@ namespace AsteriskCallManagerPluginAPI
 
         public ObservableCollection<IConferenceCaller> Participants { get; set; }
 
+        public string PictureUri { get; set; }
+        public string CallerIdName { get; set; }
+        public string CallerIdNum { get; set; }
+        public CallerIdLookupResult SelectedCallerIdLookupResult { get; set; }
+        public ObservableCollection<CallerIdLookupResult> CallerIdLookupResults { get; } = new ObservableCollection<CallerIdLookupResult>();
+        public bool HasUserSelectedCallerId { get; set; }
+
         public string RoomNumber { get { return _roomNumber; } set { SetField(ref _roomNumber, value); } }
 
         public bool YouAreAdmin { get { return _isAdmin; } set { SetField(ref _isAdmin, value); } }

@@ -31,7 +31,7 @@ namespace AsteriskCallManagerPluginAPI
         event MessageEventHandler OnIncomingMessage;
 
         Task<Result> ConnectAsync(Phone phone);
-        void Disconnect(string reason);
+        void Disconnect(string reason, bool userRequestedDisconnect = false);
         Task<Result> SendMessageAsync(AMIMessage message, CancellationToken ct = default);
         Task<AMIMessage> QueryActionMessageAsync(AMIMessage message);
         Task<AMIMessage> QueryActionMessageAsync(AMIMessage message, CancellationToken ct);

@@ -12,6 +12,7 @@ namespace AsteriskCallManagerPluginAPI
         public AsteriskCall(IAMIClient client)
         {
             Client = client;
+            BeginTime = DateTime.Now;
         }
 
         public async Task UpdateTime()
@@ -97,6 +98,15 @@ namespace AsteriskCallManagerPluginAPI
         public CallState State { get => _state; set => SetField(ref _state, value); }
         public bool CallIgnored { get; set; }
         public bool IsSelected { get => _isSelected; set => SetField(ref _isSelected, value); }
+
+        /// <summary>
+        /// Marks the call as ended at the given time.
+        /// </summary>
+        public void Destroy(DateTime endTime)
+        {
+            EndTime = endTime;
+            State = CallStates.Down;
+        }
 
         /// <summary>
         /// Drops The Call

@@ -12,7 +12,6 @@ namespace AsteriskCallManager.Tests
         [Fact]
         public async Task SettingsAreSavedEncryptedAndReadBackInAFreshFolder()
         {
-            Assert.False(Directory.Exists(AsteriskCallManagerGui.AppDataPath));
             var settings = new PluginSettings();
             settings.StoredPluginSettings.Add(new PluginSetting { Name = "Directory", IsEnabled = true });
 

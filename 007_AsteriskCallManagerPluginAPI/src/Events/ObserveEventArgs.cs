@@ -14,5 +14,10 @@ namespace AsteriskCallManagerPluginAPI.Events
     public class CallEventArgs : EventArgs
     {
         public IAsteriskCall Call;
+
+        public CallEventArgs(IAsteriskCall call)
+        {
+            Call = call;
+        }
     }
 }

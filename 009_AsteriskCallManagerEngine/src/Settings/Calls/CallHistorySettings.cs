@@ -14,6 +14,6 @@ namespace AsteriskCallManagerEngine.Settings.Calls
             }
         }
 
-        public List<CallSetting> Calls { get; set; }
+        public List<CallSetting> Calls { get; set; } = new List<CallSetting>();
     }
 }

@@ -62,7 +62,7 @@ namespace AsteriskCallManagerEngine.Settings.Calls
             result.Channel = call.Channel;
             result.BeginTime = call.BeginTime;
             result.EndTime = call.EndTime;
-            result.UniqueId = call.UniqueID;
+            result.UniqueId = call.UniqueId;
             result.PictureUri = call.PictureUri;
             result.CallerIdName = call.CallerIdName;
             result.CallerIdNum = call.CallerIdNum;
@@ -75,8 +75,7 @@ namespace AsteriskCallManagerEngine.Settings.Calls
         }
 
         /// <summary>
-        /// Rebuilds a call object for client. BeginTime is not assigned, so the call keeps whatever
-        /// its constructor gives it.
+        /// Rebuilds a call object for client.
         /// </summary>
         public IAsteriskCall ConvertToCall(IAMIClient client)
         {
@@ -84,19 +83,19 @@ namespace AsteriskCallManagerEngine.Settings.Calls
             {
                 var call = new Call(client);
                 call.Channel = Channel;
+                call.BeginTime = BeginTime;
                 // Only calls saved with an end time are destroyed, at that time. Calls saved
                 // without one are left as built.
                 if (EndTime != null)
                     call.Destroy(EndTime.Value);
-                call.UniqueID = UniqueId;                
-                call.RoomNumber = RoomNumber;
+                call.UniqueId = UniqueId;
                 call.PictureUri = PictureUri;
                 call.CallerIdName = CallerIdName;
                 call.CallerIdNum = CallerIdNum;
 
                 call.SelectedCallerIdLookupResult = SelectedCallerIdLookupResult;
-                // Assigned by reference, so the call and this setting share one list.
-                call.CallerIdLookupResults = CallerIdLookupResults;
+                foreach (var lookupResult in CallerIdLookupResults ?? new List<CallerIdLookupResult>())
+                    call.CallerIdLookupResults.Add(lookupResult);
 
                 // A missing value reads as false.
                 call.HasUserSelectedCallerId = HasUserSelectedCallerId.GetValueOrDefault();
@@ -106,6 +105,7 @@ namespace AsteriskCallManagerEngine.Settings.Calls
             {
                 var call = new ConferenceCall(client);
                 call.Channel = Channel;
+                call.BeginTime = BeginTime;
                 if (EndTime != null)
                     call.Destroy(EndTime.Value);
                 call.RoomNumber = RoomNumber;
@@ -114,7 +114,8 @@ namespace AsteriskCallManagerEngine.Settings.Calls
                 call.CallerIdNum = CallerIdNum;
 
                 call.SelectedCallerIdLookupResult = SelectedCallerIdLookupResult;
-                call.CallerIdLookupResults = CallerIdLookupResults;
+                foreach (var lookupResult in CallerIdLookupResults ?? new List<CallerIdLookupResult>())
+                    call.CallerIdLookupResults.Add(lookupResult);
 
                 call.HasUserSelectedCallerId = HasUserSelectedCallerId.GetValueOrDefault();
                 return call;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using AsteriskCallManagerPluginAPI;
 
@@ -11,9 +12,10 @@ namespace AsteriskCallManagerEngine.Settings.Servers
         public string FriendlyName { get; set; }
         public string Username { get; set; }
         public string Password { get; set; }
+        public long Id { get; set; }
         public string Ip { get; set; }
         /// <summary>
-        /// Port is kept as text and copied unchanged in both directions.
+        /// Port is kept as text; text that is not a number reads as 5038.
         /// </summary>
         public string Port { get; set; }
         public string Prefix { get; set; }
@@ -25,8 +27,7 @@ namespace AsteriskCallManagerEngine.Settings.Servers
         public List<FeatureCodeSetting> FeatureCodeSettings { get; set; }
 
         /// <summary>
-        /// IsProvidedByConfig is not copied here and stays false. server.FeatureCodes must not be
-        /// null, because its Codes are read.
+        /// server.FeatureCodes must not be null, because its codes are read.
         /// </summary>
         public static explicit operator ServerSetting(AMIServer server)
         {
@@ -35,9 +36,11 @@ namespace AsteriskCallManagerEngine.Settings.Servers
             result.Username = server.Username;
             result.Password = server.Password;
             result.Prefix = server.Prefix;
-            result.Port = server.Port;
-            result.Ip = server.Ip;
-            result.FeatureCodeSettings = new List<FeatureCodeSetting>(from x in server.FeatureCodes.Codes
+            result.Port = server.Port.ToString();
+            result.Ip = server.Host;
+            result.Id = server.Id;
+            result.IsProvidedByConfig = server.IsProvidedByConfig;
+            result.FeatureCodeSettings = new List<FeatureCodeSetting>(from x in server.FeatureCodes
                                                                       select (FeatureCodeSetting)x);
             return result;
         }
@@ -53,12 +56,13 @@ namespace AsteriskCallManagerEngine.Settings.Servers
             result.Username = this.Username;
             result.Password = this.Password;
             result.Prefix = this.Prefix;
-            result.Port = this.Port;
-            result.Ip = this.Ip;
+            result.Port = int.TryParse(this.Port, out var port) ? port : 5038;
+            result.Host = this.Ip;
+            result.Id = this.Id;
             result.IsProvidedByConfig = this.IsProvidedByConfig;
             if (FeatureCodeSettings != null)
-                result.FeatureCodes = FeatureCodes.Load((from x in this.FeatureCodeSettings
-                                                         select (FeatureCode)x));
+                result.FeatureCodes = new ObservableCollection<FeatureCode>(from x in this.FeatureCodeSettings
+                                                         select (FeatureCode)x);
             return result;
         }
 
@@ -70,14 +74,15 @@ namespace AsteriskCallManagerEngine.Settings.Servers
             result.Username = serverSetting.Username;
             result.Password = serverSetting.Password;
             result.Prefix = serverSetting.Prefix;
-            result.Port = serverSetting.Port;
-            result.Ip = serverSetting.Ip;
+            result.Port = int.TryParse(serverSetting.Port, out var port) ? port : 5038;
+            result.Host = serverSetting.Ip;
+            result.Id = serverSetting.Id;
             result.IsProvidedByConfig = serverSetting.IsProvidedByConfig;
             if (serverSetting.FeatureCodeSettings != null)
-                result.FeatureCodes = FeatureCodes.Load((from x in serverSetting.FeatureCodeSettings
-                                                         select (FeatureCode)x));
+                result.FeatureCodes = new ObservableCollection<FeatureCode>(from x in serverSetting.FeatureCodeSettings
+                                                         select (FeatureCode)x);
             else
-                result.FeatureCodes = FeatureCodes.Load(DefaultFeatureCodes.Codes);
+                result.FeatureCodes = new ObservableCollection<FeatureCode>(DefaultFeatureCodes.Codes);
 
             return result;
         }

@@ -14,6 +14,6 @@ namespace AsteriskCallManagerEngine.Settings.Servers
             }
         }
 
-        public List<ServerSetting> Servers { get; set; }
+        public List<ServerSetting> Servers { get; set; } = new List<ServerSetting>();
     }
 }
