@@ -1,11 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using AsteriskCallManager.Data;
-using MaterialDesignThemes.Wpf;
 using Unity;
-using System.Management;
 using System.Windows.Interop;
-using DataAccess;
 using AsteriskCallManager.Windows;
 using Newtonsoft.Json;
 

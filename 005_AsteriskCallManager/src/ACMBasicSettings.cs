@@ -32,6 +32,8 @@ namespace AsteriskCallManager {
 
 		public UpdateChannel UpdateRepository { get; set; } = UpdateChannel.Stable;
 
+		public string UpdateFeedUrl { get; set; } = Constants.UpdateFeedURL;
+
 		public int CallHistoryMax { get; set; } = 100;
 
 		/// <summary>

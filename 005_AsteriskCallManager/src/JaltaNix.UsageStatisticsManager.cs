@@ -5,8 +5,6 @@ using System.Windows;
 using AsteriskCallManagerEngine;
 using AsteriskCallManagerEngine.Settings.Installation;
 using AsteriskCallManagerPluginAPI;
-using AsteriskCallManagerPluginAPI.Logging;
-using AsteriskCallManagerPluginAPI.Settings;
 
 namespace AsteriskCallManager
 {

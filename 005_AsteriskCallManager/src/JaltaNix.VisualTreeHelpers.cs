@@ -35,7 +35,7 @@ namespace AsteriskCallManager
             if (parent is null)
             {
                 // Falls back to the visual parent when no logical parent was found.
-                parent = VisualParentHelper.GetParent(current) as FrameworkElement;
+                parent = VisualTreeHelper.GetParent(current) as FrameworkElement;
             }
 
             // Recurses until a T is found; null once no FrameworkElement parent remains.
@@ -79,7 +79,7 @@ namespace AsteriskCallManager
 
             // Visual parent only, so content elements and logical-only links are not followed
             // here.
-            var parent = VisualParentHelper.GetParent(current);
+            var parent = VisualTreeHelper.GetParent(current);
 
             if (parent is null)
             {
@@ -127,7 +127,7 @@ namespace AsteriskCallManager
 
                 // Content-element parent preferred, otherwise the visual parent; null ends the
                 // loop.
-                current = (current is ContentElement contentElement ? ContentOperations.GetParent(contentElement) : null) ?? VisualParentHelper.GetParent(current);
+                current = (current is ContentElement contentElement ? ContentOperations.GetParent(contentElement) : null) ?? VisualTreeHelper.GetParent(current);
             }
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using AsteriskCallManagerEngine;
 using AsteriskCallManagerPluginAPI;
-using AsteriskCallManagerPluginAPI.Logging;
+using Unity;
 
 namespace AsteriskCallManager
 {
@@ -11,48 +11,62 @@ namespace AsteriskCallManager
     /// </summary>
     public class WindowManager : IWindowManager
     {
+        private readonly IUnityContainer _container;
+        private DockableToolbar _dockableToolbar;
+
+        public WindowManager(IUnityContainer container)
+        {
+            _container = container;
+        }
+
         /// <summary>
-        /// Resolved by type with the full type name as the registration name, so windows must be
-        /// registered under that name.
+        /// Windows are built by the container, so their [Dependency] view models are injected.
         /// </summary>
         public T CreateWindow<T>()
         {
-            object newWindow = ApplicationRuntime.UnityContainer.Instance.Resolve(typeof(T), typeof(T).FullName);
+            object newWindow = _container.Resolve(typeof(T));
 
             return (T)newWindow;
         }
 
+        /// <summary>
+        /// Opens the plug-in manager, owned by the given window.
+        /// </summary>
         public void ShowPluginManagerWindow(Window window)
         {
-            if(window is null)
-            {
-                ApplicationRuntime.Logger.Warning(this, "A null object reference was supplied to the WindowManager.ShowPluginManagerWindow command.");
-                return;
-            }
-            
-            // Trim only removes outer spaces when the last value is empty.
-            window.Title = $"Plugin Manager | {ApplicationRuntime.MiniConsolePortal.ShortName} | {ApplicationRuntime.Configuration.AppStartupMode}".Trim();
-
-            // An administrator outside "Admin" startup mode gets the no-connection title instead.
-            if (AsteriskCallManager.Utils.IsUserAdministrator() && ApplicationRuntime.Configuration.AppStartupMode != "Admin")
-            {
-                window.Title = "Plugin Manager | No Connection";
-            }
+            var pluginManagerWindow = CreateWindow<PluginManagerWindow>();
+            pluginManagerWindow.DataContext = _container.Resolve<PluginManagerWindowViewModel>();
+            pluginManagerWindow.Owner = window;
+            pluginManagerWindow.Title = "Plugin Manager";
 
             // Activate after Show brings the window to the front even if it was already open.
-            window.Show();
-            window.Activate();
+            pluginManagerWindow.Show();
+            pluginManagerWindow.Activate();
         }
 
+        /// <summary>
+        /// Shows the one dockable toolbar, creating it the first time or after it was closed.
+        /// </summary>
         public void ShowDockableToolbar()
         {
-           
+            if (_dockableToolbar == null)
+            {
+                _dockableToolbar = CreateWindow<DockableToolbar>();
+                _dockableToolbar.Closed += (s, e) => _dockableToolbar = null;
+            }
+
+            _dockableToolbar.Show();
+            _dockableToolbar.Activate();
         }
 
         public void ShowACMWindow()
         {
-            
-
+            var mainWindow = Application.Current.MainWindow;
+            if (!mainWindow.IsVisible)
+                mainWindow.Show();
+            if (mainWindow.WindowState == WindowState.Minimized)
+                mainWindow.WindowState = WindowState.Normal;
+            mainWindow.Activate();
         }
     }
 }

@@ -14,16 +14,4 @@ namespace AsteriskCallManager
             InitializeComponent();
         }
     }
-
-    public class PluginSettingsContainerWindowViewModel : ObservableObject
-    {
-        /// <summary>
-        /// Sends the closing window itself as the message so listeners can tell which settings
-        /// window closed.
-        /// </summary>
-        public DelegateParameterCommand<Window> OnWindowClosed => new((window) =>
-        {
-            MessengerInstance.Send(window);
-        });
-    }
 }

@@ -1,5 +1,4 @@
 using AsteriskCallManagerPluginAPI.Commands;
-using AsteriskCallManagerPluginAPI.Settings.Callers;
 using System.Linq;
 using System.Windows.Controls;
 

@@ -1,7 +1,6 @@
 using AsteriskCallManager.Commands;
 using AsteriskCallManagerPluginAPI;
 using System.Windows.Controls;
-using static AsteriskCallManager.ApiConnections;
 
 namespace AsteriskCallManager
 {

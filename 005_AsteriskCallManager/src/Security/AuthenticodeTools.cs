@@ -137,6 +137,10 @@ namespace AsteriskCallManager.Security {
 	internal sealed class UnmanagedPointer : IDisposable {
 		private IntPtr m_ptr;
 		private AllocMethod m_meth;
+		internal UnmanagedPointer(IntPtr ptr, AllocMethod method) {
+			m_meth = method;
+			m_ptr = ptr;
+		}
 		public void Dispose() {
 			Dispose(true);
 			GC.SuppressFinalize(this);

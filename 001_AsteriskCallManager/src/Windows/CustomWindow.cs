@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 
-namespace ObleLia.Windows
+namespace AsteriskCallManager.Windows
 {
     /// <summary>
     /// Specifies the form a window should take.

@@ -1,0 +1,9 @@
+namespace AsteriskCallManager.Updater
+{
+    public enum UpdateChannel
+    {
+        Stable,
+        Beta,
+        Alpha
+    }
+}
