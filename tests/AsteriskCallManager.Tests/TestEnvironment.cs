@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Xunit;
+
+// The tests share one settings folder and its files, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AsteriskCallManager.Tests
 {
