@@ -7,5 +7,9 @@ namespace ObleLia
     /// </summary>
     public partial class SettingsUc : UserControl
     {
+        public SettingsUc()
+        {
+            InitializeComponent();
+        }
     }
 }

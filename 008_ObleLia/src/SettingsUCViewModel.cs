@@ -6,6 +6,7 @@ using ObleLia.Models;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Windows;
+using ObleLia.Settings;
 
 namespace ObleLia
 {
@@ -19,6 +20,18 @@ namespace ObleLia
     /// <seealso cref="ObleLia.SettingsUCViewModel" />
     public partial class SettingsUCViewModel : ObservableObject
     {
+        private ClaimsPrincipal user;
+        private Visibility? isAuthenticatedVisibility = Visibility.Collapsed;
+        private Visibility? notAuthenticatedVisibility = Visibility.Visible;
+        private string pictureUri;
+        private string iat;
+        private string name;
+        private string firstName;
+        private string email;
+        private string personId;
+        private bool showSignInNotifications;
+        private LgAuthenticationSettings serviceSettings = new LgAuthenticationSettings();
+
         /// <summary>
         /// Gets or sets the sign-in command.
         /// </summary>
@@ -236,6 +249,20 @@ namespace ObleLia
             set
             {
                 showSignInNotifications = value;
+                NotifyPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// The settings whose service addresses and token key the settings screen edits.
+        /// </summary>
+        public LgAuthenticationSettings ServiceSettings
+        {
+            get => serviceSettings;
+
+            set
+            {
+                serviceSettings = value;
                 NotifyPropertyChanged();
             }
         }

@@ -6,6 +6,13 @@ namespace ObleLia
 {
     public partial class SignedInNotificationViewModel : ObservableObject
     {
+        private ClaimsPrincipal user;
+
+        public SignedInNotificationViewModel(ClaimsPrincipal user)
+        {
+            User = user;
+        }
+
         /// <summary>
         /// Gets or sets the user.
         /// </summary>

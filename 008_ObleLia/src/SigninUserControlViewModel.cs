@@ -5,6 +5,13 @@ namespace ObleLia
 {
     public partial class SigninUserControlViewModel: ObservableObject
     {
+        private string message;
+
+        public SigninUserControlViewModel(string message)
+        {
+            Message = message;
+        }
+
         /// <summary>
         /// Gets or sets the sign-in command.
         /// </summary>

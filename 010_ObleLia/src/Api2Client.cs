@@ -19,19 +19,17 @@ namespace ObleLia
     public class Api2Client
     {
         private readonly JwtTokenManager _jwtTokenManager;
-        private readonly string _host;
         private HttpClient HttpClient;
 
+        // The data API's address, from the settings the manager read with the access token.
+        private string _host => _jwtTokenManager.Settings.ApiAddress;
+
         /// <summary>
-        /// Reuses one manager so every request shares its cached access token; the host is chosen
-        /// once, by whether Utils.DevBuildType is null.
+        /// Reuses one manager so every request shares its cached access token.
         /// </summary>
         public Api2Client(JwtTokenManager jwtTokenManager)
         {
             _jwtTokenManager = jwtTokenManager;
-            _host = Utils.DevBuildType == null ?
-                "https://api2.callmanager.example" :
-                "https://devapi2.callmanager.example";
 
             HttpClient = new HttpClient();
         }

@@ -8,6 +8,8 @@ using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IdentityModel.Tokens.Jwt;
+using AsteriskCallManagerPluginAPI;
+using ObleLia.Settings;
 
 namespace ObleLia
 {
@@ -18,6 +20,12 @@ namespace ObleLia
     {
         private string _refreshToken;
         private string _accessToken;
+
+        /// <summary>
+        /// The services' addresses and the token issuer's key, read again from the plug-in's
+        /// settings each time an access token is fetched.
+        /// </summary>
+        public LgAuthenticationSettings Settings { get; private set; } = new LgAuthenticationSettings();
 
         public JwtTokenManager()
         {
@@ -60,9 +68,11 @@ namespace ObleLia
             try
             {
                 var publicKeyProvider = new System.Security.Cryptography.RSACryptoServiceProvider();
-                publicKeyProvider.FromXmlString("<RSAKeyValue><Modulus>zlDs/IW1tIkSJ9G+clkkm0DSb4MmwfVm9WB0CAZ9A1Iatzcm5lxayZmpYsU9XUbcOS2KzE3Dr1VWgmyEnC/KZpDXyRUmoTocQHXGqKahKdLvutC/umXooMW9KReYQ+6ModXYPkBRbMAhqlAOSeDF1IYFmiGxPYe5lziWJ+ANGk8X787eRD99D+hpVb3v4lLYtb+rULHrIoxMjgk5mLqmnbzu2jHEXzx7BRq5kW9VYut6DoBqwWl3PpLNdDoOTgGiBIjanYj9B7apyCy3mK3dc9ND/StdOfhUM+CATRDCuUrvQ937MxRVn7VdhloHpWTqLcyhkLWyNBXlZUVbn7NrFw==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>");
+                publicKeyProvider.FromXmlString(Settings.TokenPublicKey);
                 var validationParameters = new TokenValidationParameters
                 {
+                    // The claims keep the names the token gives them, e.g. "email".
+                    NameClaimType = "unique_name",
                     RequireExpirationTime = false,
                     ValidAudience = "https://oauth2.callmanager.example/",
                     ValidIssuer = "https://oauth2.callmanager.example/",
@@ -73,7 +83,7 @@ namespace ObleLia
                     ClockSkew = TimeSpan.FromSeconds(20)
                 };
 
-                var principal = new JwtSecurityTokenHandler().ValidateToken(jwtToken, validationParameters, out _);
+                var principal = new JwtSecurityTokenHandler {MapInboundClaims = false}.ValidateToken(jwtToken, validationParameters, out _);
                 return principal;
             }
             catch (Exception)
@@ -90,7 +100,8 @@ namespace ObleLia
         {
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create("https://oauth2.callmanager.example/token");
+                Settings = await AppSetting.LoadSettingAsync<LgAuthenticationSettings>();
+                var request = (HttpWebRequest)WebRequest.Create(Settings.TokenAddress);
                 request.ContentType = "application/json";
                 request.Method = "POST";
 

@@ -181,7 +181,9 @@ namespace ObleLia
                 // The code returned by the grant flow is used and saved as the refresh token. The
                 // access token is then fetched with it and validated.
                 _jwtTokenManager?.SetRefreshToken(accessCode);
-                await new LgAuthenticationSettings {RefreshToken = accessCode}.SaveToDiskAsync();
+                var authenticationSettings = await AppSetting.LoadSettingAsync<LgAuthenticationSettings>();
+                authenticationSettings.RefreshToken = accessCode;
+                await authenticationSettings.SaveToDiskAsync();
                 var accessToken = _jwtTokenManager is not null ? await _jwtTokenManager.GetAccessTokenAsync() : null;
                 User = _jwtTokenManager?.ValidateToken(accessToken);
 
@@ -248,6 +250,10 @@ namespace ObleLia
                     var authenticationSettings = await AppSetting.LoadSettingAsync<LgAuthenticationSettings>();
                     // If the view model is missing, reminders are saved as off.
                     authenticationSettings.ShowSignInNotifications = SettingsUcViewModel?.ShowSignInNotifications ?? false;
+                    authenticationSettings.ApiAddress = SettingsUcViewModel.ServiceSettings.ApiAddress;
+                    authenticationSettings.AuthorizeAddress = SettingsUcViewModel.ServiceSettings.AuthorizeAddress;
+                    authenticationSettings.TokenAddress = SettingsUcViewModel.ServiceSettings.TokenAddress;
+                    authenticationSettings.TokenPublicKey = SettingsUcViewModel.ServiceSettings.TokenPublicKey;
                     await authenticationSettings.SaveToDiskAsync();
                     SettingsWindow?.Close();
                 }),
@@ -283,6 +289,7 @@ namespace ObleLia
         {
             var authenticationSettings = await AppSetting.LoadSettingAsync<LgAuthenticationSettings>();
             SettingsUcViewModel.ShowSignInNotifications = authenticationSettings.ShowSignInNotifications;
+            SettingsUcViewModel.ServiceSettings = authenticationSettings;
             // A missing stored token is passed as an empty string. With no token, the method shows
             // the reminder and returns before any access token is requested.
             _jwtTokenManager.SetRefreshToken(authenticationSettings.RefreshToken ?? "");
