@@ -17,14 +17,23 @@ namespace OutlookIntegrationPlugin
     {
         private readonly OutlookConnecter outlookConnecter = new OutlookConnecter();
 
+        private static readonly PluginSearchSource OUTLOOK_SEARCH_SOURCE =
+            new(Guid.Parse("8f2c591b-ce01-464e-9a74-1e2deeb3cbfa"), "Outlook");
+
+        public OutlookIntegrationPlugin(IAMIClient amiClient, IAsteriskCallManagerGUI asteriskCallManagerGui) : base(amiClient,
+            asteriskCallManagerGui)
+        {
+            HelperClass.Plugin = this;
+        }
+
         #region CallManagerPlugin
         public override string FriendlyName => "Outlook";
         public override string Name => "OutlookIntegrationPlugin";
         public override string Description => "Outlook Integration";
         public override string Version => "1.0.0.0";
         public override string Author => "Alex Sample";
-        public override UserControl SettingsUserControl => new SettingsUc();
-        public override List<PluginSearchSource> PluginSearchSources => new List<PluginSearchSource>();
+        protected override Type SettingsUserControlType => typeof(SettingsUc);
+        public override List<PluginSearchSource> PluginSearchSources => new List<PluginSearchSource> { OUTLOOK_SEARCH_SOURCE };
 
         /// <summary>
         /// async void: exceptions here are not observed by the caller.
@@ -109,9 +118,31 @@ namespace OutlookIntegrationPlugin
         #endregion SaveCache
         #endregion Sync
 
+        /// <summary>
+        /// Finds the cached contacts with a number equal to the caller's, read as Utils reads
+        /// numbers (so a leading 1 before ten digits does not matter).
+        /// </summary>
         public override Task<ObservableCollection<CallerIdLookupResult>> LookupCallerId(string callerIdnum, PluginSearchSource requestedSearchSource)
         {
-            return Task.FromResult(new ObservableCollection<CallerIdLookupResult>());
+            return Task.Run(() =>
+            {
+                var callerId = Utils.FormatFancyPhoneNumber(callerIdnum);
+                var settings = GetPluginSetting<OutlookPluginSettings>();
+                return (settings.Contacts ?? new List<CachedContact>())
+                    .Where(contact => contact.Numbers.Any(n => Utils.FormatFancyPhoneNumber(Utils.GetDigitsOnly(n.Number)) == callerId))
+                    .Select(contact => new CallerIdLookupResult
+                    {
+                        Name = (contact.Firstname + " " + contact.Lastname).Trim(),
+                        PictureUri = contact.PictureUri,
+                        Company = contact.Company,
+                        Title = contact.Title,
+                        Street1 = contact.Street,
+                        City = contact.City,
+                        State = contact.State,
+                        Zip = contact.Zip,
+                        Email = contact.Email
+                    }).ToObservableCollection();
+            });
         }
 
     }

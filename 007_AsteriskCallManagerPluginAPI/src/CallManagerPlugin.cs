@@ -82,7 +82,13 @@ namespace AsteriskCallManagerPluginAPI
         /// <summary>
         /// Called To Get The Plugin Settings User Control
         /// </summary>
-        public virtual UserControl SettingsUserControl { get; }
+        public virtual UserControl SettingsUserControl
+            => SettingsUserControlType == null ? null : (UserControl)Activator.CreateInstance(SettingsUserControlType);
+
+        /// <summary>
+        /// The type of the settings user control, for a plugin whose own class names no WPF type
+        /// </summary>
+        protected virtual Type SettingsUserControlType => null;
 
         /// <summary>
         /// Called To Get The Plugin Settings User Control
@@ -239,5 +245,52 @@ namespace AsteriskCallManagerPluginAPI
 
         public virtual Task<ObservableCollection<CallerIdLookupResult>> LookupCallerId(string callerIdnum, PluginSearchSource requestedSearchSource)
             => Task.FromResult(new ObservableCollection<CallerIdLookupResult>());
+
+        private readonly Dictionary<Type, AppSetting> _pluginSettings = new Dictionary<Type, AppSetting>();
+        private string _statusDescription;
+
+        /// <summary>
+        /// Status text the plugin shows about itself, set through RequestStatusDescriptionChange.
+        /// </summary>
+        public string StatusDescription
+        {
+            get => _statusDescription;
+            private set => SetField(ref _statusDescription, value);
+        }
+
+        protected void RequestStatusDescriptionChange(string statusDescription)
+            => StatusDescription = statusDescription;
+
+        /// <summary>
+        /// The plugin's settings of type T: loaded from disk on first use, then the same instance
+        /// for every caller, so changes made to it are what SaveSettingsAsync writes.
+        /// </summary>
+        public T GetPluginSetting<T>() where T : AppSetting, new()
+        {
+            lock (_pluginSettings)
+            {
+                if (!_pluginSettings.TryGetValue(typeof(T), out var setting))
+                    // Loaded on the thread pool, so a caller on the UI thread cannot deadlock here.
+                    _pluginSettings[typeof(T)] = setting = Task.Run(() => AppSetting.LoadSettingAsync<T>()).GetAwaiter().GetResult();
+                return (T)setting;
+            }
+        }
+
+        /// <summary>
+        /// Saves every setting loaded through GetPluginSetting; stops at the first error.
+        /// </summary>
+        public async Task<Result> SaveSettingsAsync()
+        {
+            List<AppSetting> settings;
+            lock (_pluginSettings)
+                settings = _pluginSettings.Values.ToList();
+            foreach (var setting in settings)
+            {
+                var result = await setting.SaveToDiskAsync();
+                if (result.HasError)
+                    return result;
+            }
+            return Result.FromSuccess();
+        }
     }
 }
