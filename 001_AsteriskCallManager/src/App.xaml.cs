@@ -359,14 +359,19 @@ namespace AsteriskCallManager
             });
         }
 
-        private async void Client_OnCallRemoved(object sender, AsteriskCallManagerPluginAPI.Events.CallEventArgs e)
+        private void Client_OnCallRemoved(object sender, AsteriskCallManagerPluginAPI.Events.CallEventArgs e)
         {
-            if (acmBasicSettings.MinimizeOnLastCall)
+            // Marshals onto the UI thread because this handler changes the window and the bound
+            // call history.
+            Dispatcher.Invoke(async () =>
             {
-                MainWindow.WindowState = WindowState.Minimized;
-            }
+                if (acmBasicSettings.MinimizeOnLastCall)
+                {
+                    MainWindow.WindowState = WindowState.Minimized;
+                }
 
-            await callHistoryManager.AddItem(e.Call);
+                await callHistoryManager.AddItem(e.Call);
+            });
         }
 
         private async Task SendStatisticsHomeAsync(CancellationTokenSource cts)
@@ -395,7 +400,7 @@ namespace AsteriskCallManager
         {
             // if ex optin, report error anonymously
 
-            if(!acmBasicSettings.ReportErrorsAnonymously)
+            if(acmBasicSettings?.ReportErrorsAnonymously != true)
             {
                 return;
             }

@@ -19,6 +19,9 @@ namespace AsteriskCallManager
                 // With no call assigned, the pick is dropped.
                 if (Call != null)
                 {
+                    // Marked as the user's choice, so later look-up results keep it (the wrong
+                    // contact command clears both).
+                    Call.HasUserSelectedCallerId = true;
                     Call.SelectedCallerIdLookupResult = selectedCallerIdLookupResult;
                 }
             });

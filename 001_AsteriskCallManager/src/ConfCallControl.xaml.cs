@@ -19,6 +19,8 @@ namespace AsteriskCallManager
         {
             // Loads the XAML, which wires the Border's MouseDown to Grid_MouseDown.
             this.InitializeComponent();
+            // A participant's CallSelected, raised in the items template, is relayed as this control's own.
+            this.AddHandler(ConfCallerControl.CallSelectedEvent, new RoutedEventHandler(this.ConfCallerControlControl_CallSelected));
         }
 
         // CallSelected

@@ -2,6 +2,8 @@ using AsteriskCallManager.Commands;
 using AsteriskCallManagerPluginAPI;
 using DockingWindow;
 using System;
+using System.Windows;
+using Unity;
 
 namespace AsteriskCallManager
 {
@@ -15,6 +17,87 @@ namespace AsteriskCallManager
         public DockableToolbar()
         {
             this.InitializeComponent();
+            Loaded += DockableToolbar_Loaded;
+            OnDockEdgeChanged += DockableToolbar_OnDockEdgeChanged;
+            Closing += (s, e) => ViewModel?.ToolbarSettings.SaveToDiskAsync();
+            // The view model outlives this window; letting go of it also frees the plug-ins'
+            // toolbars for the next toolbar window.
+            Closed += (s, e) => DataContext = null;
+        }
+
+        /// <summary>
+        /// Unity injects the view model after construction; it is kept as the DataContext.
+        /// </summary>
+        [Dependency]
+        public DockableToolbarViewModel ViewModel
+        {
+            get { return DataContext as DockableToolbarViewModel; }
+            set { DataContext = value; }
+        }
+
+        /// <summary>
+        /// Puts the toolbar where it was left: the saved undocked position and width, then the
+        /// saved edge if it was docked.
+        /// </summary>
+        private void DockableToolbar_Loaded(object sender, RoutedEventArgs e)
+        {
+            var settings = ViewModel?.ToolbarSettings;
+            if (settings == null)
+                return;
+
+            if (settings.X.HasValue && settings.Y.HasValue)
+            {
+                Left = settings.X.Value;
+                Top = settings.Y.Value;
+            }
+            if (settings.Width.HasValue)
+                Width = settings.Width.Value;
+            if (settings.IsDocked)
+                Dock((Edge)settings.Edge);
+        }
+
+        private void DockableToolbar_OnDockEdgeChanged(object sender, RoutedEventArgs e)
+        {
+            var settings = ViewModel?.ToolbarSettings;
+            if (settings == null)
+                return;
+
+            var edge = ((ChangedEdgeArgs)e).Edge;
+            settings.IsDocked = edge != Edge.None;
+            if (settings.IsDocked)
+                settings.Edge = (int)edge;
+            settings.SaveToDiskAsync();
+        }
+
+        /// <summary>
+        /// Only the undocked place is remembered, so undocking at the next start returns to it.
+        /// </summary>
+        private void RememberUndockedPlacement()
+        {
+            var settings = ViewModel?.ToolbarSettings;
+            if (settings == null || !IsLoaded || DockedEdge != Edge.None)
+                return;
+
+            settings.X = Left;
+            settings.Y = Top;
+            settings.Width = Width;
+        }
+
+        protected override void OnLocationChanged(EventArgs e)
+        {
+            base.OnLocationChanged(e);
+            RememberUndockedPlacement();
+        }
+
+        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
+        {
+            base.OnRenderSizeChanged(sizeInfo);
+            RememberUndockedPlacement();
+        }
+
+        private void DockButton_Click(object sender, RoutedEventArgs e)
+        {
+            Dock(DockedEdge == Edge.None ? NearestVerticalEdge : Edge.None);
         }
 
 

@@ -61,8 +61,9 @@ namespace AsteriskCallManager
         }
 
         /// <summary>
-        /// Must be called when the control unloads; otherwise the long-lived ActiveCalls collection
-        /// keeps this view model alive through its handlers.
+        /// Called once this call has left ActiveCalls; otherwise the long-lived ActiveCalls
+        /// collection keeps this view model alive through its handlers. The toolbar's view model
+        /// outlives its window, so the entry is not released when the control unloads.
         /// </summary>
         public void Unloaded()
         {
@@ -81,6 +82,8 @@ namespace AsteriskCallManager
         private void Unsubscribe()
         {
             Call.PropertyChanged -= Call_PropertyChanged;
+            // The own call has already left the list, so its state watch is dropped here.
+            Call.PropertyChanged -= activeCall_PropertyChanged;
             // Iterates a copy so the live collection is not enumerated while handlers change.
             _amiClient.ActiveCalls.ToList().ForEach(o => o.PropertyChanged -= activeCall_PropertyChanged);
             _amiClient.ActiveCalls.CollectionChanged -= ActiveCalls_CollectionChanged;
@@ -113,6 +116,12 @@ namespace AsteriskCallManager
                     item.PropertyChanged -= activeCall_PropertyChanged;
                     EvaluateAnswerButtonVisibility();
                 }
+            }
+
+            // Covers a removal and the clearing on disconnect, which carries no OldItems.
+            if (!_amiClient.ActiveCalls.Contains(Call))
+            {
+                Unloaded();
             }
         }
 

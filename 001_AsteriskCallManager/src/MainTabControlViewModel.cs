@@ -7,6 +7,7 @@ using AsteriskCallManagerPluginAPI.Events;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using Unity;
 
@@ -274,6 +275,13 @@ namespace AsteriskCallManager
         /// </summary>
         private void Client_OnCallAdded(object sender, CallEventArgs e)
         {
+            // Engine events may come from a background thread; the bound collections and the
+            // selection are changed on the UI thread.
+            if (Application.Current?.Dispatcher.CheckAccess() == false)
+            {
+                Application.Current.Dispatcher.Invoke(() => Client_OnCallAdded(sender, e));
+                return;
+            }
             var call = e.Call;
             ActivateActiveCallsTab();
             // The new call is selected only when the current selection is not an active call, such
@@ -321,6 +329,11 @@ namespace AsteriskCallManager
 
         private void Client_OnCallRemoved(object sender, CallEventArgs e)
         {
+            if (Application.Current?.Dispatcher.CheckAccess() == false)
+            {
+                Application.Current.Dispatcher.Invoke(() => Client_OnCallRemoved(sender, e));
+                return;
+            }
             // An ignored call hands the selection to the first remaining active call; with none
             // left, the selection is cleared and history is shown.
             if (e.Call.CallIgnored)
@@ -362,6 +375,11 @@ namespace AsteriskCallManager
 
         private void Client_OnDisconnected(object sender, AsteriskCallManagerPluginAPI.Events.OnDisconnectedEventArgs args)
         {
+            if (Application.Current?.Dispatcher.CheckAccess() == false)
+            {
+                Application.Current.Dispatcher.Invoke(() => Client_OnDisconnected(sender, args));
+                return;
+            }
             this.SelectedCall = null;
         }
 

@@ -36,7 +36,7 @@ namespace AsteriskCallManager
         {
             // Leaves out the selected call, ringing calls and caller IDs starting with "*". A new
             // collection replaces the old one each time, and the setter raises the change.
-            ActiveCalls = Client.ActiveCalls.Where(o => o is Call && o != this._selectedCall?.Call && o.State != CallStates.Ringing && o is Call call && !call.CallerIdNum.StartsWith("*")).ToObservableCollection();
+            ActiveCalls = Client.ActiveCalls.Where(o => o is Call && o != this._selectedCall?.Call && o.State != CallStates.Ringing && o is Call call && call.CallerIdNum?.StartsWith("*") != true).ToObservableCollection();
         }
 
         public ObservableCollection<IAsteriskCall> ActiveCalls

@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using AsteriskCallManager.Windows;
 
 namespace AsteriskCallManager
 {
@@ -15,6 +17,15 @@ namespace AsteriskCallManager
         public static readonly DependencyProperty ShowNotificationProperty =
             DependencyProperty.Register("ShowNotification", typeof(bool), typeof(NotificationContainer),
                 new PropertyMetadata(false));
+
+        /// <summary>
+        /// Shows Notification as the content, visible while ShowNotification is true.
+        /// </summary>
+        public NotificationContainer()
+        {
+            SetBinding(ContentProperty, new Binding(nameof(Notification)) { Source = this });
+            SetBinding(VisibilityProperty, new Binding(nameof(ShowNotification)) { Source = this, Converter = MyStaticResources.BooleanToVisibilityConverter });
+        }
 
         public DependencyObject Notification
         {

@@ -92,6 +92,8 @@ namespace AsteriskCallManager
                     // Only timed notifications wait here; cancelling the token ends the wait
                     // early. Untimed ones stay on screen until Cancel.
                     await Task.Delay((int)milliseconds, notification.CancellationTokenSource.Token);
+                    // When its time is up, a timed notification is taken down like a cancelled one.
+                    Cancel(notification);
                 }
                 catch (OperationCanceledException)
                 {

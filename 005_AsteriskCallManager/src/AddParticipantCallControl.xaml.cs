@@ -5,5 +5,8 @@ namespace AsteriskCallManager {
     /// Interaction logic for AddParticipantCallControl.xaml
     /// </summary>
     public partial class AddParticipantCallControl : UserControl {
+        public AddParticipantCallControl() {
+            InitializeComponent();
+        }
     }
 }

@@ -23,5 +23,30 @@ namespace AsteriskCallManager
         /// The server setting shown and edited by this list entry.
         /// </summary>
         public AMIServer Server { get; set; }
+
+        /// <summary>
+        /// Servers provided by a plug-in or by ServerConfig.ini are not the user's to edit or
+        /// remove; both are rebuilt from their source.
+        /// </summary>
+        public ServerListItemViewModel(AMIServer server, IServerManager serverManager, IWindowManager windowManager)
+        {
+            Server = server;
+
+            RemoveServerCommand = new DelegateCommand(() => !Server.IsProvidedByPlugin && !Server.IsProvidedByConfig, async () =>
+            {
+                serverManager.Servers.Remove(Server);
+                await serverManager.SaveToDiskAsync();
+            });
+
+            EditServerCommand = new AsteriskCallManager.Commands.DelegateParameterCommand<System.Windows.Window>(_ => !Server.IsProvidedByPlugin && !Server.IsProvidedByConfig, window =>
+            {
+                var serverAddEditWindowViewModel = new ServerAddEditWindowViewModel(serverManager) { Server = Server };
+                serverAddEditWindowViewModel.FromServer(Server);
+                var serverAddEditWindow = windowManager.CreateWindow<ServerAddEditWindow>();
+                serverAddEditWindow.Owner = window;
+                serverAddEditWindow.DataContext = serverAddEditWindowViewModel;
+                serverAddEditWindow.ShowDialog();
+            });
+        }
     }
 }

@@ -7,9 +7,11 @@ namespace AsteriskCallManager
     /// </summary>
     public class SplashScreenViewModel : ObservableObject
     {
+        private string _loadingText;
+
         /// <summary>
-        /// Plain auto-property with no change notification, so later changes do not reach bindings.
+        /// Notifies, so each step's text reaches the splash screen while it is shown.
         /// </summary>
-        public string LoadingText { get; set; }
+        public string LoadingText { get => _loadingText; set => SetField(ref _loadingText, value); }
     }
 }

@@ -8,5 +8,9 @@ namespace AsteriskCallManager
 {
     public partial class ContactUserControl : UserControl
     {
+        public ContactUserControl()
+        {
+            InitializeComponent();
+        }
     }
 }

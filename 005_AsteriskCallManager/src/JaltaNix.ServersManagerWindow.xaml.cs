@@ -15,10 +15,14 @@ namespace AsteriskCallManager
     {
         /// <summary>
         /// Unity sets this after construction, so it is still null inside the constructor and must
-        /// not be used there.
+        /// not be used there. It is held as the DataContext.
         /// </summary>
         [Dependency]
-        public ServersManagerWindowViewModel ViewModel { get; set; }
+        public ServersManagerWindowViewModel ViewModel
+        {
+            get { return DataContext as ServersManagerWindowViewModel; }
+            set { DataContext = value; }
+        }
 
         public ServersManagerWindow()
         {

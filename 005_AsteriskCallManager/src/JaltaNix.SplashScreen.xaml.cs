@@ -14,6 +14,15 @@ namespace AsteriskCallManager
         /// Filled in by the Unity container after construction.
         /// </summary>
         [Dependency]
-        public SplashScreenViewModel ViewModel { get; set; }
+        public SplashScreenViewModel ViewModel
+        {
+            get { return DataContext as SplashScreenViewModel; }
+            set { DataContext = value; }
+        }
+
+        public SplashScreen()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -9,5 +9,9 @@ namespace AsteriskCallManager
     /// </summary>
     public partial class TransferCallControl : UserControl
     {
+        public TransferCallControl()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -12,9 +14,18 @@ namespace AsteriskCallManager
 	{
 		public IACMBasicSettings AcmBasicSettings { get; }
 
+		public UsageStatisticsManager(IACMBasicSettings acmBasicSettings)
+		{
+			AcmBasicSettings = acmBasicSettings;
+		}
+
+		/// <summary>
+		/// Null while no installation id has been saved.
+		/// </summary>
 		public async Task<InstallationSetting> LoadInstallationSettingAsync()
 		{
-			return await AsteriskCallManager.InstallationSettingsDiskOperator.ReadAndDeserializeAsync();
+			var setting = await AppSetting.LoadSettingAsync<InstallationSetting>();
+			return setting.UniqueInstallationID is null ? null : setting;
 		}
 
 		/// <summary>
@@ -25,12 +36,12 @@ namespace AsteriskCallManager
 		{
 			InstallationSetting settings = new()
 			{
-				InstallationId = Guid.NewGuid()
+				UniqueInstallationID = Guid.NewGuid()
 			};
 
-			Result result = await InstallationSettingsDiskOperator.SerializeAndWriteAsync(settings);
+			Result result = await settings.SaveToDiskAsync();
 
-			return result.Succeeded ? settings.InstallationId : null;
+			return result.HasError ? null : settings.UniqueInstallationID;
         }
 
 		/// <summary>
@@ -54,13 +65,13 @@ namespace AsteriskCallManager
 					}
 
 					// The response is not checked, so a failing status code is not logged.
-					System.Net.Http.HttpResponseMessage registrationResult = await httpClient.PostAsync(Constants.ApplicationWebhookURL, new System.Net.Http.StringContent(result.ToString()));
+					System.Net.Http.HttpResponseMessage registrationResult = await httpClient.PostAsync(Constants.ApplicationWebhookURL, new System.Net.Http.StringContent(result.ToString()), cts.Token);
 				}
 			}
 			catch (Exception ex)
 			{
 				// Errors are only logged; sending stats never throws to the caller.
-				ApplicationRuntime.Logger.Warning(this, $"An error occurred while attempting to send the usage stats to the Vallatia HQ webhook. Error message: {ex.Message}.");
+				Trace.TraceWarning($"An error occurred while attempting to send the usage stats to the Vallatia HQ webhook. Error message: {ex.Message}.");
 			}
         }
 
@@ -84,7 +95,8 @@ namespace AsteriskCallManager
 					settings = await LoadInstallationSettingAsync();
 				}
 
-				var payload = settings.PrepareForTransmit();
+				// The installation id and the number of calls handled, as JSON text.
+				var payload = JsonSerializer.Serialize(new { InstallationId = settings.UniqueInstallationID, AcmBasicSettings.TotalAppCalls });
 
 				if (payload is null)
 				{
@@ -96,7 +108,7 @@ namespace AsteriskCallManager
 			catch (Exception ex)
 			{
 				// Logged and swallowed; the caller receives null.
-				ApplicationRuntime.Logger.Warning(this, $"An error occurred sending stats. Error message: {ex.Message}.");
+				Trace.TraceWarning($"An error occurred sending stats. Error message: {ex.Message}.");
 			}
 
 			return null;

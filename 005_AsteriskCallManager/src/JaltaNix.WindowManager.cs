@@ -13,6 +13,7 @@ namespace AsteriskCallManager
     {
         private readonly IUnityContainer _container;
         private DockableToolbar _dockableToolbar;
+        private DockableToolbarViewModel _dockableToolbarViewModel;
 
         public WindowManager(IUnityContainer container)
         {
@@ -51,6 +52,10 @@ namespace AsteriskCallManager
         {
             if (_dockableToolbar == null)
             {
+                // One toolbar view model for the whole run, injected into every toolbar window,
+                // so the active calls are mapped once however often the toolbar is reopened.
+                if (_dockableToolbarViewModel == null)
+                    _container.RegisterInstance(_dockableToolbarViewModel = _container.Resolve<DockableToolbarViewModel>());
                 _dockableToolbar = CreateWindow<DockableToolbar>();
                 _dockableToolbar.Closed += (s, e) => _dockableToolbar = null;
             }

@@ -13,5 +13,14 @@ namespace AsteriskCallManager
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// The caller sets Content to the plug-in's settings control; closing hands the window to
+        /// the view model, which detaches it.
+        /// </summary>
+        private void This_Closed(object sender, System.EventArgs e)
+        {
+            (DataContext as PluginSettingsContainerWindowViewModel)?.OnWindowClosed.Execute(this);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using AsteriskCallManagerPluginAPI;
+using AsteriskCallManagerPluginAPI.SearchResults;
 using System;
 using System.Buffers;
 using System.Collections.ObjectModel;
@@ -43,6 +44,33 @@ namespace AsteriskCallManager
             ResetPopupZOrderPosition(IsTopmost);
         }
 
+        private static void OnIsTopmostChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            ((NonTopmostPopup)obj).ResetPopupZOrderPosition((bool)e.NewValue);
+        }
+
+        /// <summary>
+        /// Puts the popup's own window above all windows (topmost) or only above the normal ones,
+        /// so a non-topmost popup no longer floats over other applications.
+        /// </summary>
+        private void ResetPopupZOrderPosition(bool isTopmost)
+        {
+            // The popup has a window only while it is open.
+            if (Child == null || PresentationSource.FromVisual(Child) is not HwndSource hwndSource)
+                return;
+
+            SetWindowPos(hwndSource.Handle, isTopmost ? HWND_TOPMOST : HWND_NOTOPMOST, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_NOACTIVATE);
+        }
+
+        private static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
+        private static readonly IntPtr HWND_NOTOPMOST = new IntPtr(-2);
+        private const uint SWP_NOSIZE = 0x0001;
+        private const uint SWP_NOMOVE = 0x0002;
+        private const uint SWP_NOACTIVATE = 0x0010;
+
+        [DllImport("user32.dll")]
+        private static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, uint flags);
+
         /// <summary>
         /// Sequential layout matches the native RECT field order of left, top, right, bottom, so
         /// the struct can be passed to Win32 calls.
@@ -53,10 +81,47 @@ namespace AsteriskCallManager
 
     public partial class PopupSearchUserControl : UserControl
     {
+        public PopupSearchUserControl()
+        {
+            InitializeComponent();
+        }
+
+        private void SearchTxtBox_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            (DataContext as PopupSearchUserControlViewModel)?.SearchTxtBox_PreviewKeyDown(sender, e);
+        }
+
+        private void SearchBoxPopup_Opened(object sender, EventArgs e)
+        {
+            SearchTxtBox.Focus();
+        }
     }
 
     public class PopupSearchUserControlViewModel : ObservableObject
     {
+        private CancellationTokenSource _searchCts;
+        private bool _isSearching;
+        private string _searchText;
+
+        public PopupSearchUserControlViewModel(AsteriskCallManager.PluginManager.IPluginManager pluginManager, IAMIClient amiClient)
+        {
+            PluginManager = pluginManager;
+            AMIClient = amiClient;
+            SearchSourceOptionsUserControlViewModel = new(pluginManager);
+            // A changed choice of sources searches the current text again.
+            SearchSourceOptionsUserControlViewModel.SelectionChangedEvent += Thing;
+
+            // The number is dialled through the program's call command, which every window
+            // handles; the popup then closes.
+            NumberSelectedCommand = new((s) =>
+            {
+                App.CallCommand.Execute(s, Application.Current.MainWindow);
+                IsPopupOpen = false;
+            });
+
+            ClearCommand = new(() => SearchText = string.Empty);
+        }
+
         /// <summary>
         /// In the past, PopupSearchUserControl.xaml ran this method as an event on the textbox. innefficiently.
         /// This method contains the functionality of the event or is called by the enter key pressed (and the textbox gets it's text after pressing, meaning vajue does not match searchtext).
@@ -66,38 +131,48 @@ namespace AsteriskCallManager
 
             // A null or empty SearchText becomes "". Otherwise surrounding whitespace is trimmed.
             var text = !String.IsNullOrEmpty(SearchText) ? SearchText.Trim() : "";
-            IsSearching = true;
+            // Each search cancels the one before it, so only the newest text fills Results.
+            _searchCts?.Cancel();
+            var cts = _searchCts = new CancellationTokenSource();
+            IsSearching = text.Length > 0;
             // Results are cleared before the search starts, so the previous hits vanish even if
             // the search fails.
             Results.Clear();
 
             try
             {
-                // At most 3 items are taken from the composed source, with a 100000 ms limit,
-                // which is 100 seconds. The token passed is new and never cancelled.
-                await foreach (var option in PluginManager.PluginComposedSearchSource.Take(3).Timeout(TimeSpan.FromMilliseconds(100000)).WithCancellation(new CancellationToken()))
+                // Contacts become ContactUserControlViewModel and numbers
+                // QuickDialContactUserControlViewModel, each kept in order of Score, highest first.
+                await foreach (var result in PluginManager.SearchContacts(text, cts.Token))
                 {
-                    // Items that are not IContactControlViewModel are silently skipped.
-                    if (option is IContactControlViewModel contact)
+                    if (cts.IsCancellationRequested)
+                        break;
+                    IContactControlViewModel contact = result switch
                     {
-                        Results.Add(contact);
-                    }
+                        PersonSearchResult person => new ContactUserControlViewModel(person),
+                        NumberSearchResult number => new QuickDialContactUserControlViewModel { Number = number.Number },
+                        _ => null
+                    };
+                    if (contact == null)
+                        continue;
+                    contact.NumberSelectedCommand = NumberSelectedCommand;
+                    Results.Insert(Results.TakeWhile(o => o.Score >= contact.Score).Count(), contact);
                 }
-                return;
             }
+            catch (OperationCanceledException) { }
             catch (Exception ex)
             {
-                Logger.Instance.Log(ex);
                 MessageBox.Show(ex.Message);
-                return;
             }
+
+            if (cts == _searchCts)
+                IsSearching = false;
         }
 
         #region Fields
 
         /// <summary>
-        /// A public field with the same meaning as IsPopupOpen. It is not read anywhere in this
-        /// class.
+        /// The backing field of IsPopupOpen.
         /// </summary>
         public bool _isPopupOpen = false;
 
@@ -112,20 +187,16 @@ namespace AsteriskCallManager
         /// <summary>
         /// Command fired when a number is selected from the result popup list
         /// </summary>
-        public Commands.DelegateParameterCommand<string> NumberSelectedCommand { get; set; } = new((s) =>
-        {
-            // The selected number is broadcast as a plain string message.
-            MessengerInstance.Send(s);
-        });
+        public Commands.DelegateParameterCommand<string> NumberSelectedCommand { get; set; }
 
         /// <summary>
-        /// Clearing broadcasts an empty string on the same string channel as a selected number.
+        /// Clearing empties the search text, which also empties the results.
         /// </summary>
-        public AsteriskCallManagerPluginAPI.Commands.DelegateCommand ClearCommand { get; set; } = new(() => MessengerInstance.Send(""));
+        public AsteriskCallManagerPluginAPI.Commands.DelegateCommand ClearCommand { get; set; }
 
         public ObservableCollection<IContactControlViewModel> Results { get; } = new();
 
-        public SearchSourceOptionsUserControlViewModel SearchSourceOptionsUserControlViewModel { get; } = new();
+        public SearchSourceOptionsUserControlViewModel SearchSourceOptionsUserControlViewModel { get; }
 
         #endregion Properties
 
@@ -140,9 +211,22 @@ ContextMenuEventArgs e)
 
         #region Properties
 
-        public bool IsSearching { get; set; }
+        public bool IsSearching { get => _isSearching; set => SetField(ref _isSearching, value); }
         public bool IsContextMenuOpen { get; set; }
-        public string SearchText { get; set; }
+
+        /// <summary>
+        /// Typing searches: each change starts a new search, and the plug-in manager waits half a
+        /// second before it asks the plug-ins.
+        /// </summary>
+        public string SearchText
+        {
+            get => _searchText;
+            set
+            {
+                SetField(ref _searchText, value);
+                Thing();
+            }
+        }
         public double PopupHorizontalOffset { get; set; }
 
         /// <summary>
@@ -153,7 +237,7 @@ ContextMenuEventArgs e)
         /// <summary>
         /// Sets the Popup's IsOpen property (which is xaml bound)
         /// </summary>
-        public bool IsPopupOpen { get; set; } = false;
+        public bool IsPopupOpen { get => _isPopupOpen; set => SetField(ref _isPopupOpen, value); }
 
         #endregion Properties
 

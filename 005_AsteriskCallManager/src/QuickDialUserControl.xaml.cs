@@ -25,11 +25,12 @@ namespace AsteriskCallManager
         private string _number;
 
         /// <summary>
-        /// Each selection broadcasts the chosen number as a plain string message.
+        /// Each selection dials the chosen number through the program's call command; hosts
+        /// replace this settable command to react otherwise.
         /// </summary>
         public AsteriskCallManager.Commands.DelegateParameterCommand<string> NumberSelectedCommand { get; set; } = new((s) =>
         {
-            MessengerInstance.Send(s);
+            App.CallCommand.Execute(s, Application.Current.MainWindow);
         });
 
         /// <summary>

@@ -1,6 +1,7 @@
 using AsteriskCallManagerPluginAPI.Commands;
 using System.Linq;
 using System.Windows.Controls;
+using Unity;
 
 namespace AsteriskCallManager
 {
@@ -9,6 +10,20 @@ namespace AsteriskCallManager
     /// </summary>
     public partial class RolodexToolbarOptionsUserControl : UserControl
     {
+        public RolodexToolbarOptionsUserControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Built up by the options window's opener, and held as the DataContext.
+        /// </summary>
+        [Dependency]
+        public RolodexToolbarOptionsUserControlViewModel ViewModel
+        {
+            get { return DataContext as RolodexToolbarOptionsUserControlViewModel; }
+            set { DataContext = value; }
+        }
     }
 
     /// <summary>
@@ -16,8 +31,16 @@ namespace AsteriskCallManager
     /// </summary>
     public class RolodexToolbarOptionsUserControlViewModel : AsteriskCallManagerPluginAPI.ObservableObject
     {
+        public RolodexToolbarOptionsUserControlViewModel(IToolbarSettings toolbarSettings)
+        {
+            ToolbarSettings = toolbarSettings;
+            OpenWithApp = toolbarSettings.OpenWithApp;
+            ShowCalls = toolbarSettings.ShowCalls;
+            KeepOnTop = toolbarSettings.KeepOnTop;
+        }
+
         /// <summary>
-        /// The toolbar options edit these settings. Save is what should persist them.
+        /// The toolbar options edit these settings. Save is what persists them.
         /// </summary>
         public IToolbarSettings ToolbarSettings { get; set; }
         public DelegateCommand SaveCommand => new(() =>
@@ -26,15 +49,19 @@ namespace AsteriskCallManager
         });
 
         /// <summary>
-        /// OpenWithApp, ShowCalls and KeepOnTop are plain properties and are not linked to
-        /// ToolbarSettings.
+        /// OpenWithApp, ShowCalls and KeepOnTop start from ToolbarSettings and are copied back to
+        /// it only by Save.
         /// </summary>
         public bool OpenWithApp { get; set; }
         public bool ShowCalls { get; set; }
         public bool KeepOnTop { get; set; }
 
-        public void Save()
+        public async void Save()
         {
+            ToolbarSettings.OpenWithApp = OpenWithApp;
+            ToolbarSettings.ShowCalls = ShowCalls;
+            ToolbarSettings.KeepOnTop = KeepOnTop;
+            await ToolbarSettings.SaveToDiskAsync();
         }
     }
 }

@@ -12,43 +12,46 @@ namespace AsteriskCallManager
     /// </summary>
     public partial class SearchSourceOptionsUserControl : UserControl
     {
+        public SearchSourceOptionsUserControl()
+        {
+            InitializeComponent();
+        }
     }
 
     public class SearchSourceOptionsUserControlViewModel : ObservableObject
     {
-        public SearchSourceOptionsUserControlViewModel()
+        public SearchSourceOptionsUserControlViewModel(AsteriskCallManager.PluginManager.IPluginManager pluginManager)
         {
-            // Only a PluginSearchSource is applied, and it replaces the source set with just that
-            // one. Any other argument is ignored.
-            CheckboxClickedCommand = new((plugin) =>
+            PluginManager = pluginManager;
+            PluginSearchSources = pluginManager.GetPluginSearchSources();
+            // The check box has already set the source's Enabled through its binding; the click
+            // saves the choice and tells listeners.
+            CheckboxClickedCommand = new(async (source) =>
             {
-                if (plugin is AsteriskCallManagerPluginAPI.PluginSearchSource)
-                {
-                    PluginManager.PluginComposedSearchSource.SetPluginSearchSources(new[] { plugin as AsteriskCallManagerPluginAPI.PluginSearchSource });
-                }
+                await Save();
+                SelectionChangedEvent?.Invoke();
             });
         }
 
         /// <summary>
-        /// Each instance of this view model creates its own PluginManager, separate from any other
-        /// instance.
+        /// The program's one plug-in manager, whose plug-ins own the search sources.
         /// </summary>
-        public AsteriskCallManager.PluginManager.IPluginManager PluginManager { get; } = new AsteriskCallManager.PluginManager.PluginManager();
+        public AsteriskCallManager.PluginManager.IPluginManager PluginManager { get; }
 
         #region Commands
 
-        public AsteriskCallManagerPluginAPI.Commands.DelegateCommand CheckboxClickedCommand { get; set; }
+        public AsteriskCallManager.Commands.DelegateParameterCommand<AsteriskCallManagerPluginAPI.PluginSearchSource> CheckboxClickedCommand { get; set; }
 
         #endregion Commands
 
         public IEnumerable<AsteriskCallManagerPluginAPI.PluginSearchSource> PluginSearchSources { get; set; }
 
         /// <summary>
-        /// Persists the search sources through this view model's own PluginManager.
+        /// Persists the search sources with the plug-in settings.
         /// </summary>
         public async Task Save()
         {
-            await PluginManager.SaveSearchSourcesToDisk();
+            await PluginManager.SaveToDiskAsync();
         }
 
         public delegate void SelectionChangedEventHandler();

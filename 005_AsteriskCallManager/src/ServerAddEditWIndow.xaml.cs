@@ -15,29 +15,60 @@ namespace AsteriskCallManager
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// A PasswordBox cannot bind, so the secret is copied in when the window loads and back on
+        /// every change.
+        /// </summary>
+        private void This_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            PasswordBox.Password = (DataContext as ServerAddEditWindowViewModel)?.Password ?? "";
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (DataContext is ServerAddEditWindowViewModel viewModel)
+                viewModel.Password = PasswordBox.Password;
+        }
     }
 
     public class ServerAddEditWindowViewModel : ObservableObject
     {
-        public DelegateParameterCommand<System.Windows.Window> SaveCommand => new((window) =>
+        private readonly IServerManager _serverManager;
+
+        public ServerAddEditWindowViewModel(IServerManager serverManager)
+        {
+            _serverManager = serverManager;
+        }
+
+        /// <summary>
+        /// A null Server adds a new server to the list; otherwise the fields are written back to
+        /// it. Either way the list is saved and the window closed.
+        /// </summary>
+        public DelegateParameterCommand<System.Windows.Window> SaveCommand => new(async (window) =>
         {
             // Every field must be non-blank and Port must be positive. Otherwise the command does
             // nothing, with no message to the user. The [Required] attributes are not what
             // enforces this.
             if (!string.IsNullOrWhiteSpace(FriendlyName) && !string.IsNullOrWhiteSpace(Host) && Port > 0 && !string.IsNullOrWhiteSpace(Password) && !string.IsNullOrWhiteSpace(Username))
             {
-                MessengerInstance.Send(this);
+                if (Server == null)
+                    _serverManager.Servers.Add(ToServer());
+                else
+                    SaveTo(Server);
+                await _serverManager.SaveToDiskAsync();
+                window?.Close();
             }
         });
 
         /// <summary>
-        /// Copies the server fields in. Host maps to AMIFQDN, and Prefix may be null.
+        /// Copies the server fields in. Prefix may be null.
         /// </summary>
         public void FromServer(AMIServer server)
         {
             FriendlyName = server.FriendlyName;
-            Host = server.AMIFQDN;
-            Port = server.AMIPort;
+            Host = server.Host;
+            Port = server.Port;
             Username = server.Username;
             Password = server.Password;
             Prefix = server.Prefix;
@@ -60,8 +91,8 @@ namespace AsteriskCallManager
         public void SaveTo(AMIServer server)
         {
             server.FriendlyName = FriendlyName;
-            server.AMIFQDN = Host;
-            server.AMIPort = Port;
+            server.Host = Host;
+            server.Port = Port;
             server.Username = Username;
             server.Password = Password;
             server.Prefix = Prefix;

@@ -9,5 +9,9 @@ namespace AsteriskCallManager
     /// </summary>
     public partial class ServerListItem : UserControl
     {
+        public ServerListItem()
+        {
+            InitializeComponent();
+        }
     }
 }

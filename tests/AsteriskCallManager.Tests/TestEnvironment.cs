@@ -18,6 +18,8 @@ namespace AsteriskCallManager.Tests
         [ModuleInitializer]
         internal static void Init()
         {
+            // The folder must exist, or the application data folder is not found there.
+            Directory.CreateDirectory(ConfigHome);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
         }
     }

@@ -10,6 +10,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Threading;
 using System.Text.Json;
 using AsteriskCallManagerPluginAPI.Commands;
@@ -90,7 +91,11 @@ namespace AsteriskCallManager.MainWindow
 
         public DelegateParameterCommand<Window> CheckForUpdateCommand { get; private set; }
 
+        public DelegateCommand ConnectCommand { get; private set; }
+
         public DelegateCommand DisconnectCommand { get; private set; }
+
+        public DelegateParameterCommand<Window> ExitCommand { get; private set; }
 
         public DelegateCommand OpenRolodexToolbarCommand { get; private set; }
 
@@ -203,6 +208,13 @@ namespace AsteriskCallManager.MainWindow
                 optionsWindow.Activate();
             });
 
+            // Connects to the phone marked AutoConnect, else the first phone.
+            ConnectCommand = new DelegateCommand(() => !amiClient.IsConnected && !amiClient.IsConnecting && phoneManager.Phones.Any(),
+                async () => await ConnectAsync(phoneManager.Phones.FirstOrDefault(o => o.AutoConnect) ?? phoneManager.Phones.First()));
+
+            // Closing the main window asks for confirmation and shuts down (App.AcmMainWindow_Closing).
+            ExitCommand = new DelegateParameterCommand<Window>(window => window?.Close());
+
             DisconnectCommand = new DelegateCommand(() => amiClient.IsConnected,
                 () =>
                 {
@@ -288,16 +300,21 @@ namespace AsteriskCallManager.MainWindow
                 // ignored. With none flagged, startup stays disconnected.
                 if (PhoneManager.Phones.FirstOrDefault(o => o.AutoConnect) is Phone phone)
                 {
-                    var connectResult = await AMIClient.ConnectAsync(phone);
-                    if (connectResult.HasError)
-                    {
-                        _ = CallManagerMessageBoxWindow.Show(connectResult.Message, "Connection error", MessageBoxButton.OK);
-                    }
+                    await ConnectAsync(phone);
                 }
             }
             // Cleared after the awaited connect, so a second Loaded arriving while that connect is
             // still pending would still see true and repeat the setup.
             _initialLoad = false;
+        }
+
+        private async Task ConnectAsync(Phone phone)
+        {
+            var connectResult = await AMIClient.ConnectAsync(phone);
+            if (connectResult.HasError)
+            {
+                _ = CallManagerMessageBoxWindow.Show(connectResult.Message, "Connection error", MessageBoxButton.OK);
+            }
         }
 
         private void CallHistory_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -307,14 +324,17 @@ namespace AsteriskCallManager.MainWindow
 
         private void AMIClient_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(AMIClient.IsConnected))
+            if (e.PropertyName == nameof(AMIClient.IsConnected) || e.PropertyName == nameof(AMIClient.IsConnecting))
             {
                 // IsConnected can change on a connection thread, and CanExecuteChanged must be
                 // raised on the UI thread for bound buttons to update.
                 Application.Current.Dispatcher.Invoke(() =>
                 {
+                    ConnectCommand.RaiseCanExecuteChanged();
                     DisconnectCommand.RaiseCanExecuteChanged();
                     OpenManageSeversWindowCommand.RaiseCanExecuteChanged();
+                    // App.CallCommand's CanExecute reads IsConnected.
+                    CommandManager.InvalidateRequerySuggested();
                 });
             }
         }
@@ -397,6 +417,8 @@ namespace AsteriskCallManager.MainWindow
 
         public DelegateCommand CancelCommand { get; }
 
+        public DelegateCommand TryAgainCommand { get; }
+
         private System.Threading.CancellationTokenSource _autoRetryCts = new();
 
         public AutoRetryConnectUserControlViewModel(IAMIClient amiClient)
@@ -414,6 +436,9 @@ namespace AsteriskCallManager.MainWindow
                     _autoRetryCts.Cancel();
                     Visibility = Visibility.Collapsed;
                 });
+
+            // Tries at once instead of waiting for the next 15-second attempt.
+            TryAgainCommand = new DelegateCommand(async () => await TryConnectAsync());
         }
 
         private void client_OnDisconnected(object sender, OnDisconnectedEventArgs e)
@@ -441,24 +466,29 @@ namespace AsteriskCallManager.MainWindow
                         {
                             break;
                         }
-                        // If no phone has ever authenticated, the loop keeps waiting without
-                        // trying. An attempt is skipped while another connect is in progress.
-                        if (!AMIClient.IsConnected && !AMIClient.IsConnecting && _lastPhoneUsed != null)
-                        {
-                            var result = await AMIClient.ConnectAsync(_lastPhoneUsed);
-                            if (result.HasError)
-                            {
-                                ErrorText = result.Message;
-                            }
-                            else
-                            {
-                                Visibility = Visibility.Collapsed;
-                                ErrorText = "";
-                            }
-                        }
+                        await TryConnectAsync();
                     }
                 }
             });
+        }
+
+        private async Task TryConnectAsync()
+        {
+            // If no phone has ever authenticated, the loop keeps waiting without
+            // trying. An attempt is skipped while another connect is in progress.
+            if (!AMIClient.IsConnected && !AMIClient.IsConnecting && _lastPhoneUsed != null)
+            {
+                var result = await AMIClient.ConnectAsync(_lastPhoneUsed);
+                if (result.HasError)
+                {
+                    ErrorText = result.Message;
+                }
+                else
+                {
+                    Visibility = Visibility.Collapsed;
+                    ErrorText = "";
+                }
+            }
         }
 
         private void client_OnAuthenticated(object sender, OnAuthenticatedEventArgs args)
@@ -474,7 +504,7 @@ namespace AsteriskCallManager.MainWindow
 
     public class ConnectingUserControlViewModel
     {
-        private IAMIClient AMIClient { get; }
+        public IAMIClient AMIClient { get; }
 
         public DelegateCommand CancelCommand { get; }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Windows;
 using AsteriskCallManager.Windows;
 using Unity;
 
@@ -20,5 +22,11 @@ namespace AsteriskCallManager.MainWindow
         {
             InitializeComponent();
         }
+
+        private void This_Loaded(object sender, RoutedEventArgs e) => ViewModel?.Loaded(sender, e);
+
+        private void This_Unloaded(object sender, RoutedEventArgs e) => ViewModel?.Unloaded();
+
+        private void This_Deactivated(object sender, EventArgs e) => ViewModel?.OnDeactivated();
     }
 }

@@ -5,8 +5,8 @@ namespace AsteriskCallManager.MainWindow
     public partial class AutoRetryConnectUserControl : UserControl
     {
         /// <summary>
-        /// Visibility follows the inherited DataContext's Visible flag, so this shows only while
-        /// that flag is true.
+        /// Visibility follows the AutoRetryConnectUserControlViewModel's Visibility, so this shows
+        /// only while a retry after an unrequested disconnect is pending.
         /// </summary>
         public AutoRetryConnectUserControl()
         {

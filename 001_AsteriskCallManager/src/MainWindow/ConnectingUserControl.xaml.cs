@@ -5,8 +5,8 @@ namespace AsteriskCallManager.MainWindow
     public partial class ConnectingUserControl : UserControl
     {
         /// <summary>
-        /// Shown only while the inherited DataContext's Visible flag is true; displays its
-        /// AmiServerName.
+        /// Shown only while the ConnectingUserControlViewModel's AMIClient.IsConnecting is true;
+        /// displays the server being connected to.
         /// </summary>
         public ConnectingUserControl()
         {

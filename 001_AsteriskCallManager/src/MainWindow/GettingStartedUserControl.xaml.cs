@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.Windows.Controls;
+using System.Windows.Navigation;
 
 namespace AsteriskCallManager.MainWindow
 {
@@ -10,6 +12,12 @@ namespace AsteriskCallManager.MainWindow
         public GettingStartedUserControl()
         {
             InitializeComponent();
+        }
+
+        // Outside a navigation host a Hyperlink does not open its address by itself.
+        private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
+        {
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
         }
     }
 }

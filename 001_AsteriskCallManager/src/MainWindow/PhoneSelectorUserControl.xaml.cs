@@ -11,8 +11,8 @@ namespace AsteriskCallManager.MainWindow
         }
 
         /// <summary>
-        /// Unity sets this after construction; the XAML binds through ViewModel.*PanelViewModel, so
-        /// DataContext must stay this view model or those panels stay unresolved.
+        /// Unity sets this after construction; the XAML binds Phones and AddPhoneCommand, so
+        /// DataContext must stay this view model or the phone list stays empty.
         /// </summary>
         [Dependency]
         public PhoneSelectorUserControlViewModel ViewModel

@@ -13,8 +13,6 @@ namespace AsteriskCallManager.Tests.Outlook
 {
     public class OutlookPluginTests
     {
-        // The plug-in class overrides SettingsUserControl (a WPF type), so it cannot load without WPF.
-
         public OutlookPluginTests()
         {
             var file = Path.Combine(Directory.CreateDirectory(TestEnvironment.ConfigHome).FullName, "outlook-contacts.json");
