@@ -151,6 +151,26 @@ namespace AsteriskCallManager.Tests
         }
 
         [Fact]
+        public async Task TheCallScreensMergeTwoCallsAndAddAThirdToTheConference()
+        {
+            await ConnectAsync();
+            await _client.CallWithPrimaryPhoneAsync("2125550100");
+            await _client.CallWithPrimaryPhoneAsync("2125550200");
+            await Until(() => _client.Calls.Count(c => c.State == CallStates.Up) == 2);
+
+            var merge = new MergeCallControlViewModel(_client) { SelectedCall = new CallControlViewModel(Call("2125550100")) };
+            Assert.Same(Call("2125550200"), Assert.Single(merge.ActiveCalls));
+            merge.MergeCallCommand.Execute(merge.ActiveCalls.Single());
+            await Until(() => _client.ConferenceCalls.SingleOrDefault()?.Participants.Count == 3);
+
+            await _client.CallWithPrimaryPhoneAsync("2125550300");
+            await Until(() => _client.Calls.Any(c => c.CallerIdNum == "2125550300" && c.State == CallStates.Up));
+            var addParticipant = new AddParticipantCallControlViewModel(_client) { SelectedCall = new CallControlViewModel(_client.ConferenceCalls.Single()) };
+            addParticipant.AddToConferenceCommand.Execute(Call("2125550300"));
+            await Until(() => _client.ConferenceCalls.Single().Participants.Count == 4);
+        }
+
+        [Fact]
         public async Task VoicemailIsCalledAndCounted()
         {
             _pbx.SetMailbox("101", 2, 5);
