@@ -595,6 +595,16 @@ namespace AsteriskCallManagerEngine
             // Newest calls go to the front of the observable list.
             ActiveCalls.Insert(0, call);
             OnCallAdded.Invoke(this, new CallEventArgs(call));
+            KeepTimeAsync(call);
+        }
+
+        /// <summary>
+        /// Refreshes the call's time strings every second while it is an active call.
+        /// </summary>
+        private async void KeepTimeAsync(IAsteriskCall call)
+        {
+            while (call is AsteriskCall asteriskCall && ActiveCalls.Contains(call))
+                await asteriskCall.UpdateTime();
         }
 
         private void ReplaceActiveCall(IAsteriskCall originalCall, IAsteriskCall newCall)
