@@ -1,5 +1,7 @@
+using AsteriskCallManagerPluginAPI;
 using AsteriskCallManagerPluginAPI.SearchResults;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace OutlookIntegrationPlugin
 {
@@ -42,7 +44,7 @@ namespace OutlookIntegrationPlugin
             Numbers = new List<CachedContactNumber>()
         };
         /// <summary>
-        /// Numbers is not copied back, so results built from the cache carry no phone numbers.
+        /// The contact's numbers come along, so a search result can be dialled.
         /// </summary>
         public static implicit operator PersonSearchResult(CachedContact contact)
         {
@@ -57,7 +59,9 @@ namespace OutlookIntegrationPlugin
                 City = contact.City,
                 Zip = contact.Zip,
                 Street = contact.Street,
-                PictureUri = contact.PictureUri
+                PictureUri = contact.PictureUri,
+                PhoneNumbers = new ObservableCollectionEx<PhoneNumber>((contact.Numbers ?? new List<CachedContactNumber>())
+                    .Select(n => new PhoneNumber { Number = n.Number, SubTitle = n.SubTitle, Type = n.Title, Rank = n.Rank }))
             };
 
             return res;

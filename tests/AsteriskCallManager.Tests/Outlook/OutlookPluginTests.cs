@@ -47,6 +47,8 @@ namespace AsteriskCallManager.Tests.Outlook
             foreach (var text in new[] { "lovelace", "Ada", "ANALYTICAL", "engines.example" })
                 Assert.Equal("Ada Lovelace", Assert.IsType<PersonSearchResult>(Assert.Single(await plugin.SearchContactsAsync(text, source))).Header);
             Assert.Empty(await plugin.SearchContactsAsync("nobody", source));
+            var ada = (PersonSearchResult)(await plugin.SearchContactsAsync("Ada", source)).Single();
+            Assert.Equal(new[] { "+1 (555) 123-4567", "555-987-6543" }, ada.PhoneNumbers.Select(n => n.Number));
         }
 
         [Fact]
