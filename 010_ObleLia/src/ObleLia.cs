@@ -573,6 +573,7 @@ namespace ObleLia
                                 Type = DetermineType(p.Type),
                                 LineOfCoverage = p.Type,
                                 PolicyNumber = p.PolicyNumber,
+                                PolicyUri = p.PolicyUrl,
                                 Title = p.Title
                             }).ToObservableCollection()
                         };
