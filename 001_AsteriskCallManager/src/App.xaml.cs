@@ -365,7 +365,7 @@ namespace AsteriskCallManager
             // call history.
             Dispatcher.Invoke(async () =>
             {
-                if (acmBasicSettings.MinimizeOnLastCall)
+                if (acmBasicSettings.MinimizeOnLastCall && !e.Call.CallIgnored && amiClient.ActiveCalls.Count == 0)
                 {
                     MainWindow.WindowState = WindowState.Minimized;
                 }

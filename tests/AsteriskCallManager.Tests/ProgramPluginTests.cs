@@ -68,6 +68,9 @@ namespace AsteriskCallManager.Tests
             Assert.False(plugin.IsEnabled);
 
             pluginManager.EnablePlugin(plugin);
+            var number = new OutboundCallerIdNumber { Name = "Sales", Number = "2125551234" };
+            plugin.OutboundCallerIdNumbers.Add(number);
+            Assert.Single(pluginManager.OutboundCallerIdNumbers, number);
             for (var i = 0; i < 50 && !(await AppSetting.LoadSettingAsync<PluginSettings>()).StoredPluginSettings.Any(p => p.Name == nameof(DirectoryPlugin) && p.IsEnabled); i++)
                 await Task.Delay(100);
 

@@ -130,39 +130,39 @@ namespace AsteriskCallManager.PluginManager
 				foreach (var searchSources in p.PluginSearchSources)
 					searchSources.Enabled = foundSettings?.PluginSearchSources.FirstOrDefault(o => o.Id == searchSources.Id)?.Enabled ?? true;
 
-				if (p.IsEnabled)
+				// Every plugin gets the handler once; it passes numbers on while the plugin is
+				// enabled, at startup or later through EnablePlugin, which copies the numbers the
+				// plugin already holds.
+				p.OutboundCallerIdNumbers.CollectionChanged += (sender, e) =>
 				{
-					// The handler is attached only for plugins enabled at startup. A plugin
-					// enabled later through EnablePlugin copies its current numbers once and gets
-					// no handler.
-					p.OutboundCallerIdNumbers.CollectionChanged += (sender, e) =>
+					if (!p.IsEnabled)
+						return;
+					switch (e.Action)
 					{
-						switch (e.Action)
-						{
-							case NotifyCollectionChangedAction.Add when e.NewItems != null:
-								foreach (OutboundCallerIdNumber newItem in e.NewItems)
-								{
-									// Tag each number with its plugin so RemoveCallerIds can find
-									// it when the plugin is disabled.
-									newItem.PluginId = p.PluginId;
-									OutboundCallerIdNumbers.Add(newItem);
-								}
-								break;
-							case NotifyCollectionChangedAction.Remove when e.OldItems != null:
-								foreach (OutboundCallerIdNumber oldItem in e.OldItems)
-									OutboundCallerIdNumbers.Remove(oldItem);
-								break;
-							// A Replace, Move or Reset carries no reliable item lists here, so
-							// every number from this plugin is dropped from the combined list.
-							case NotifyCollectionChangedAction.Replace:
-							case NotifyCollectionChangedAction.Move:
-							case NotifyCollectionChangedAction.Reset:
-								RemoveCallerIds(p.PluginId);
-								break;
-						}
-					};
+						case NotifyCollectionChangedAction.Add when e.NewItems != null:
+							foreach (OutboundCallerIdNumber newItem in e.NewItems)
+							{
+								// Tag each number with its plugin so RemoveCallerIds can find
+								// it when the plugin is disabled.
+								newItem.PluginId = p.PluginId;
+								OutboundCallerIdNumbers.Add(newItem);
+							}
+							break;
+						case NotifyCollectionChangedAction.Remove when e.OldItems != null:
+							foreach (OutboundCallerIdNumber oldItem in e.OldItems)
+								OutboundCallerIdNumbers.Remove(oldItem);
+							break;
+						// A Replace, Move or Reset carries no reliable item lists here, so
+						// every number from this plugin is dropped from the combined list.
+						case NotifyCollectionChangedAction.Replace:
+						case NotifyCollectionChangedAction.Move:
+						case NotifyCollectionChangedAction.Reset:
+							RemoveCallerIds(p.PluginId);
+							break;
+					}
+				};
+				if (p.IsEnabled)
 					p.Start();
-				}
 			}
 
 			return Result.FromSuccess();
