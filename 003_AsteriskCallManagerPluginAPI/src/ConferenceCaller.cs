@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 
 namespace AsteriskCallManagerPluginAPI
 {
@@ -44,9 +45,9 @@ namespace AsteriskCallManagerPluginAPI
         public bool IsTalking { get { return _isTalking; } set { SetField(ref _isTalking, value); } }
 
         /// <summary>
-        /// Because this is async void, callers cannot await the kick or catch its exceptions here.
+        /// Callers can await the kick and see its exceptions.
         /// </summary>
-        public async void KickAsync()
+        public async Task KickAsync()
         {
             await Client.KickAsync(this);
         }

@@ -68,11 +68,11 @@ namespace AsteriskCallManagerPluginAPI
         }
 
         /// <summary>
-        /// Shallow copy. The clone also keeps the source's PropertyChanged subscribers.
+        /// Copy of the values. The clone starts without the source's PropertyChanged subscribers.
         /// </summary>
         public object Clone()
         {
-            return this.MemberwiseClone();
+            return new FeatureCode { Name = Name, Code = Code, IsVoiceMail = IsVoiceMail, ExactMatch = ExactMatch };
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 
 namespace AsteriskCallManagerPluginAPI
 {
@@ -12,6 +13,6 @@ namespace AsteriskCallManagerPluginAPI
         bool IsAdmin { get; set; }
         bool IsMuted { get; set; }
         bool IsTalking { get; set; }
-        void KickAsync();
+        Task KickAsync();
     }
 }

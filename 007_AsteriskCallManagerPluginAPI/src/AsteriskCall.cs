@@ -41,7 +41,7 @@ namespace AsteriskCallManagerPluginAPI
         {
             get
             {
-                if (State == null || State.FriendlyName.ToUpper() != "HOLD")
+                if (State == null || State.FriendlyName.ToUpper() != "ON HOLD")
                     return string.Empty;
 
                 return HoldStartTime == null

@@ -62,6 +62,7 @@ namespace AsteriskCallManagerPluginAPI
                 CallState.OffHook => "Off Hook",
                 CallState.DialingOffhook => "Dialing Off Hook",
                 CallState.PreRing => "Pre-Ring",
+                CallState.Hold => "On Hold",
                 _ => state.ToString()
             };
         }

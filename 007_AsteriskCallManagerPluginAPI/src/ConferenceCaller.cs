@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 
 namespace AsteriskCallManagerPluginAPI
 {
@@ -21,7 +22,7 @@ namespace AsteriskCallManagerPluginAPI
 
         public bool IsTalking { get; set; }
 
-        public async void KickAsync()
+        public async Task KickAsync()
         {
             await Client.KickConferenceParticipant(this);
         }

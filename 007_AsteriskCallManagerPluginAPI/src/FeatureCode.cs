@@ -65,7 +65,7 @@ namespace AsteriskCallManagerPluginAPI
         
         public object Clone()
         {
-            return MemberwiseClone();
+            return new FeatureCode { Name = Name, Code = Code, IsVoiceMail = IsVoiceMail, ExactMatch = ExactMatch };
         }
     }
 }

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using AsteriskCallManagerPluginAPI;
 using AsteriskCallManagerPluginAPI.SearchResults;
@@ -54,6 +56,29 @@ namespace AsteriskCallManager.Tests
             Assert.Equal("18003569377", Utils.ConvertToDialable("1-800-FLOWERS"));
             Assert.Equal("(555) 123-4567", Utils.FormatFancyPhoneNumber("15551234567"));
             Assert.Equal("101", Utils.FormatFancyPhoneNumber("101"));
+        }
+
+        [Fact]
+        public void AHeldCallShowsItsHoldTime()
+        {
+            var call = new Call(null) { State = CallStates.Hold, HoldStartTime = DateTime.Now.AddSeconds(-5) };
+
+            Assert.Equal("On Hold", call.CurrentStateTimeDescription);
+            Assert.NotEmpty(call.HoldTimeString);
+        }
+
+        [Fact]
+        public async Task AFailedKickReachesTheCaller()
+        {
+            var caller = new ConferenceCaller(DispatchProxy.Create<IAMIClient, FailingClient>());
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => caller.KickAsync());
+        }
+
+        public class FailingClient : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+                => Task.FromException(new InvalidOperationException("Kick failed"));
         }
     }
 }
