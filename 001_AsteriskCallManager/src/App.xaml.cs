@@ -282,6 +282,9 @@ namespace AsteriskCallManager
                 return;
             }
 
+            // The window stays open until the saves are done; ShutdownCallManagerAsync then
+            // closes it.
+            e.Cancel = true;
             await this.ShutdownCallManagerAsync();
         }
 
@@ -415,7 +418,8 @@ namespace AsteriskCallManager
                 {
                     Message = (e.ExceptionObject as Exception)?.Message,
                     AppVersion = Utils.ApplicationVersion,
-                    UserName = Environment.UserName,
+                    // The report is anonymous, so the account name is not sent.
+                    UserName = string.Empty,
                     StackTrace = e.ExceptionObject.ToString()
                 };
 

@@ -212,6 +212,10 @@ namespace AsteriskCallManager
 
             _callerIdSelectionUserControlViewModel = new CallerIdSelectionUserControlViewModel();
             _callerIdInformationUserControlViewModel = new CallerIdInformationUserControlViewModel();
+
+            // Starts at the root layout with the buttons of an empty selection.
+            NavigateToRoot();
+            EvaluateAllButtonVisibility();
         }
 
         /// <summary>
@@ -655,9 +659,9 @@ namespace AsteriskCallManager
 
         private void EvaluateEndButtonVisibility()
         {
-            // End is only for a plain, connected call; conference entries use Leave or Kick, and
-            // ringing calls use Decline.
-            if ((SelectedCall?.Call is ConferenceCall) || SelectedCall?.Call is ConferenceCaller || this.SelectedCall?.Call.State == CallStates.Down || this.SelectedCall?.Call.State == CallStates.Ringing)
+            // End is only for a plain, connected call; conference entries use Leave or Kick,
+            // ringing calls use Decline, and with no selection there is nothing to end.
+            if (SelectedCall?.Call is null || (SelectedCall?.Call is ConferenceCall) || SelectedCall?.Call is ConferenceCaller || this.SelectedCall?.Call.State == CallStates.Down || this.SelectedCall?.Call.State == CallStates.Ringing)
             {
                 this.EndButtonVisibility = Visibility.Hidden;
             }

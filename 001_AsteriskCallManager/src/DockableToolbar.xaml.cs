@@ -107,6 +107,7 @@ namespace AsteriskCallManager
         /// </summary>
         protected override void OnStateChanged(EventArgs e)
         {
+            base.OnStateChanged(e);
             if (this.WindowState == System.Windows.WindowState.Maximized)
                 this.WindowState = System.Windows.WindowState.Normal;
 

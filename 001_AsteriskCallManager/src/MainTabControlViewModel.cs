@@ -59,8 +59,6 @@ namespace AsteriskCallManager
                 this.AMIClient.ActiveCalls)
                 .TargetCollection;
 
-            this.CallHistory.CollectionChanged += CallHistory_CollectionChanged;
-
             _conferenceCallDetailControlViewModel = unityContainer.Resolve<ConferenceCallDetailControlViewModel>();
             // Closing either detail view clears the selection, and the SelectedCall setter then
             // empties both views.
@@ -165,6 +163,9 @@ namespace AsteriskCallManager
             this.AMIClient.OnCallAdded += Client_OnCallAdded;
             this.AMIClient.OnCallRemoved += Client_OnCallRemoved;
             this.AMIClient.ActiveCalls.CollectionChanged += ActiveCalls_CollectionChanged;
+            // Calls already active get the same handlers as calls added later.
+            ActiveCalls_CollectionChanged(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, this.AMIClient.ActiveCalls.ToList()));
+            this.CallHistory.CollectionChanged += CallHistory_CollectionChanged;
             this.PopulateCalls();
             if (this.AMIClient.ActiveCalls.Count == 0)
             {
@@ -180,6 +181,7 @@ namespace AsteriskCallManager
             this.AMIClient.OnCallAdded -= Client_OnCallAdded;
             this.AMIClient.OnCallRemoved -= Client_OnCallRemoved;
             this.AMIClient.ActiveCalls.CollectionChanged -= ActiveCalls_CollectionChanged;
+            ActiveCalls_CollectionChanged(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, this.AMIClient.ActiveCalls.ToList()));
             this.CallHistory.CollectionChanged -= CallHistory_CollectionChanged;
         }
 

@@ -59,9 +59,9 @@ namespace AsteriskCallManager
         {
             // Dictionary.Add throws if a notification with the same Guid is shown twice.
             _notifications.Add(notification.Guid, notification);
-            // Queued while no container is registered or others are already waiting, so arrival
-            // order holds.
-            if (this.NotificationContainer == null || Queue.Any())
+            // Queued while no container is registered, one is showing or others are already
+            // waiting, so arrival order holds.
+            if (this.NotificationContainer == null || ActiveNotification != null || Queue.Any())
             {
                 Queue.Add(notification);
             }

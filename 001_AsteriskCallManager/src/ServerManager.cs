@@ -47,6 +47,10 @@ namespace AsteriskCallManager
         public async Task LoadFromConfigurationAsync(IPhoneManager phoneManager)
         {
             var serverConfig = await ReadConfigurationFromDiskAsync();
+            // A file that cannot be read or parsed changes nothing, so the config servers and
+            // phones saved last time are kept.
+            if (serverConfig == null)
+                return;
 
             PreventAdding = serverConfig.PreventAdding;
             PreventAutoUpdate = serverConfig.PreventAutoUpdate;
@@ -148,9 +152,9 @@ namespace AsteriskCallManager
             }
             catch (Exception)
             {
-                // Any read or parse failure falls back to defaults, which removes every config
-                // server and phone on the next load.
-                return defaultConfig;
+                // Any read or parse failure gives null, which LoadFromConfigurationAsync leaves
+                // unapplied.
+                return null;
             }
         }
     }

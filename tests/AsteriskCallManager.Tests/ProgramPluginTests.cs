@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -95,6 +96,20 @@ namespace AsteriskCallManager.Tests
             Assert.Equal(new[] { "Staff", "Clients", "Clients" }, found.Select(p => p.ContactSearchSource.Name));
         }
 
+        [Fact]
+        public async Task ACallerIdLookupSkipsASourceThatFails()
+        {
+            var pluginManager = await StartPluginsAsync();
+            var plugin = pluginManager.GetPlugin(nameof(DirectoryPlugin));
+            plugin.IsEnabled = true;
+            plugin.Start();
+
+            var found = new List<CallerIdLookupResult>();
+            await foreach (var result in pluginManager.SearchCallerId(new Call(new Asterisk18Client()) { CallerIdNum = "2125551234" }))
+                found.Add(result);
+            Assert.Equal("Staff", Assert.Single(found).ContactSearchSource.Name);
+        }
+
         internal class DirectoryPlugin : CallManagerPlugin
         {
             private static readonly PluginSearchSource Staff = new PluginSearchSource(Guid.NewGuid(), "Staff");
@@ -124,6 +139,14 @@ namespace AsteriskCallManager.Tests
                 var people = source == Staff ? new[] { ("Ada", "Lovelace") } : new[] { ("Adam", "Smith"), ("Grace", "Hopper") };
                 return Task.FromResult<IEnumerable<ISearchResult>>(people.Select(p => new PersonSearchResult { Firstname = p.Item1, Lastname = p.Item2 }).ToList());
             }
+
+            /// <summary>
+            /// Staff knows the caller; the clients' directory cannot be reached.
+            /// </summary>
+            public override Task<ObservableCollection<CallerIdLookupResult>> LookupCallerId(string callerIdnum, PluginSearchSource requestedSearchSource)
+                => requestedSearchSource == Staff
+                    ? Task.FromResult(new ObservableCollection<CallerIdLookupResult> { new CallerIdLookupResult { Name = "Ada Lovelace" } })
+                    : throw new System.Net.Http.HttpRequestException("Clients directory unreachable");
         }
 
         private static async Task<List<ISearchResult>> ToListAsync(IAsyncEnumerable<ISearchResult> results)

@@ -282,19 +282,29 @@ namespace AsteriskCallManager.MainWindow
 
         /// <summary>
         /// Runs on every Loaded event, which WPF can raise more than once (for example after the
-        /// window is re-parented). The _initialLoad flag keeps subscriptions and auto-connect to
-        /// the first time only, so handlers are not attached twice.
+        /// window is re-parented). The handlers that Unloaded detaches are attached each time,
+        /// once; the _initialLoad flag keeps the container registration and auto-connect to the
+        /// first time only.
         /// </summary>
         public async void Loaded(object sender, RoutedEventArgs _e)
         {
             var ACM = (ACMMainWindow)sender;
 
+            // Each is detached first, so a Loaded without an Unloaded in between does not attach
+            // it twice.
+            this.AMIClient.PropertyChanged -= AMIClient_PropertyChanged;
+            this.AMIClient.PropertyChanged += AMIClient_PropertyChanged;
+            this.AMIClient.ActiveCalls.CollectionChanged -= ActiveCalls_CollectionChanged;
+            this.AMIClient.ActiveCalls.CollectionChanged += ActiveCalls_CollectionChanged;
+            this.CallHistoryManager.CallHistory.CollectionChanged -= CallHistory_CollectionChanged;
+            this.CallHistoryManager.CallHistory.CollectionChanged += CallHistory_CollectionChanged;
+
             if (_initialLoad)
             {
+                // Cleared before the awaited connect, so a second Loaded arriving while that
+                // connect is pending does not start another.
+                _initialLoad = false;
                 NotificationManager.RegisterNotificationContainer(ACM.NotificationContainer);
-                this.AMIClient.PropertyChanged += AMIClient_PropertyChanged;
-                this.AMIClient.ActiveCalls.CollectionChanged += ActiveCalls_CollectionChanged;
-                this.CallHistoryManager.CallHistory.CollectionChanged += CallHistory_CollectionChanged;
 
                 // Only the first phone flagged AutoConnect is used; any others with the flag are
                 // ignored. With none flagged, startup stays disconnected.
@@ -303,9 +313,6 @@ namespace AsteriskCallManager.MainWindow
                     await ConnectAsync(phone);
                 }
             }
-            // Cleared after the awaited connect, so a second Loaded arriving while that connect is
-            // still pending would still see true and repeat the setup.
-            _initialLoad = false;
         }
 
         private async Task ConnectAsync(Phone phone)
@@ -344,8 +351,7 @@ namespace AsteriskCallManager.MainWindow
             this.AMIClient.PropertyChanged -= AMIClient_PropertyChanged;
             this.AMIClient.ActiveCalls.CollectionChanged -= ActiveCalls_CollectionChanged;
             this.CallHistoryManager.CallHistory.CollectionChanged -= CallHistory_CollectionChanged;
-            // Undoes the handlers attached in Loaded. Because Loaded only subscribes once,
-            // reloading after Unloaded leaves these handlers detached.
+            // Undoes the handlers attached in Loaded; the next Loaded attaches them again.
             GC.SuppressFinalize(this);
         }
 
@@ -381,9 +387,7 @@ namespace AsteriskCallManager.MainWindow
             switch (e.PropertyName)
             {
                 case nameof(ICall.Title):
-                // Raw string kept as it stands; it must equal the property name that the call
-                // class actually raises.
-                case "CallerIdNumber":
+                case nameof(ICall.CallerIdNum):
                 case nameof(IAsteriskCall.State):
                     CallVoiceMailCommand.RaiseCanExecuteChanged();
                     break;
@@ -498,6 +502,10 @@ namespace AsteriskCallManager.MainWindow
                 // Remembered only on successful authentication, so retries use the last phone that
                 // actually worked.
                 _lastPhoneUsed = AMIClient.ActivePhone;
+                // A connection made any way, such as by the user, ends the retry loop and its panel.
+                _autoRetryCts.Cancel();
+                Visibility = Visibility.Collapsed;
+                ErrorText = "";
             });
         }
     }

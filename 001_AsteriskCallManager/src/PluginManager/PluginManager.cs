@@ -153,11 +153,17 @@ namespace AsteriskCallManager.PluginManager
 								OutboundCallerIdNumbers.Remove(oldItem);
 							break;
 						// A Replace, Move or Reset carries no reliable item lists here, so
-						// every number from this plugin is dropped from the combined list.
+						// this plugin's numbers in the combined list are replaced by the ones it
+						// now holds.
 						case NotifyCollectionChangedAction.Replace:
 						case NotifyCollectionChangedAction.Move:
 						case NotifyCollectionChangedAction.Reset:
 							RemoveCallerIds(p.PluginId);
+							foreach (OutboundCallerIdNumber number in p.OutboundCallerIdNumbers)
+							{
+								number.PluginId = p.PluginId;
+								OutboundCallerIdNumbers.Add(number);
+							}
 							break;
 					}
 				};
@@ -333,6 +339,9 @@ namespace AsteriskCallManager.PluginManager
 				// one.
 				var completedNumberSearch = await Task.WhenAny(results).WithCancellation(cancellationToken);
 				results.Remove(completedNumberSearch);
+				// A source whose lookup failed is skipped; the others still report.
+				if (completedNumberSearch.IsFaulted)
+					continue;
 				foreach (var contact in await completedNumberSearch)
 					yield return contact;
 			}
@@ -378,7 +387,8 @@ namespace AsteriskCallManager.PluginManager
 						else if (result is not null)
 							result.Score = 999999d;
 
-						result.ContactSearchSource = s;
+						if (result is not null)
+							result.ContactSearchSource = s;
 					}
 					return searchResults;
 				})));
