@@ -24,7 +24,7 @@ namespace AsteriskCallManager
 
         #region public properties
 
-        public ObservableCollection<IAsteriskCall> CallHistory { get; set; }
+        public ObservableCollection<IAsteriskCall> CallHistory { get; set; } = new ObservableCollection<IAsteriskCall>();
 
         #endregion public properties
 
@@ -48,6 +48,10 @@ namespace AsteriskCallManager
 
             // Load each call in the list read from disk into the CallHistory
             CallManagement.CalculateDateTimesForLoadedListOfCalls(ACMBasicSettings, fromCallHistorySettings);
+            foreach (CallSetting callSetting in fromCallHistorySettings.Calls)
+            {
+                CallHistory.Add(callSetting.ConvertToCall(Client));
+            }
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace AsteriskCallManager
     {
         /// <summary>
         /// Injected by Unity when the window is built up through the container; plain construction
-        /// leaves it unset.
+        /// sets a new one.
         /// </summary>
         [Dependency]
         public CallManagerMessageBoxWindowViewModel ViewModel { get; set; }
@@ -29,6 +29,8 @@ namespace AsteriskCallManager
             // Created with new, so ViewModel must already be set by the constructor or these calls
             // will fail.
             window = new CallManagerMessageBoxWindow();
+
+            window.messageBody.Text = message;
 
             window.ViewModel.Buttons = MessageBoxButton.OK;
 
@@ -58,6 +60,8 @@ namespace AsteriskCallManager
 
             window.Title = caption;
 
+            window.messageBody.Text = message;
+
             window.ViewModel.Buttons = MessageBoxButton.OK;
 
             // Preset to OK so that closing the window with the title bar button still returns OK.
@@ -85,6 +89,8 @@ namespace AsteriskCallManager
 
             window.Title = caption;
 
+            window.messageBody.Text = message;
+
             // No default Result is set here, so closing without pressing a button returns whatever
             // value Result already holds.
             window.ViewModel.Buttons = buttons;
@@ -98,6 +104,9 @@ namespace AsteriskCallManager
 
         public CallManagerMessageBoxWindow()
         {
+            InitializeComponent();
+
+            ViewModel = new CallManagerMessageBoxWindowViewModel();
         }
     }
 }

@@ -57,6 +57,8 @@ namespace AsteriskCallManager
 
         public AddParticipantCallControlViewModel? AddParticipantCallControlViewModel { get; set; }
 
+        private bool _hideCloseButton;
+
         /// <summary>
         /// Hides the close button
         /// </summary>
@@ -86,7 +88,7 @@ namespace AsteriskCallManager
 
         public Visibility BackButtonVisibility { get; }
 
-        public Visibility CloseButtonVisibility { get; }
+        public Visibility CloseButtonVisibility => _hideCloseButton ? Visibility.Collapsed : Visibility.Visible;
 
         public Visibility RedialButtonVisibility { get; set; }
 

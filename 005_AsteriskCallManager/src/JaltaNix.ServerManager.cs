@@ -81,6 +81,9 @@ namespace AsteriskCallManager
                 return;
             }
 
+            // Manually configured phones are those held before any server of the file adds its own.
+            bool hasManualPhones = phoneManager.PhonesWithIds.Any();
+
             // Iterates a copy because servers are removed from the collection inside the loop.
             foreach (var server in Servers.ToList())
             {
@@ -99,12 +102,12 @@ namespace AsteriskCallManager
                 server.UpdateSettings(srvFromCfg);
                 
                 //Only add phones from ini if we don't already have a collection of manually configured phones.
-                if(!phoneManager.PhonesWithIds.Any())
+                if(!hasManualPhones)
                 {
                     // Add more phones we have configured in the interface to the server object.
                     phoneManager.Add(srvFromCfg.Phones);
-                    // Phones from the file are only taken when the phone manager holds none yet;
-                    // once any exist, all servers count as manually configured and the file's
+                    // Phones from the file are only taken when the phone manager held none before
+                    // this load; otherwise all servers count as manually configured and the file's
                     // phones are not added.
                     server.ManualDeviceConfiguration = false;
                 }

@@ -73,12 +73,12 @@ namespace AsteriskCallManager
         /// </summary>
         public static bool IsOnScreen(int top, int left)
         {
-            // Virtual-screen checks from origin 0,0; with monitors left of or above the primary
-            // one, negative positions count as off-screen.
-            return SystemParameters.VirtualScreenHeight > top
-               && 0 <= top
-               && SystemParameters.VirtualScreenWidth > left
-               && 0 <= left;
+            // Virtual-screen checks from its own origin, which is negative with monitors left of
+            // or above the primary one.
+            return SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight > top
+               && SystemParameters.VirtualScreenTop <= top
+               && SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth > left
+               && SystemParameters.VirtualScreenLeft <= left;
         }
 
         /// <summary>

@@ -159,8 +159,7 @@ namespace AsteriskCallManager
             {
                 var child = VisualTreeHelper.GetChild(parent, i);
 
-                // A child of the wrong type is searched below; a T with the wrong name is not, so
-                // matches beneath it are missed.
+                // A child of the wrong type is searched below, and so is a T with the wrong name.
                 if (child is not T childType)
                 {
                     // recursively drill down the tree
@@ -179,6 +178,14 @@ namespace AsteriskCallManager
                         // if the child's name is of the request name
                         foundChild = (T)child;
 
+                        break;
+                    }
+
+                    // recursively drill down the tree
+                    foundChild = FindChild<T>(child, childName);
+
+                    if (foundChild is not null)
+                    {
                         break;
                     }
                 }

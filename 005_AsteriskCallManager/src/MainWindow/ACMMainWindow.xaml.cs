@@ -146,13 +146,15 @@ namespace AsteriskCallManager.MainWindow
 			ClearCallHistoryCommand = new DelegateCommand(() => CallHistoryManager.ClearCallHistory());
 			MinimizeCommand = new DelegateParameterCommand<Window>((_) => { if (_ != null) _.WindowState = WindowState.Minimized; });
 			MaximizeCommand = new DelegateParameterCommand<Window>((_) => { if (_ != null) _.WindowState = _.WindowState == WindowState.Normal ? WindowState.Maximized : WindowState.Normal; });
-			// The first notification fires before the check begins, so the visibility shown
-			// depends on whether IsCheckingForUpdate is already set at that moment.
+			// The first notification fires once the check has begun, so IsCheckingForUpdate is
+			// already set at that moment.
 			CheckForUpdateCommand = new DelegateParameterCommand<Window>(async (window) =>
 			{
+				var checkForUpdate = applicationUpdater.CheckForUpdateAsync();
+
 				OnPropertyChanged(nameof(CheckingForUpdateTextVisibility));
 
-				await applicationUpdater.CheckForUpdateAsync();
+				await checkForUpdate;
 				
 				OnPropertyChanged(nameof(CheckingForUpdateTextVisibility));
 			});

@@ -112,6 +112,8 @@ namespace AsteriskCallManager.PluginManager
 				return;
 			}
 
+			p.IsEnabled = true;
+
 			await SaveToDiskAsync();
 		}
 

@@ -14,10 +14,10 @@ namespace AsteriskCallManager.Security {
 		public static bool IsTrusted(string fileName) {
 			try {
 #pragma warning disable CA1416 // Validate platform compatibility
-				// The same ActionId identifies the subject in the file info and selects the policy
-				// for WinVerifyTrust.
+				// No known subject is given in the file info; the ActionId selects the policy for
+				// WinVerifyTrust.
 				var orderer = new SignerOrderer();
-				using WINTRUST_FILE_INFO info = new WINTRUST_FILE_INFO(fileName, orderer.ActionId);
+				using WINTRUST_FILE_INFO info = new WINTRUST_FILE_INFO(fileName, Guid.Empty);
 				using WINTRUST_DATA data = new WINTRUST_DATA(info);
 				// WINTRUST_DATA is copied to unmanaged memory so that WinVerifyTrust gets a
 				// pointer; the block is released whether or not the call throws.
