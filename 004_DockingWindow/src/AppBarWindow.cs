@@ -51,6 +51,12 @@ namespace DockingWindow
         [DllImport("User32.dll", CharSet = CharSet.Auto)]
         private static extern int RegisterWindowMessage(string msg);
 
+        /// <summary>
+        /// Message the shell sends appbar notifications with, the ABN_ code in wParam; given to
+        /// the shell by ABM_NEW.
+        /// </summary>
+        private readonly int AppBarCallbackMessage = RegisterWindowMessage("AppBarMessage");
+
         public Edge DockedEdge { get; private set; } = Edge.None;
 
         /// <summary>
@@ -100,10 +106,9 @@ namespace DockingWindow
             double windowWidth = OriginalWidth;
 
             Width = OriginalWidth;
-            // The working area Top is added so the window is centred on the monitor's area, while
-            // Left uses only half the width.
+            // The working area Top and Left are added so the window is centred on the monitor's area.
             Top = (screenHeight / 2) - (windowHeight / 2) + monitorWorkingAreaRectDpiAware.Top;
-            Left = (screenWidth / 2) - (windowWidth / 2);
+            Left = (screenWidth / 2) - (windowWidth / 2) + monitorWorkingAreaRectDpiAware.Left;
         }
 
         private void ModifyDockMenuNames()
@@ -112,7 +117,7 @@ namespace DockingWindow
             IntPtr systemMenu = NativeMethods.GetSystemMenu(windowInteroper.Handle, false);
             NativeMethods.ModifyMenu(systemMenu,
                NativeMethods.McfByposition,
-               NativeMethods.MfString,
+               NativeMethods.MfByposition | NativeMethods.MfString,
                (UIntPtr)DockMenuId,
                DockedEdge == Edge.None ? "Dock" : "Undock");
         }
@@ -172,8 +177,8 @@ namespace DockingWindow
                 ResizeMode = OriginalResizeMode;
 
                 var dpi = 96.0 / (CalculateDpiFactor(this) * 96.0);
-                // OriginalPosition was taken in device pixels by PointToScreen, so it is scaled
-                // back to WPF units here.
+                // OriginalPosition, the outer window position, is kept in device pixels, so it is
+                // scaled back to WPF units here.
                 var originalWindowRect = new Rect(OriginalPosition.X * dpi, OriginalPosition.Y * dpi, OriginalWidth, Height);
 
                 // If window was placed outside of screen, center it
@@ -228,10 +233,11 @@ namespace DockingWindow
             // debounced redock, only move the bar.
             if (!IsRegistered)
             {
+                appbarData.uCallbackMessage = AppBarCallbackMessage;
                 SHAppBarMessage((int)WindowMessaging.AppBarMsg.ABM_NEW, ref appbarData);
                 OriginalWindowStyle = WindowStyle;
                 OriginalResizeMode = ResizeMode;
-                OriginalPosition = PointToScreen(new Point(0, 0));
+                OriginalPosition = new Point(Left * CalculateDpiFactor(this), Top * CalculateDpiFactor(this));
                 WindowStyle = WindowStyle.None;
                 ResizeMode = ResizeMode.NoResize;
                 OriginalMaxSize = new Size(MaxWidth, MaxHeight);
@@ -340,10 +346,10 @@ namespace DockingWindow
         {
             // Shell notifications only matter while docked; each one triggers a redock to the same
             // edge.
-            if (DockedEdge != Edge.None) // Message processing for a docked window
+            if (DockedEdge != Edge.None && msg == AppBarCallbackMessage) // Message processing for a docked window
             {
                 // Use debounce so the message is handled correctly
-                switch (msg)
+                switch (wParam.ToInt32())
                 {
                     case (int)WindowMessaging.AppBarNotify.ABN_FULLSCREENAPP:
                     case (int)WindowMessaging.AppBarNotify.ABN_POSCHANGED:

@@ -65,6 +65,9 @@ namespace DockingWindow
             // with potentially new Action parameters           
             if (now.Subtract(timerStarted).TotalMilliseconds < interval)
                 interval -= (int)now.Subtract(timerStarted).TotalMilliseconds;
+            else
+                // A new interval starts here; calls within it keep its deadline.
+                timerStarted = now;
 
             timer = new DispatcherTimer(TimeSpan.FromMilliseconds(interval),
                 priority,
@@ -79,8 +82,6 @@ namespace DockingWindow
                 }, disp);
 
             timer.Start();
-            // Recorded on every call, so the next call measures from this one.
-            timerStarted = now;
         }
     }
 }

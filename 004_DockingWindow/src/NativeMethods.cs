@@ -8,7 +8,7 @@ namespace DockingWindow
     /// </summary>
     internal static class NativeMethods
     {
-        public const uint MfString = MfByposition;
+        public const uint MfString = 0x0;
         public const uint MfByposition = 0x400;
         public const uint MfSeparator = 0x800;
 

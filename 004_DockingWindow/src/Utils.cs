@@ -29,8 +29,7 @@ namespace DockingWindow
             }
 
             /// <summary>
-            /// Values 0 to 3 as the shell sends them; WndProc matches them against raw window
-            /// message numbers.
+            /// Values 0 to 3 as the shell sends them in wParam of the appbar callback message.
             /// </summary>
             public enum AppBarNotify : int
             {
@@ -95,16 +94,17 @@ namespace DockingWindow
             }
 
             /// <summary>
-            /// Converts WPF units by truncation, so fractions are dropped.
+            /// Converts WPF units to device pixels by truncation, so fractions are dropped.
             /// </summary>
             public static RECT GetRect(System.Windows.Window window)
             {
+                var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(window);
                 var rect = new WindowMessaging.RECT()
                 {
-                    top = (int)window.Top,
-                    left = (int)window.Left,
-                    bottom = (int)(window.Top + window.ActualHeight),
-                    right = (int)(window.Left + window.ActualWidth)
+                    top = (int)(window.Top * dpi.DpiScaleY),
+                    left = (int)(window.Left * dpi.DpiScaleX),
+                    bottom = (int)((window.Top + window.ActualHeight) * dpi.DpiScaleY),
+                    right = (int)((window.Left + window.ActualWidth) * dpi.DpiScaleX)
                 };
 
                 return rect;

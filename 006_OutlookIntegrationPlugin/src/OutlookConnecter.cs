@@ -28,8 +28,17 @@ namespace OutlookIntegrationPlugin
             }
             IsRunning = true;
 
-            // If the query throws, IsRunning stays true and later calls keep returning the error.
-            var contactsOutlook = await QueryContactsAsync();
+            // A query that throws ends the run and comes back as an error result.
+            List<CachedContact> contactsOutlook;
+            try
+            {
+                contactsOutlook = await QueryContactsAsync();
+            }
+            catch (Exception ex)
+            {
+                IsRunning = false;
+                return Result.Error(ex.Message);
+            }
             stopwatch.Stop();
 
             IsRunning = false;

@@ -79,8 +79,8 @@ namespace OutlookIntegrationPlugin
             var res = await Task.Run(() =>
             {
                 var settings = GetPluginSetting<OutlookPluginSettings>();
-                // Each listed field must be non-null, and Contacts must be set, or this throws.
-                return settings.Contacts.Where(element =>
+                // Each listed field must be non-null, or this throws; no contacts yet finds none.
+                return (settings.Contacts ?? new List<CachedContact>()).Where(element =>
                     element.Lastname.Contains(searchString, StringComparison.InvariantCultureIgnoreCase) ||
                     element.Firstname.Contains(searchString, StringComparison.InvariantCultureIgnoreCase) ||
                     element.Company.Contains(searchString, StringComparison.InvariantCultureIgnoreCase) ||
@@ -95,12 +95,17 @@ namespace OutlookIntegrationPlugin
         #region Sync
 
         /// <summary>
-        /// Payload is read without checking IsError, so an error result from an overlapping sync
-        /// throws here.
+        /// An error result, from an overlapping or failed sync, is shown as the status and leaves
+        /// the cache as it was.
         /// </summary>
         public async Task SyncContactsAsync()
         {
             var res = await outlookConnecter.SyncContactsAsync();
+            if (res.IsError)
+            {
+                RequestStatusDescriptionChange(res.ErrorContent);
+                return;
+            }
             RequestStatusDescriptionChange($"Last Sync: {res.Payload.Item2.ToLongString()}: New Contacts: {res.Payload.Item1.Count()}");
             // Replaces the whole cache with the new list and stamps the import time before saving.
             var setting = GetPluginSetting<OutlookPluginSettings>();

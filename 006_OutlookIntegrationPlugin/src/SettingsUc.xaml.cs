@@ -99,7 +99,11 @@ namespace OutlookIntegrationPlugin
                         // Only Contacts is updated; LastImportTime is left as it was, so a manual
                         // sync does not delay the next automatic one.
                         outlookPluginSetting.Contacts = contacts.Payload.Item1;
-                        _ = await HelperClass.SaveSettingsObjectAsync(outlookPluginSetting);
+                        var saved = await HelperClass.SaveSettingsObjectAsync(outlookPluginSetting);
+                        if (saved.HasError)
+                        {
+                            Log($"Exception: {saved.Message}");
+                        }
                     }
                     else
                     {

@@ -74,6 +74,36 @@ namespace AsteriskCallManager.Tests.Outlook
             Assert.Equal(2, (await StartAsync()).GetPluginSetting<OutlookPluginSettings>().Contacts.Count);
         }
 
+        [Fact]
+        public async Task AFailedQueryDoesNotBlockLaterSyncs()
+        {
+            var connecter = new OutlookConnecter();
+            var file = Environment.GetEnvironmentVariable("ACM_OUTLOOK_CONTACTS_FILE");
+            Environment.SetEnvironmentVariable("ACM_OUTLOOK_CONTACTS_FILE", file + ".missing");
+            Assert.True((await connecter.SyncContactsAsync()).IsError);
+
+            Environment.SetEnvironmentVariable("ACM_OUTLOOK_CONTACTS_FILE", file);
+            Assert.Equal(2, (await connecter.SyncContactsAsync()).Payload.Item1.Count);
+        }
+
+        [Fact]
+        public async Task ASyncRequestedWhileOneRunsLeavesItsCache()
+        {
+            var plugin = NewPlugin();
+            await Task.WhenAll(plugin.SyncContactsAsync(), plugin.SyncContactsAsync());
+
+            Assert.Equal(2, plugin.GetPluginSetting<OutlookPluginSettings>().Contacts.Count);
+        }
+
+        [Fact]
+        public async Task SearchBeforeAnySyncFindsNothing()
+        {
+            File.Delete(new OutlookPluginSettings().FullPath);
+            var plugin = NewPlugin();
+
+            Assert.Empty(await plugin.SearchContactsAsync("Ada", plugin.PluginSearchSources.Single()));
+        }
+
         /// <summary>
         /// As the program's PluginManager creates it. The plug-in only hands the AMI client and the
         /// program (IApp, whose members name WPF types this project cannot compile) to the base class.
