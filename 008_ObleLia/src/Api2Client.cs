@@ -134,6 +134,9 @@ namespace ObleLia
         /// </summary>
         public async Task RevokeToken(CancellationToken ct = default)
         {
+            // The access token is fetched first: fetching it may refresh and replace the stored
+            // refresh token, and the one revoked must be the one left in use.
+            var authToken = await _jwtTokenManager.GetAccessTokenAsync();
             var refreshToken = await _jwtTokenManager.GetRefreshTokenAsync();
             // This call goes through the shared HttpClient, unlike the lookups above, which use
             // HttpWebRequest.
@@ -143,9 +146,6 @@ namespace ObleLia
             // without that field.
             req.Content = JsonContent.Create(body, options: JsonSerializeOptions.OptionsIgnoreNull);
 
-            // The access token is fetched after the refresh token, and fetching it may itself
-            // refresh and replace the stored refresh token.
-            var authToken = await _jwtTokenManager.GetAccessTokenAsync();
             req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", authToken);
             using var res = await _httpClient.SendAsync(req, ct);
         }

@@ -68,7 +68,8 @@ namespace ObleLia
                 response.Close();
                 httpListener.Stop();
 
-                string code = request.Url.ToString().Split(new string[] { "code=" }, 2, StringSplitOptions.None)[1];
+                string code = request.QueryString["code"];
+                if (code == null) return null;
                 var tokenHttpResponse = RequestAccessToken(code, redirectURI);
                 await tokenHttpResponse;
                 var result = tokenHttpResponse.Result;

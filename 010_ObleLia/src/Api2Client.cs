@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -66,7 +67,7 @@ namespace ObleLia
 
             // GetResponseAsync throws WebException for most error statuses, so the status check
             // below is reached only for statuses it lets through.
-            var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
@@ -104,7 +105,7 @@ namespace ObleLia
             httpRequest.Headers.Add(HttpRequestHeader.Authorization, $"Bearer {token}");
             httpRequest.Headers.Add("X-LGAppName", "CallManager");
 
-            var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
@@ -140,7 +141,7 @@ namespace ObleLia
             httpRequest.Headers.Add(HttpRequestHeader.Authorization, $"Bearer {token}");
             httpRequest.Headers.Add("X-LGAppName", "CallManager");
 
-            var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
@@ -176,7 +177,7 @@ namespace ObleLia
             httpRequest.Headers.Add(HttpRequestHeader.Authorization, $"Bearer {token}");
             httpRequest.Headers.Add("X-LGAppName", "CallManager");
 
-            var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
@@ -212,7 +213,7 @@ namespace ObleLia
             httpRequest.Headers.Add(HttpRequestHeader.Authorization, $"Bearer {token}");
             httpRequest.Headers.Add("X-LGAppName", "CallManager");
 
-            var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
@@ -256,7 +257,7 @@ namespace ObleLia
 
             // Sends the current UTC time with milliseconds and a Z suffix, e.g.
             // 2000-01-02T03:04:05.678Z, as the revoked date.
-            var jsonPayload = $"{{RevokedDate: '{DateTimeOffset.Now.ToUniversalTime():yyyy-MM-ddTHH:mm:ss.fffZ}'}}";
+            var jsonPayload = $"{{RevokedDate: '{DateTimeOffset.Now.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture)}'}}";
             using var patchRequest = new HttpRequestMessage(new HttpMethod("PATCH"), $"{_host}/RefreshTokens({tokenId})");
             patchRequest.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             // This call carries a different app name header from the lookup calls above.

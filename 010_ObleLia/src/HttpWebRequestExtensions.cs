@@ -12,7 +12,9 @@ namespace ObleLia
             await using var registration = ct.Register(request.Abort);
             // Do not pass cancellation token directly, since this would cause the original WebException to get replaced
             var response = await request.GetResponseAsync();
-            // Throws on cancellation even when the response has already arrived.
+            // Throws on cancellation even when the response has already arrived, which is then
+            // released.
+            if (ct.IsCancellationRequested) response.Dispose();
             ct.ThrowIfCancellationRequested();
             return (HttpWebResponse) response;
         }

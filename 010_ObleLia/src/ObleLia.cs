@@ -148,7 +148,7 @@ namespace ObleLia
                     {
                         Close();
                         await Task.Delay(TimeSpan.FromMinutes(10));
-                        ShowSessionExpiredNotification();
+                        if (User == null) ShowSessionExpiredNotification();
                     }),
                     NeverShowCommand = new DelegateCommand(() =>
                     {
@@ -610,9 +610,9 @@ namespace ObleLia
                 type.Contains("Marine", StringComparison.InvariantCultureIgnoreCase)) return InsurancePolicyType.Marine;
             // The first match wins, so the order of these checks matters. "Homeowners Package"
             // maps to Home because Homeowners is tested before Package. Auto only counts when
-            // Personal or Private also appears.
+            // Personal or Private (personal auto) or Business (business auto) also appears.
             if (type.Contains("Auto", StringComparison.InvariantCultureIgnoreCase) && (type.Contains("Personal", StringComparison.InvariantCultureIgnoreCase) || type.Contains("Private", StringComparison.InvariantCultureIgnoreCase))) return InsurancePolicyType.PersonalAuto;
-            if (type.Contains("Auto", StringComparison.InvariantCultureIgnoreCase) && (type.Contains("Business", StringComparison.InvariantCultureIgnoreCase) || type.Contains("Private", StringComparison.InvariantCultureIgnoreCase))) return InsurancePolicyType.PersonalAuto;
+            if (type.Contains("Auto", StringComparison.InvariantCultureIgnoreCase) && (type.Contains("Business", StringComparison.InvariantCultureIgnoreCase) || type.Contains("Private", StringComparison.InvariantCultureIgnoreCase))) return InsurancePolicyType.BusinessAuto;
             return null;
         }
 

@@ -136,7 +136,7 @@ namespace ObleLiaApi
 
         /// <summary>
         /// Signs in the first person and sends the browser back to the plug-in's listener with a
-        /// one-time code; "code=" comes last, because the plug-in takes everything after it.
+        /// one-time code.
         /// </summary>
         private void Authorize(HttpListenerRequest request, HttpListenerResponse response)
         {

@@ -97,6 +97,20 @@ namespace AsteriskCallManager.Tests
         }
 
         [Fact]
+        public async Task SignInReadsTheCodeAmongOtherParametersAndNoneWhenDenied()
+        {
+            var refreshToken = Oauth2Manager.RequestAccessCode();
+            var redirect = await new HttpClient(new HttpClientHandler { AllowAutoRedirect = false })
+                .GetAsync($"{_server.Address}/authorize?response_type=code&redirect_uri={Uri.EscapeDataString("http://127.0.0.1:8888/response/")}");
+            _ = new HttpClient().GetAsync(redirect.Headers.Location + "&state=1");
+            Assert.NotNull(await Session(await refreshToken.WaitAsync(TimeSpan.FromSeconds(30))).GetAccessTokenAsync());
+
+            var denied = Oauth2Manager.RequestAccessCode();
+            _ = new HttpClient().GetAsync("http://127.0.0.1:8888/response/?error=access_denied");
+            Assert.Null(await denied.WaitAsync(TimeSpan.FromSeconds(30)));
+        }
+
+        [Fact]
         public async Task DirectoryAndAmsClientSearch()
         {
             var api = new Api2Client(Session(await SignInAsync()));
