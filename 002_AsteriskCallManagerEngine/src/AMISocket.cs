@@ -175,6 +175,8 @@ namespace AsteriskCallManagerEngine
             } catch (OperationCanceledException) {
                 IsConnecting = false;
                 await connectionTask.ContinueWith(t => { });
+                // A connect that finished after all is closed, so the next attempt can connect.
+                _tcpClient.Close();
                 return Result.FromSuccess();
             } catch (Exception e) {
                 IsConnecting = false;
@@ -201,6 +203,8 @@ namespace AsteriskCallManagerEngine
         public async void ProcessCommandsAsync(CancellationToken ct)
         {
             var message = new byte[100];
+            var decoder = Encoding.UTF8.GetDecoder();
+            var characters = new char[Encoding.UTF8.GetMaxCharCount(message.Length)];
             var disconnectReason = string.Empty;
             var networkStream = _tcpClient.GetStream();
             var incomingDataBuffer = new StringBuilder();
@@ -225,9 +229,9 @@ namespace AsteriskCallManagerEngine
                     break;
                 }
 
-                // Each 100-byte chunk is decoded on its own, so a multi-byte UTF-8 character split
-                // across two reads is not rejoined.
-                var dataSegment = Encoding.UTF8.GetString(message, 0, i);
+                // The decoder keeps the first bytes of a multi-byte UTF-8 character split across
+                // two reads until the rest arrives.
+                var dataSegment = new string(characters, 0, decoder.GetChars(message, 0, i, characters, 0));
                 incomingDataBuffer.Append(dataSegment);
                 var incomingData = incomingDataBuffer.ToString();
                 incomingDataBuffer.Clear();
@@ -287,9 +291,8 @@ namespace AsteriskCallManagerEngine
             AsteriskVersion = null;
             if (ActiveServer != null) ActiveServer.LastConnectionError = reason;
             UpTime?.Stop();
-            if (_tcpClient.Connected) {
-                _tcpClient.Close();
-            }
+            // Closed even when a read error or network loss has already cleared Connected.
+            _tcpClient.Close();
 
             OnDisconnected(this, new OnDisconnectedEventArgs(this, reason, userRequestedDisconnect));
         }
@@ -350,13 +353,26 @@ namespace AsteriskCallManagerEngine
                 messages.Add(a.Message);
                 if (!isLastMessage(a.Message)) return;
                 RemoveActionIdHandler(randomActionId, HandleResponse);
-                tcs.SetResult(messages);
+                tcs.TrySetResult(messages);
             }
 
-            await SendMessageAsync(message, ct);
-            // No timeout here: if no final reply arrives, this waits until the connection-level
-            // checks disconnect, and the task may never finish.
-            return await tcs.Task;
+            // A failed send, or a disconnect before the final reply, ends the wait with an Error
+            // reply after the messages collected so far, so callers see a failed action.
+            void Fail(string reason)
+            {
+                RemoveActionIdHandler(randomActionId, HandleResponse);
+                tcs.TrySetResult(new List<AMIMessage>(messages) { new AMIMessage { { "Response", "Error" }, { "Message", reason } } });
+            }
+
+            void HandleDisconnected(object s, OnDisconnectedEventArgs a) => Fail(a.Reason);
+
+            OnDisconnected += HandleDisconnected;
+            var sendResult = await SendMessageAsync(message, ct);
+            if (sendResult.HasError) Fail(sendResult.Message);
+            // No timeout here: while the connection stays up, this waits for the final reply.
+            var replies = await tcs.Task;
+            OnDisconnected -= HandleDisconnected;
+            return replies;
         }
 
         public void Dispose()

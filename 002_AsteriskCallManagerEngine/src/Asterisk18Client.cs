@@ -126,7 +126,7 @@ namespace AsteriskCallManagerEngine
             await CallWithPrimaryPhoneAsync(string.IsNullOrWhiteSpace(featureCode) ? "*45" : featureCode, true, ct);
 
         #region QUEUES
-        public async Task<Result> AddMeToQueue(string queueName, int penalty, CancellationToken ct) => await AddToQueue(ActivePhone?.Channel, queueName, penalty, ct);
+        public async Task<Result> AddMeToQueue(string queueName, int penalty, CancellationToken ct) => await AddToQueue("Local/" + ActivePhone?.Extension + "@from-queue/n", queueName, penalty, ct);
 
         public async Task<Result> AddToQueue(string @interface, string queueName, int penalty, CancellationToken ct)
         {
@@ -151,11 +151,11 @@ namespace AsteriskCallManagerEngine
             return Result.FromSuccess((response.ContainsKey("Message") ? response["Message"] : "Added interface to queue") + ". Queue #" + queueName);
         }
 
-        public async Task<Result> RemoveMeFromQueue(string queueName, CancellationToken ct) => await RemoveFromQueue(ActivePhone?.Channel, queueName, ct);
+        public async Task<Result> RemoveMeFromQueue(string queueName, CancellationToken ct) => await RemoveFromQueue("Local/" + ActivePhone?.Extension + "@from-queue/n", queueName, ct);
 
-        public async Task<Result> PauseMeInQueue(string queueName, CancellationToken ct, string reason) => await PauseResumeQueueMember(ActivePhone?.Channel, queueName, true, ct, reason);
+        public async Task<Result> PauseMeInQueue(string queueName, CancellationToken ct, string reason) => await PauseResumeQueueMember("Local/" + ActivePhone?.Extension + "@from-queue/n", queueName, true, ct, reason);
 
-        public async Task<Result> UnPauseMeInQueue(string queueName, CancellationToken ct) => await PauseResumeQueueMember(ActivePhone?.Channel, queueName, false, ct);
+        public async Task<Result> UnPauseMeInQueue(string queueName, CancellationToken ct) => await PauseResumeQueueMember("Local/" + ActivePhone?.Extension + "@from-queue/n", queueName, false, ct);
 
         public async Task<Result> PauseQueueMember(string @interface, string queueName, CancellationToken ct, string reason) => await PauseResumeQueueMember(@interface, queueName, true, ct, reason);
 
@@ -254,9 +254,8 @@ namespace AsteriskCallManagerEngine
 
             AMIMessage response = await QueryActionMessageAsync(m);
 
-            // The check is only that a Response came back, not that it was Success. A missing
-            // Value would throw at the indexer.
-            if (response.ContainsKey("Response"))
+            // Only a Success reply carries the Value holding the room.
+            if (response.TryGetValue<string>("Response", null) == "Success")
             {
                 var conferenceRoom = response["Value"];
 
@@ -332,13 +331,12 @@ namespace AsteriskCallManagerEngine
         {
             if (!IsAuthenticated) return Result<string>.FromError("Not Authenticated");
 
-            // The interface is always built from the active phone's extension in the from-queue
-            // Local channel form. The interface_ argument is not used, so member-specific pause
-            // calls act on our own membership.
+            // Our own membership is the active phone's extension in the from-queue Local channel
+            // form, which the Me methods pass as interface_.
             AMIMessage m = new AMIMessage
             {
                 {"Action", "QueuePause"},
-                {"Interface", "Local/" + ActivePhone?.Extension + "@from-queue/n"},
+                {"Interface", interface_ ?? string.Empty},
                 {"Paused", paused.ToString()},
             };
             if (reason != null) m.Add("Reason", reason);
@@ -679,10 +677,9 @@ namespace AsteriskCallManagerEngine
 
         public override void MessageWaiting(AMIMessage m)
         {
-            // Skips only when a Mailbox value is present and does not start with our extension. A
-            // message with no Mailbox compares null to false, so it is processed. The check is a
-            // prefix match, so extension 10 also accepts mailbox 101.
-            if (m.TryGetValue<string>("Mailbox", null)?.StartsWith(ActivePhone?.Extension ?? string.Empty) == false) return;
+            // Skips only when a Mailbox value is present and its part before "@" is not our
+            // extension. A message with no Mailbox compares null to false, so it is processed.
+            if (m.TryGetValue<string>("Mailbox", null)?.Split('@')[0].Equals(ActivePhone?.Extension ?? string.Empty) == false) return;
             if (ActivePhone == null) return;
             // Counts the message does not carry keep their current value instead of being reset to
             // zero. Urgent counts are updated only by GetMailBoxCountsAsync.

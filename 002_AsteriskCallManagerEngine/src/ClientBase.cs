@@ -98,6 +98,10 @@ namespace AsteriskCallManagerEngine
                         ExtensionStatus(a.Message);
                         break;
 
+                    case nameof(Status):
+                        Status(a.Message);
+                        break;
+
                     // "Hangup" is written out because nameof(HangUp) would give "HangUp" and never
                     // match.
                     case "Hangup":

@@ -126,16 +126,25 @@ namespace AsteriskCallManagerEngine
       // ReSharper disable once AssignNullToNotNullAttribute
       NetworkStream stream = new NetworkStream(ActivePhone.AMITcpClient.Client);
 
-      // Ends only when the remote side closes (zero bytes) or the token cancels, which throws
-      // OperationCanceledException; because the method is async void, that exception is not
-      // observed by any caller.
+      // Ends when the remote side closes (zero bytes), the read fails or the token cancels; no
+      // exception may leave this async void method, as none of its callers could observe it.
       while (true)
       {
         // Cancel the task if neccessary
-        ct.ThrowIfCancellationRequested();
+        if (ct.IsCancellationRequested)
+          return;
 
         // Retrieve on the incoming byte stream
-        var length = await stream.ReadAsync(result, 0, result.Length, ct);
+        int length;
+        try
+        {
+          length = await stream.ReadAsync(result, 0, result.Length, ct);
+        }
+        catch (Exception)
+        {
+          // A disconnect (cancelled token or disposed client) or a broken connection ends the loop
+          return;
+        }
 
         // The remote side has closed the connection
         if (length == 0)
@@ -160,7 +169,8 @@ namespace AsteriskCallManagerEngine
         while ((message = ReadMessage(sb)) != null)
         {
           // Cancel the task if necessary
-          ct.ThrowIfCancellationRequested();
+          if (ct.IsCancellationRequested)
+            return;
 
           // Log the received message
           AsteriskCallManager.Plugin.Log(message, AsteriskCallManager.Plugin.VerboseLevel.AmiReceived, context: ConnectCancellationTokenSource);
@@ -292,14 +302,13 @@ namespace AsteriskCallManagerEngine
       {
         if (e.Message.TryGetValue("ActionID", out string val) && val == randomActionId)
         {
-          // The handler is removed on the first matching reply, so only one message per query ever
-          // reaches it, even when isLastMessage returns false for that message.
-          ActionIdHandlers.Remove(randomActionId);
           messages.Add(e.Message);
 
-          // Now check, whether we are allowed to forward it as the last one.
+          // Now check, whether we are allowed to forward it as the last one. The handler stays
+          // until then, so every reply of a list action is collected.
           if (isLastMessage(e.Message))
           {
+            ActionIdHandlers.Remove(randomActionId);
             // TrySetResult is used because the same closure may still run for a duplicate reply; a
             // second completion would throw with SetResult.
             tcs.TrySetResult(messages);
@@ -313,12 +322,22 @@ namespace AsteriskCallManagerEngine
       // Set the action id property
       message["ActionID"] = randomActionId;
 
-      // And wait for a seemingly complicated task start to finish, but in fact, the implemented
-      // closure performes all the tasks asynchronously in the background
-      (await SendMessageAsync(message, ct)).IgnoreAwait();
-      // Completes only when a reply with this ActionID arrives and isLastMessage accepts it; the
-      // token is not tied to this wait, so without such a reply the task never finishes.
-      return await tcs.Task;
+      // A cancelled token ends the wait and drops the callback.
+      using (ct.Register(() => { ActionIdHandlers.Remove(randomActionId); tcs.TrySetCanceled(); }))
+      {
+        // And wait for a seemingly complicated task start to finish, but in fact, the implemented
+        // closure performes all the tasks asynchronously in the background. A failed send gets no
+        // reply, so the wait ends at once with no messages.
+        if (!(await SendMessageAsync(message, ct)).IsOK)
+        {
+          ActionIdHandlers.Remove(randomActionId);
+          tcs.TrySetResult(messages);
+        }
+
+        // Completes when a reply with this ActionID arrives and isLastMessage accepts it, when the
+        // send failed, or when the token is cancelled.
+        return await tcs.Task;
+      }
     }
     #endregion
 
@@ -475,8 +494,18 @@ namespace AsteriskCallManagerEngine
       if (ActivePhone?.AMITcpClient == null || ActivePhone.AMITcpClient.Connected || ActivePhone.Extension.Server.Password == null || ActivePhone.Extension.Server.UserName == null)
         return false;
 
-      // Open the socket connection
-      await ActivePhone.AMITcpClient.ConnectAsync(ActivePhone.Extension.Server.VoIPServerOnLine, 5038);
+      // Open the socket connection; an unreachable or refusing server is a failed attempt, which
+      // the loop in PerformConnectAsync retries with a new client.
+      try
+      {
+        await ActivePhone.AMITcpClient.ConnectAsync(ActivePhone.Extension.Server.VoIPServerOnLine, 5038);
+      }
+      catch (SocketException)
+      {
+        ActivePhone.AMITcpClient.Close();
+        ActivePhone.AMITcpClient = new TcpClient();
+        return false;
+      }
 
       // Login message
       var loginMessage = AMIMessage.Create();
@@ -503,8 +532,9 @@ namespace AsteriskCallManagerEngine
       // On server login failed, close socket and return
       if (!isOK)
       {
-        // Closing on failure lets the next attempt pass the Connected check in the guard above.
+        // A closed client cannot connect again, so the next attempt gets a new one.
         ActivePhone.AMITcpClient.Close();
+        ActivePhone.AMITcpClient = new TcpClient();
         return false;
       }
 

@@ -358,11 +358,13 @@ namespace  AsteriskCallManagerEngine
                         var conference = new Conference(respFromConfRoom.ActionId, respFromConfRoom.RequestedConfRoom);
                         conference.AddCaller(GetCallerFromConferenceResponse(respFromConfRoom));
                         conference.AddCaller(secondCaller);
-                        // Once both legs are in, the lobby entry is removed. When the second leg
-                        // fails, the lobby entry stays in the list.
-                        lock (_conferenceLobbyLock)
-                            _conferenceLobbies.Remove(confLobby);
+                        ConferenceCalls.Add(conference);
                     }
+
+                    // The lobby entry is removed once the second leg is done, whether it joined or
+                    // failed.
+                    lock (_conferenceLobbyLock)
+                        _conferenceLobbies.Remove(confLobby);
                 }
             }
         }
@@ -462,8 +464,10 @@ namespace  AsteriskCallManagerEngine
             else
             {
                 // No call or conference caller matches this Uniqueid yet, so the hang up is
-                // retried after half a second in case the channel event that creates the call has
-                // not been handled yet; a Uniqueid that never appears is retried on every pass.
+                // retried once after half a second in case the channel event that creates the call
+                // has not been handled yet; a Uniqueid that still matches nothing is dropped.
+                if (m["HangUpRetried"] != null) return;
+                m["HangUpRetried"] = "1";
                 await Task.Delay(500).ConfigureAwait(false);
                 HangUp(m);
                 Console.WriteLine("Failed to lookup call for a hang up.");
@@ -1448,7 +1452,7 @@ namespace  AsteriskCallManagerEngine
 
         public override void QueueMemberRemoved(AMIMessage message)
         {
-            // Removal matches on both queue and location, but adding matches on location alone.
+            // Removal matches on both queue and location, as adding does.
             var member = QueueMembers.FirstOrDefault(qm => qm.Location == message[3] && qm.Queue == message[2]);
 
             if (member != null)
@@ -1457,9 +1461,9 @@ namespace  AsteriskCallManagerEngine
 
         public override void QueueMemberAdded(AMIMessage message)
         {
-            // A location already present in any queue is not added again, so the same interface in
-            // a second queue is skipped.
-            var member = QueueMembers.FirstOrDefault(qm => qm.Location == message[2]);
+            // A location already present in this queue is not added again; the same interface in
+            // another queue is a membership of its own.
+            var member = QueueMembers.FirstOrDefault(qm => qm.Location == message[2] && qm.Queue == message[1]);
 
             if (member == null)
                 QueueMembers.Add(new QueueMember
@@ -1659,9 +1663,11 @@ namespace  AsteriskCallManagerEngine
             await AddOriginateVarBasedCallAsync(LocalChannel, "channel",
                                                 extension,
                                                 context, 1, 30000, null, null, null).ConfigureAwait(false);
-            // The call now on the local channel is looked up by channel name through FindCall,
-            // which matches on Uniqueid.
-            await CreateDynamicConference(call, this.FindCall(LocalChannel)).ConfigureAwait(false);
+            // The call now on the local channel is the one just originated: matched by channel, not
+            // by Uniqueid as FindCall does, among the calls other than the one being transferred.
+            var localCall = Calls.FirstOrDefault(c => c != call && c.LocalChannel == LocalChannel);
+            if (localCall != null)
+                await CreateDynamicConference(call, localCall).ConfigureAwait(false);
         }
 
         public async Task BlindTransferAsync(ICall call, string extension, string context = "acm-do-not-autoanswer")

@@ -445,7 +445,7 @@ namespace AmiServer
         private void QueueAdd(Connection connection, Dictionary<string, string> request)
         {
             var queue = Get(request, "Queue") ?? string.Empty;
-            var iface = QueueInterface(Get(request, "Interface"));
+            var iface = Get(request, "Interface") ?? string.Empty;
             if (!_queues.TryGetValue(queue, out var members)) _queues[queue] = members = new List<Member>();
             if (members.Any(o => o.Interface == iface))
             {
@@ -469,7 +469,7 @@ namespace AmiServer
         private void QueueRemove(Connection connection, Dictionary<string, string> request)
         {
             var queue = Get(request, "Queue") ?? string.Empty;
-            var iface = QueueInterface(Get(request, "Interface"));
+            var iface = Get(request, "Interface") ?? string.Empty;
             var member = _queues.TryGetValue(queue, out var members) ? members.FirstOrDefault(o => o.Interface == iface) : null;
             if (member != null)
             {
@@ -485,7 +485,7 @@ namespace AmiServer
         private void QueuePause(Connection connection, Dictionary<string, string> request)
         {
             var queue = Get(request, "Queue");
-            var iface = QueueInterface(Get(request, "Interface"));
+            var iface = Get(request, "Interface") ?? string.Empty;
             var paused = IsTrue(Get(request, "Paused"));
             var found = false;
             foreach (var q in _queues.Where(o => queue == null || o.Key == queue))
@@ -740,7 +740,8 @@ namespace AmiServer
             => number?.Length is > 0 and < 7 && number.All(char.IsAsciiDigit) ? number : "trunk";
 
         /// <summary>
-        /// Dynamic queue members are kept as FreePBX names them: Local/&lt;ext&gt;@from-queue/n.
+        /// The queue login feature code adds members as FreePBX names them: Local/&lt;ext&gt;@from-queue/n.
+        /// QueueAdd, QueueRemove and QueuePause keep the Interface as given, as Asterisk does.
         /// </summary>
         private static string QueueInterface(string iface) => "Local/" + DeviceOf(iface) + "@from-queue/n";
 

@@ -199,5 +199,35 @@ namespace AsteriskCallManager.Tests
             await _client.QueueLoginLogout(null, CancellationToken.None);
             await Until(() => _client.QueueMembers.Count == 0);
         }
+
+        [Fact]
+        public async Task AQueueJoinedFromTheAppIsShownAndResumed()
+        {
+            await ConnectAsync();
+            Assert.False((await _client.AddMeToQueue("500", 0, CancellationToken.None)).HasError);
+            await Until(() => _client.QueueMembers.SingleOrDefault()?.IsPaused == true);
+            Assert.False((await _client.UnPauseMeInQueue("500", CancellationToken.None)).HasError);
+            await Until(() => !_client.QueueMembers.Single().IsPaused);
+        }
+
+        [Fact]
+        public async Task AnotherMemberIsResumedByItsInterface()
+        {
+            await ConnectAsync();
+            Assert.False((await _client.AddToQueue("Local/102@from-queue/n", "500", 0, CancellationToken.None)).HasError);
+            Assert.False((await _client.UnPauseQueueMember("Local/102@from-queue/n", "500", CancellationToken.None)).HasError);
+            Assert.False((await _client.GetMemberQueuesAsync("102", CancellationToken.None)).Value.Single().IsPaused);
+        }
+
+        [Fact]
+        public async Task AQueryAfterTheServerHasGoneFailsInsteadOfWaiting()
+        {
+            await ConnectAsync();
+            _pbx.Stop();
+            await Until(() => !_client.IsConnected);
+            var queues = _client.GetMemberQueuesAsync("101", CancellationToken.None);
+            Assert.Same(queues, await Task.WhenAny(queues, Task.Delay(5000)));
+            Assert.True(queues.Result.HasError);
+        }
     }
 }
