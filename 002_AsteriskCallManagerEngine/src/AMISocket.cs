@@ -206,6 +206,7 @@ namespace AsteriskCallManagerEngine
             var decoder = Encoding.UTF8.GetDecoder();
             var characters = new char[Encoding.UTF8.GetMaxCharCount(message.Length)];
             var disconnectReason = string.Empty;
+            var tcpClient = _tcpClient;
             var networkStream = _tcpClient.GetStream();
             var incomingDataBuffer = new StringBuilder();
             // Reading stops when IsConnected turns false, on cancellation, on a read error, or
@@ -276,7 +277,8 @@ namespace AsteriskCallManagerEngine
                 }
             }
 
-            Disconnect(disconnectReason);
+            // A reader whose connection was already replaced by a new one leaves the new one up.
+            if (tcpClient == _tcpClient) Disconnect(disconnectReason);
         }
 
         public void Disconnect(string reason, bool userRequestedDisconnect = false)

@@ -95,7 +95,8 @@ namespace AsteriskCallManager.Tests
             Assert.Equal("Alice", ringing.CallerIdName);
 
             ringing.AnswerAsync();
-            await Until(() => _client.Calls.Count == 1 && Call("2125551234").State == CallStates.Up);
+            // The answered call comes back as a new channel whose caller ID follows its creation.
+            await Until(() => _client.Calls.Count == 1 && _client.Calls.Any(c => c.CallerIdNum == "2125551234" && c.State == CallStates.Up));
 
             _pbx.IncomingCall("101", "2125559876", "Bob");
             await Until(() => _client.Calls.Any(c => c.CallerIdNum == "2125559876"));
