@@ -228,7 +228,7 @@ namespace AsteriskCallManager.Tests
             await Until(() => !_client.IsConnected);
             var queues = _client.GetMemberQueuesAsync("101", CancellationToken.None);
             Assert.Same(queues, await Task.WhenAny(queues, Task.Delay(5000)));
-            Assert.True(queues.Result.HasError);
+            Assert.True((await queues).HasError);
         }
     }
 }
