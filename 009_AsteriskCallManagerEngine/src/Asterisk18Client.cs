@@ -466,7 +466,7 @@ namespace  AsteriskCallManagerEngine
                 // No call or conference caller matches this Uniqueid yet, so the hang up is
                 // retried once after half a second in case the channel event that creates the call
                 // has not been handled yet; a Uniqueid that still matches nothing is dropped.
-                if (m["HangUpRetried"] != null) return;
+                if (m.ContainsKey("HangUpRetried")) return;
                 m["HangUpRetried"] = "1";
                 await Task.Delay(500).ConfigureAwait(false);
                 HangUp(m);
