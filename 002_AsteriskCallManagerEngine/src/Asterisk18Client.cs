@@ -126,7 +126,12 @@ namespace AsteriskCallManagerEngine
             await CallWithPrimaryPhoneAsync(string.IsNullOrWhiteSpace(featureCode) ? "*45" : featureCode, true, ct);
 
         #region QUEUES
-        public async Task<Result> AddMeToQueue(string queueName, int penalty, CancellationToken ct) => await AddToQueue("Local/" + ActivePhone?.Extension + "@from-queue/n", queueName, penalty, ct);
+        /// <summary>
+        /// Our own queue membership: the active phone's extension in the from-queue Local channel form.
+        /// </summary>
+        private string MyQueueInterface => "Local/" + ActivePhone?.Extension + "@from-queue/n";
+
+        public async Task<Result> AddMeToQueue(string queueName, int penalty, CancellationToken ct) => await AddToQueue(MyQueueInterface, queueName, penalty, ct);
 
         public async Task<Result> AddToQueue(string @interface, string queueName, int penalty, CancellationToken ct)
         {
@@ -151,11 +156,11 @@ namespace AsteriskCallManagerEngine
             return Result.FromSuccess((response.ContainsKey("Message") ? response["Message"] : "Added interface to queue") + ". Queue #" + queueName);
         }
 
-        public async Task<Result> RemoveMeFromQueue(string queueName, CancellationToken ct) => await RemoveFromQueue("Local/" + ActivePhone?.Extension + "@from-queue/n", queueName, ct);
+        public async Task<Result> RemoveMeFromQueue(string queueName, CancellationToken ct) => await RemoveFromQueue(MyQueueInterface, queueName, ct);
 
-        public async Task<Result> PauseMeInQueue(string queueName, CancellationToken ct, string reason) => await PauseResumeQueueMember("Local/" + ActivePhone?.Extension + "@from-queue/n", queueName, true, ct, reason);
+        public async Task<Result> PauseMeInQueue(string queueName, CancellationToken ct, string reason) => await PauseResumeQueueMember(MyQueueInterface, queueName, true, ct, reason);
 
-        public async Task<Result> UnPauseMeInQueue(string queueName, CancellationToken ct) => await PauseResumeQueueMember("Local/" + ActivePhone?.Extension + "@from-queue/n", queueName, false, ct);
+        public async Task<Result> UnPauseMeInQueue(string queueName, CancellationToken ct) => await PauseResumeQueueMember(MyQueueInterface, queueName, false, ct);
 
         public async Task<Result> PauseQueueMember(string @interface, string queueName, CancellationToken ct, string reason) => await PauseResumeQueueMember(@interface, queueName, true, ct, reason);
 
@@ -331,8 +336,7 @@ namespace AsteriskCallManagerEngine
         {
             if (!IsAuthenticated) return Result<string>.FromError("Not Authenticated");
 
-            // Our own membership is the active phone's extension in the from-queue Local channel
-            // form, which the Me methods pass as interface_.
+            // The Me methods pass our own membership, MyQueueInterface, as interface_.
             AMIMessage m = new AMIMessage
             {
                 {"Action", "QueuePause"},
@@ -928,7 +932,7 @@ Ringinuse: 1
 
             // Pause events are applied only to our own Local member and only to queues already in
             // QueueMembers.
-            if (location != "Local/" + ActivePhone?.Extension + "@from-queue/n") return;
+            if (location != MyQueueInterface) return;
 
             var queueMember = QueueMembers.FirstOrDefault(o => o.QueueName == queue && o.Location == location);
             if (queueMember == null) return;
@@ -982,7 +986,7 @@ Ringinuse: Yes*/
 
             // Added-member events for other interfaces are ignored. No duplicate check is made, so
             // a queue loaded at sign-in and then announced again appears twice.
-            if (location != "Local/" + ActivePhone?.Extension + "@from-queue/n") return;
+            if (location != MyQueueInterface) return;
 
             var queueMember = new QueueMember
             {

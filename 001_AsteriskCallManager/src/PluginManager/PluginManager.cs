@@ -159,11 +159,7 @@ namespace AsteriskCallManager.PluginManager
 						case NotifyCollectionChangedAction.Move:
 						case NotifyCollectionChangedAction.Reset:
 							RemoveCallerIds(p.PluginId);
-							foreach (OutboundCallerIdNumber number in p.OutboundCallerIdNumbers)
-							{
-								number.PluginId = p.PluginId;
-								OutboundCallerIdNumbers.Add(number);
-							}
+							AddCallerIds(p);
 							break;
 					}
 				};
@@ -172,6 +168,18 @@ namespace AsteriskCallManager.PluginManager
 			}
 
 			return Result.FromSuccess();
+		}
+
+		/// <summary>
+		/// Copies the numbers the plugin holds into the combined list, tagged with its id.
+		/// </summary>
+		private void AddCallerIds(IPlugin p)
+		{
+			foreach (var obn in p.OutboundCallerIdNumbers)
+			{
+				obn.PluginId = p.PluginId;
+				OutboundCallerIdNumbers.Add(obn);
+			}
 		}
 
 		private void RemoveCallerIds(Guid pluginId)
@@ -237,12 +245,7 @@ namespace AsteriskCallManager.PluginManager
 
 			p.Start();
 			p.IsEnabled = true;
-			foreach (var obn in p.OutboundCallerIdNumbers)
-            {
-				obn.PluginId = p.PluginId;
-
-				OutboundCallerIdNumbers.Add(obn);
-			}
+			AddCallerIds(p);
 			await SaveToDiskAsync();
 		}
 
