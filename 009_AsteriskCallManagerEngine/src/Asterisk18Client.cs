@@ -1664,8 +1664,9 @@ namespace  AsteriskCallManagerEngine
                                                 extension,
                                                 context, 1, 30000, null, null, null).ConfigureAwait(false);
             // The call now on the local channel is the one just originated: matched by channel, not
-            // by Uniqueid as FindCall does, among the calls other than the one being transferred.
-            var localCall = Calls.FirstOrDefault(c => c != call && c.LocalChannel == LocalChannel);
+            // by Uniqueid as FindCall does, as the newest of the calls other than the one being
+            // transferred.
+            var localCall = Calls.LastOrDefault(c => c != call && c.LocalChannel == LocalChannel);
             if (localCall != null)
                 await CreateDynamicConference(call, localCall).ConfigureAwait(false);
         }

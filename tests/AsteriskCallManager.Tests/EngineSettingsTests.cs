@@ -20,6 +20,7 @@ namespace AsteriskCallManager.Tests
             var call = new Call(client) { Channel = "SIP/101-1", UniqueId = "1.1", CallerIdNum = "5551234567", CallerIdName = "Alice" };
             call.CallerIdLookupResults.Add(new CallerIdLookupResult { Name = "Alice Smith" });
             call.Destroy(call.BeginTime.AddMinutes(2));
+            var conference = new ConferenceCall(client) { Channel = "ConfBridge/9000", RoomNumber = "9000", BeginTime = call.BeginTime.AddHours(-1) };
 
             var servers = new ServerSettings();
             servers.Servers.Add((ServerSetting)server);
@@ -27,6 +28,7 @@ namespace AsteriskCallManager.Tests
             phones.Phones.Add((PhoneSetting)phone);
             var history = new CallHistorySettings();
             history.Calls.Add(CallSetting.Convert(call));
+            history.Calls.Add(CallSetting.Convert(conference));
             Assert.False((await servers.SaveToDiskAsync()).HasError);
             Assert.False((await phones.SaveToDiskAsync()).HasError);
             Assert.False((await history.SaveToDiskAsync()).HasError);
@@ -36,10 +38,13 @@ namespace AsteriskCallManager.Tests
             var loadedPhone = (await AppSetting.LoadSettingAsync<PhoneSettings>()).Phones.Single().ToPhone(new[] { loadedServer });
             Assert.Same(loadedServer, loadedPhone.Server);
             Assert.True(loadedPhone.AutoConnect);
-            var loadedCall = (Call)(await AppSetting.LoadSettingAsync<CallHistorySettings>()).Calls.Single().ConvertToCall(client);
+            var loadedCalls = (await AppSetting.LoadSettingAsync<CallHistorySettings>()).Calls;
+            var loadedCall = (Call)loadedCalls[0].ConvertToCall(client);
             Assert.Equal((call.BeginTime, call.EndTime, "1.1", "Alice"), (loadedCall.BeginTime, loadedCall.EndTime, loadedCall.UniqueId, loadedCall.CallerIdName));
             Assert.Equal(CallStates.Down, loadedCall.State);
             Assert.Equal("Alice Smith", loadedCall.CallerIdLookupResults.Single().DisplayName);
+            var loadedConference = (ConferenceCall)loadedCalls[1].ConvertToCall(client);
+            Assert.Equal((conference.BeginTime, "9000"), (loadedConference.BeginTime, loadedConference.RoomNumber));
         }
     }
 }
