@@ -1,51 +1,34 @@
-using System;
 using System.Collections.Generic;
 
 namespace AsteriskCallManagerPluginAPI
 {
-    public class PluginSearchSource
+    public class PluginSettings : AppSetting
     {
-        /// <summary>
-        /// Parameterless constructor for serializers. The source is enabled with an empty name.
-        /// </summary>
-        private PluginSearchSource()
+        public List<PluginSetting> StoredPluginSettings { get; set; }
+
+        public override string FileName
         {
-            Enabled = true;
-            Name = string.Empty;
+            get
+            {
+                return "ACMUserData2.dat";
+            }
+        }
+
+        public PluginSettings()
+        {
+            StoredPluginSettings = new List<PluginSetting>();
         }
 
         /// <summary>
-        /// New sources start enabled. Id stays Guid.Empty when none is given.
+        /// Appends without checking existing entries, so adding the same plugin twice stores it
+        /// twice.
         /// </summary>
-        public PluginSearchSource(Guid id, string name)
+        public void AddPlugins(IEnumerable<IPlugin> plugins)
         {
-            Id = id;
-            Name = name;
-            Enabled = true;
+            foreach(var plugin in plugins)
+            {
+                StoredPluginSettings.Add(PluginSetting.FromIPlugin(plugin));
+            }
         }
-
-        public string Name { get; set; }
-        public Guid Id { get; set; } = Guid.Empty;
-        public bool Enabled { get; set; } = true;
     }
-
-
-    [Serializable]
-    public class PluginSetting
-    {
-        public string Name { get; set; }
-
-        public bool IsEnabled { get; set; }
-
-        /// <summary>
-        /// Captures name, enabled state and search sources from a plugin.
-        /// </summary>
-        public static PluginSetting FromIPlugin(IPlugin plugin)
-        {
-            return new PluginSetting() { Name = plugin.Name, IsEnabled = plugin.IsEnabled, PluginSearchSources = plugin.PluginSearchSources };
-        }
-
-        public List<PluginSearchSource> PluginSearchSources { get; set; } = new List<PluginSearchSource>();
-    }
-
 }
