@@ -17,8 +17,8 @@ namespace AsteriskCallManagerPluginAPI
         {
             double headerScore = Process.ExtractOne(searchTerm.ToLower(), new List<string>() { person.Header?.ToLower() ?? string.Empty }).Score * 1;
             double subheaderScore = Process.ExtractOne(searchTerm.ToLower(), new List<string>() { person.Subheader?.ToLower() ?? string.Empty }).Score * 0.8;
-            bool result = searchTerm.All(char.IsNumber) && (person.PhoneNumbers.Any(o => o.Number.StartsWith(searchTerm)) || person.PhoneNumbers.Any(o => o.Number.EndsWith(searchTerm)));
-            return subheaderScore + headerScore + (result ? 100 : 0);
+            bool matchesNumber = searchTerm.All(char.IsNumber) && (person.PhoneNumbers.Any(o => o.Number.StartsWith(searchTerm)) || person.PhoneNumbers.Any(o => o.Number.EndsWith(searchTerm)));
+            return subheaderScore + headerScore + (matchesNumber ? 100 : 0);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace AsteriskCallManagerPluginAPI
     /// </summary>
     public interface IAsteriskCallManagerGUI
     {
-        Task<Guid> ShowNotificationAsync(UserControl userControl, int? millieSeconds = null);
+        Task<Guid> ShowNotificationAsync(UserControl userControl, int? milliseconds = null);
         void CancelNotification(Guid guid);
         Task ShutDownCallManagerAsync();
         void Activate();

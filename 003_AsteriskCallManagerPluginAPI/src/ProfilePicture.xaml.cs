@@ -50,10 +50,10 @@ namespace AsteriskCallManagerPluginAPI {
             = DependencyProperty.Register("Shape",
                                           typeof(ProfilePictureShape),
                                           typeof(ProfilePicture),
-                                          new PropertyMetadata(ProfilePictureShape.Circle, PropertyChangedCallback)
+                                          new PropertyMetadata(ProfilePictureShape.Circle, OnShapeChanged)
                                           );
 
-        private static void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+        private static void OnShapeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             if (d is ProfilePicture p) {
                 SetImageClip(p);
             }

@@ -62,15 +62,15 @@ namespace AsteriskCallManagerPluginAPI {
 
         public T Value { get; set; }
 
-        private void SetSuccess(T @object) {
+        private void SetSuccess(T value) {
             HasError = false;
             Message = string.Empty;
-            Value = @object;
+            Value = value;
         }
 
-        public static Result<T> FromSuccess(T @object) {
+        public static Result<T> FromSuccess(T value) {
             var result = new Result<T>();
-            result.SetSuccess(@object);
+            result.SetSuccess(value);
             return result;
         }
 
@@ -95,15 +95,15 @@ namespace AsteriskCallManagerPluginAPI {
         public TSuccess Value { get; set; }
         public TError ErrorValue { get; set; }
 
-        private void SetSuccess(TSuccess @object) {
+        private void SetSuccess(TSuccess value) {
             HasError = false;
             Message = string.Empty;
-            Value = @object;
+            Value = value;
         }
 
-        public static Result<TSuccess, TError> FromSuccess(TSuccess @object) {
+        public static Result<TSuccess, TError> FromSuccess(TSuccess value) {
             var result = new Result<TSuccess, TError>();
-            result.SetSuccess(@object);
+            result.SetSuccess(value);
             return result;
         }
 

@@ -25,9 +25,9 @@ namespace AsteriskCallManagerPluginAPI
 
             try
             {
-                var x = new XmlSerializer(this.GetType());
+                var serializer = new XmlSerializer(this.GetType());
 
-                x.Serialize(ms, this);
+                serializer.Serialize(ms, this);
 
                 ms.Seek(0, SeekOrigin.Begin);
 
@@ -54,26 +54,26 @@ namespace AsteriskCallManagerPluginAPI
             T appSetting;
 
             // set an empty app setting.
-            var val = new T();
+            var emptySetting = new T();
            
-            var x = new XmlSerializer(val.GetType());
+            var serializer = new XmlSerializer(emptySetting.GetType());
 
             try
             {
-                using var sr = new StreamReader(val.FullPath);
+                using var sr = new StreamReader(emptySetting.FullPath);
 
                 var cipher = await sr.ReadToEndAsync();
 
                 var plainText = Cryptography.DecryptStringAes(cipher, GetEncryptionDecryptionKey());
 
                 using var ms = new MemoryStream(UTF8Encoding.UTF8.GetBytes(plainText));
-                appSetting = x.Deserialize(ms) as T;
+                appSetting = serializer.Deserialize(ms) as T;
 
                 return appSetting;
             }
             catch (Exception ex)
             {
-                return val;
+                return emptySetting;
             }
         }
     }

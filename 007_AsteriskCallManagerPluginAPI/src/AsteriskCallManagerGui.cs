@@ -41,8 +41,8 @@ namespace AsteriskCallManagerPluginAPI
         /// <summary>
         /// Shows a notification in the main window; the Guid it returns cancels it.
         /// </summary>
-        public Task<Guid> ShowNotificationAsync(UserControl userControl, int? millieSeconds = null)
-            => _app.ShowNotificationAsync(userControl, millieSeconds);
+        public Task<Guid> ShowNotificationAsync(UserControl userControl, int? milliseconds = null)
+            => _app.ShowNotificationAsync(userControl, milliseconds);
 
         public void CancelNotification(Guid guid) => _app.CancelNotification(guid);
 

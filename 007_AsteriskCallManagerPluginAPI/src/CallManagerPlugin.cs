@@ -19,7 +19,7 @@ namespace AsteriskCallManagerPluginAPI
         protected bool _isEnabled;
         protected bool _isEnabledByDefault;
 
-        private event CallerIdFoundEventHandler CallIdFound;
+        private event CallerIdFoundEventHandler CallerIdFound;
 
         /// <summary>
         /// Name Of The Plugin
@@ -131,13 +131,13 @@ namespace AsteriskCallManagerPluginAPI
 
         public event CallerIdFoundEventHandler OnCallerIdFound
         {
-            add => CallIdFound += value;
-            remove => CallIdFound -= value;
+            add => CallerIdFound += value;
+            remove => CallerIdFound -= value;
         }
 
-        protected void InvokeCallIdFound(CallerIdFoundEventArgs args)
+        protected void InvokeCallerIdFound(CallerIdFoundEventArgs args)
         {
-            CallIdFound?.Invoke(this, args);
+            CallerIdFound?.Invoke(this, args);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace AsteriskCallManagerPluginAPI
         {
             // Special case for InsertItem.
             // Did the item get inserted into the collection?
-            var l = Count;
+            var countBefore = Count;
 
             // Remove all the property changed handlers
             foreach (INotifyPropertyChanged item in e.OldItems ?? Array.Empty<object>())
@@ -37,7 +37,7 @@ namespace AsteriskCallManagerPluginAPI
             foreach (INotifyPropertyChanged item in e.NewItems ?? Array.Empty<object>())
                 item.PropertyChanged += Item_PropertyChanged;
 
-            if (base.Count > l)
+            if (base.Count > countBefore)
                 Item_PropertyChanged(Items.Last(), new PropertyChangedEventArgs(null));
         }
 
