@@ -56,8 +56,7 @@ namespace AsteriskCallManagerPluginAPI
 
                 // Read only after the writer is disposed, which closes the CryptoStream and
                 // flushes the final padded block.
-                var bytes = msEncrypt.ToArray();
-                return Convert.ToBase64String(bytes);
+                return Convert.ToBase64String(msEncrypt.ToArray());
             }
             catch (Exception)
             {

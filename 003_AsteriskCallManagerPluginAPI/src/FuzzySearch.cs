@@ -15,7 +15,7 @@ namespace AsteriskCallManagerPluginAPI
         /// </summary>
         public static double CalculateScore(string searchTerm, PersonSearchResult person)
         {
-            double headerScore = Process.ExtractOne(searchTerm.ToLower(), new List<string>() { person.Header?.ToLower() ?? string.Empty }).Score * 1;
+            double headerScore = Process.ExtractOne(searchTerm.ToLower(), new List<string>() { person.Header?.ToLower() ?? string.Empty }).Score;
             double subheaderScore = Process.ExtractOne(searchTerm.ToLower(), new List<string>() { person.Subheader?.ToLower() ?? string.Empty }).Score * 0.8;
             bool matchesNumber = searchTerm.All(char.IsNumber) && (person.PhoneNumbers.Any(o => o.Number.StartsWith(searchTerm)) || person.PhoneNumbers.Any(o => o.Number.EndsWith(searchTerm)));
             return subheaderScore + headerScore + (matchesNumber ? 100 : 0);

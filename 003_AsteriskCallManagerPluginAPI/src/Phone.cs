@@ -140,11 +140,9 @@ namespace AsteriskCallManagerPluginAPI
         /// </summary>
         public String GetHash()
         {
-            var temp = Name + Extension + Protocol.ToString();
-            var bytes = Encoding.ASCII.GetBytes(temp);
+            var bytes = Encoding.ASCII.GetBytes(Name + Extension + Protocol.ToString());
             var provider = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-            var result = System.BitConverter.ToString(provider.ComputeHash(bytes)).Replace("-", "");
-            return result;
+            return System.BitConverter.ToString(provider.ComputeHash(bytes)).Replace("-", "");
         }
         #endregion
     }

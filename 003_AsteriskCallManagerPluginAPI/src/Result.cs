@@ -117,7 +117,7 @@ namespace AsteriskCallManagerPluginAPI {
         /// <summary>
         /// errorMessage defaults to null here, so Message can be null, unlike on the success paths.
         /// </summary>
-        public static new Result<TSuccess, TError> FromError(TError errorValue, string errorMessage = null, Exception exception = null) {
+        public static Result<TSuccess, TError> FromError(TError errorValue, string errorMessage = null, Exception exception = null) {
             var result = new Result<TSuccess, TError>();
             result.SetError(errorValue, errorMessage, exception);
             return result;

@@ -44,7 +44,7 @@ namespace AsteriskCallManagerPluginAPI
             {
                 return (T)Convert.ChangeType(value, typeof(T));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return fallback;
             }

@@ -51,8 +51,6 @@ namespace AsteriskCallManagerPluginAPI
 
         public static async Task<T> LoadSettingAsync<T>() where T : AppSetting, new()
         {
-            T appSetting;
-
             // set an empty app setting.
             var emptySetting = new T();
            
@@ -67,11 +65,9 @@ namespace AsteriskCallManagerPluginAPI
                 var plainText = Cryptography.DecryptStringAes(cipher, GetEncryptionDecryptionKey());
 
                 using var ms = new MemoryStream(UTF8Encoding.UTF8.GetBytes(plainText));
-                appSetting = serializer.Deserialize(ms) as T;
-
-                return appSetting;
+                return serializer.Deserialize(ms) as T;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return emptySetting;
             }
