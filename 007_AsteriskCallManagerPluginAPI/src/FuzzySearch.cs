@@ -11,7 +11,6 @@ namespace AsteriskCallManagerPluginAPI
         public static double CalculateScore(string searchTerm, PersonSearchResult person)
         {
             double[] scores = {0, 0, 0, 0, 0}; // FirstName, LastName, CompanyName
-            double highScore;
 
             scores[0] = Fuzz.PartialRatio(searchTerm, person.FirstName) * 1.2;
             scores[1] = Fuzz.PartialRatio(searchTerm, person.LastName) * 1.2;
@@ -21,17 +20,17 @@ namespace AsteriskCallManagerPluginAPI
 
             var searchTermNumber = Regex.Replace(searchTerm, onlyPhoneDigitsAndPlusPattern, string.Empty);
 
-            var Numbers = new[]
+            var numbers = new[]
             {
                 person.Business, person.Cell, person.Custom1, person.Custom2, person.Custom3, person.Custom4,
                 person.Fax, person.Home, person.Other
             };
 
-            var numberScores = new double[Numbers.Length];
+            var numberScores = new double[numbers.Length];
 
-            for (var i = 0; i < Numbers.Length; i++)
+            for (var i = 0; i < numbers.Length; i++)
             {
-                var number = Numbers[i];
+                var number = numbers[i];
 
                 if (number != null)
                     numberScores[i] = Fuzz.PartialRatio(searchTermNumber, number.Replace("-", ""));
@@ -41,9 +40,7 @@ namespace AsteriskCallManagerPluginAPI
 
             scores[3] = numberScores.Max();
 
-            highScore = scores.Max();
-
-            return highScore;
+            return scores.Max();
         }
     }
 }
