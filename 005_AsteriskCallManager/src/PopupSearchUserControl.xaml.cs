@@ -109,7 +109,7 @@ namespace AsteriskCallManager
             AMIClient = amiClient;
             SearchSourceOptionsUserControlViewModel = new(pluginManager);
             // A changed choice of sources searches the current text again.
-            SearchSourceOptionsUserControlViewModel.SelectionChangedEvent += Thing;
+            SearchSourceOptionsUserControlViewModel.SelectionChangedEvent += Search;
 
             // The number is dialled through the program's call command, which every window
             // handles; the popup then closes.
@@ -126,7 +126,7 @@ namespace AsteriskCallManager
         /// In the past, PopupSearchUserControl.xaml ran this method as an event on the textbox. innefficiently.
         /// This method contains the functionality of the event or is called by the enter key pressed (and the textbox gets it's text after pressing, meaning vajue does not match searchtext).
         /// </summary>
-        private async void Thing()
+        private async void Search()
         {
 
             // A null or empty SearchText becomes "". Otherwise surrounding whitespace is trimmed.
@@ -224,7 +224,7 @@ ContextMenuEventArgs e)
             set
             {
                 SetField(ref _searchText, value);
-                Thing();
+                Search();
             }
         }
         public double PopupHorizontalOffset { get; set; }
@@ -269,7 +269,7 @@ ContextMenuEventArgs e)
                 // The key is marked handled before the search runs, so Enter never reaches the
                 // TextBox itself.
                 e.Handled = true;
-                Thing();
+                Search();
             }
         }
 
