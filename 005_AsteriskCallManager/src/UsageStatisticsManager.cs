@@ -65,7 +65,7 @@ namespace AsteriskCallManager
 					}
 
 					// The response is not checked, so a failing status code is not logged.
-					System.Net.Http.HttpResponseMessage registrationResult = await httpClient.PostAsync(Constants.ApplicationWebhookURL, new System.Net.Http.StringContent(result.ToString()), cts.Token);
+					await httpClient.PostAsync(Constants.ApplicationWebhookURL, new System.Net.Http.StringContent(result.ToString()), cts.Token);
 				}
 			}
 			catch (Exception ex)

@@ -160,7 +160,7 @@ namespace AsteriskCallManager
                 var child = VisualTreeHelper.GetChild(parent, i);
 
                 // A child of the wrong type is searched below, and so is a T with the wrong name.
-                if (child is not T childType)
+                if (child is not T)
                 {
                     // recursively drill down the tree
                     foundChild = FindChild<T>(child, childName);

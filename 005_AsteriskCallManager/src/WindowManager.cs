@@ -25,9 +25,7 @@ namespace AsteriskCallManager
         /// </summary>
         public T CreateWindow<T>()
         {
-            object newWindow = _container.Resolve(typeof(T));
-
-            return (T)newWindow;
+            return (T)_container.Resolve(typeof(T));
         }
 
         /// <summary>
