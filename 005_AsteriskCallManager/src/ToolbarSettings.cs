@@ -21,9 +21,9 @@ namespace AsteriskCallManager
         public double? X { get; set; }
         public double? Y { get; set; }
         /// <summary>
-        /// Defaults to 1 when no saved value exists.
+        /// Defaults to the top edge when no saved value exists.
         /// </summary>
-        public int Edge { get; set; } = 1;
+        public int Edge { get; set; } = (int)DockingWindow.Edge.Top;
         public double? Width { get; set; }
         public bool ShowCalls { get; set; }
     }
