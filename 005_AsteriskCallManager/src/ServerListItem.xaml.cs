@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace AsteriskCallManager
 {
     /// <summary>
-    /// Interaction logic for AMIServerListItem.xaml
+    /// Interaction logic for ServerListItem.xaml
     /// </summary>
     public partial class ServerListItem : UserControl
     {
