@@ -28,14 +28,14 @@ namespace AsteriskCallManager
             // Adding and auto-update stay suppressed while the file loads, so the load does not
             // feed back into the collection or trigger a save. Adding is allowed again before the
             // list is rebuilt, and auto-update only after it is complete.
-            var _rolodexPhones = (await AsteriskCallManagerEngine.Settings.Servers.PhoneSettings.LoadFromDisk()).Phones;
+            var rolodexPhones = (await AsteriskCallManagerEngine.Settings.Servers.PhoneSettings.LoadFromDisk()).Phones;
             PreventAdding = false;
             Phones.Clear();
 
             // Map Phones here so that they point to server instances and all that.  Only do this once, because
             // Phones map to Server and this class maintains a bunch of mappings so that when a screen pop comes
             // through it can do this.
-            foreach (var ps in _rolodexPhones)
+            foreach (var ps in rolodexPhones)
             {
                 foreach (var s in amiServers)
                 {
@@ -57,8 +57,8 @@ namespace AsteriskCallManager
 
         public async Task SaveToDiskAsync()
         {
-            var _settings = new AsteriskCallManagerEngine.Settings.Servers.PhoneSettings(Phones.ToArray());
-            _ = await _settings.SaveToDisk(async (filePath) =>
+            var settings = new AsteriskCallManagerEngine.Settings.Servers.PhoneSettings(Phones.ToArray());
+            _ = await settings.SaveToDisk(async (filePath) =>
              {
                   #region if there's a file that exists, back it up.
                   // Only one backup is kept. "phones.json" becomes "phones_Backup.json" in the
@@ -79,7 +79,7 @@ namespace AsteriskCallManager
                   // only in the backup.
                   using (StreamWriter streamWriter = new(filePath, false))
                  {
-                     await streamWriter.WriteAsync(JsonConvert.SerializeObject(_settings, Formatting.Indented));
+                     await streamWriter.WriteAsync(JsonConvert.SerializeObject(settings, Formatting.Indented));
                  }
              }, CancellationToken.None);
             

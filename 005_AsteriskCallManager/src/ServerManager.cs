@@ -116,11 +116,11 @@ namespace AsteriskCallManager
                     server.ManualDeviceConfiguration = true;
                 }
                 // Remove phones that are no longer on the Mini console.
-                var p = phoneManager.PhonesWithIds.Where(p => server.Id == p.ServerId);
+                var serverPhones = phoneManager.PhonesWithIds.Where(p => server.Id == p.ServerId);
 
                 // Phones of this server whose Id is not in the file's phone list are removed, even
                 // when the phones were configured manually.
-                List<Device> phones = p.Where(ph => !srvFromCfg.Phones.Any(cph => ph.Id == cph.Id)).OfType<Device>().ToList();
+                List<Device> phones = serverPhones.Where(ph => !srvFromCfg.Phones.Any(cph => ph.Id == cph.Id)).OfType<Device>().ToList();
 
                 phoneManager.Remove(phones);
             }

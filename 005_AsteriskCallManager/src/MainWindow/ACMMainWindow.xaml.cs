@@ -144,8 +144,8 @@ namespace AsteriskCallManager.MainWindow
 			// Resolved on each use; a null result from Resolve is ignored rather than dialled.
 			CallVoiceMailCommand = new DelegateCommand(() => unityContainer.Resolve<IVoiceMailManager>()?.DialVoiceMail());
 			ClearCallHistoryCommand = new DelegateCommand(() => CallHistoryManager.ClearCallHistory());
-			MinimizeCommand = new DelegateParameterCommand<Window>((_) => { if (_ != null) _.WindowState = WindowState.Minimized; });
-			MaximizeCommand = new DelegateParameterCommand<Window>((_) => { if (_ != null) _.WindowState = _.WindowState == WindowState.Normal ? WindowState.Maximized : WindowState.Normal; });
+			MinimizeCommand = new DelegateParameterCommand<Window>((window) => { if (window != null) window.WindowState = WindowState.Minimized; });
+			MaximizeCommand = new DelegateParameterCommand<Window>((window) => { if (window != null) window.WindowState = window.WindowState == WindowState.Normal ? WindowState.Maximized : WindowState.Normal; });
 			// The first notification fires once the check has begun, so IsCheckingForUpdate is
 			// already set at that moment.
 			CheckForUpdateCommand = new DelegateParameterCommand<Window>(async (window) =>
@@ -163,10 +163,10 @@ namespace AsteriskCallManager.MainWindow
 			// These commands resolve the window manager from the container each time instead of
 			// using the injected WindowManager property.
 			OpenRolodexToolbarCommand = new DelegateCommand(() => UnityContainer.Resolve<IWindowManager>().ShowRolodex());
-			OpenPluginManagerWindowCommand = new DelegateParameterCommand<Window>((_) => UnityContainer.Resolve<IWindowManager>().ShowPluginManager(_));
-			OpenManageSeversWindowCommand = new DelegateParameterCommand<Window>((_) => UnityContainer.Resolve<IWindowManager>().ShowManageServers(_));
-			OpenAboutWindowCommand = new DelegateParameterCommand<Window>((_) => UnityContainer.Resolve<IWindowManager>().ShowAbout(_));
-			OpenOptionsWindowCommand = new DelegateParameterCommand<Window>((_) => UnityContainer.Resolve<IWindowManager>().ShowOptions(_));
+			OpenPluginManagerWindowCommand = new DelegateParameterCommand<Window>((window) => UnityContainer.Resolve<IWindowManager>().ShowPluginManager(window));
+			OpenManageSeversWindowCommand = new DelegateParameterCommand<Window>((window) => UnityContainer.Resolve<IWindowManager>().ShowManageServers(window));
+			OpenAboutWindowCommand = new DelegateParameterCommand<Window>((window) => UnityContainer.Resolve<IWindowManager>().ShowAbout(window));
+			OpenOptionsWindowCommand = new DelegateParameterCommand<Window>((window) => UnityContainer.Resolve<IWindowManager>().ShowOptions(window));
 		}
 	}
 }

@@ -149,7 +149,7 @@ namespace AsteriskCallManager.PluginManager
         public async IAsyncEnumerable<CallerIdLookupResult> SearchCallerId(ICall call, [EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
             // Keeps digits only, e.g. "+1 (555) 010-2000" becomes "15550102000".
-            string cleanedCallerId = string.Join("", call.Number.Where(_ => char.IsDigit(_)));
+            string cleanedCallerId = string.Join("", call.Number.Where(c => char.IsDigit(c)));
 
             // Cancellation is checked once here, before any lookup; a token cancelled later does
             // not stop the plugin queries.
@@ -158,10 +158,10 @@ namespace AsteriskCallManager.PluginManager
 
             async IAsyncEnumerable<CallerIdLookupResult> query(IPlugin plugin)
             {
-                ObservableCollection<CallerIdLookupResult> y = await Task.Run(() => plugin.LookupCallerId(cleanedCallerId));
+                ObservableCollection<CallerIdLookupResult> lookupResults = await Task.Run(() => plugin.LookupCallerId(cleanedCallerId));
                 
-                foreach (CallerIdLookupResult z in y)
-                    yield return z;
+                foreach (CallerIdLookupResult lookupResult in lookupResults)
+                    yield return lookupResult;
             }
 
             // The call's own entry always comes first, ahead of any plugin results.
@@ -184,10 +184,10 @@ namespace AsteriskCallManager.PluginManager
 
             async IAsyncEnumerable<ISearchResult> query(IPlugin plugin)
             {
-                IEnumerable<ISearchResult> y = await Task.Run(() => plugin.Search(searchText));
+                IEnumerable<ISearchResult> searchResults = await Task.Run(() => plugin.Search(searchText));
 
-                foreach (ISearchResult z in y)
-                    yield return z;
+                foreach (ISearchResult searchResult in searchResults)
+                    yield return searchResult;
             }
 
             // Queries run plugin by plugin; results from one plugin are all yielded before the
