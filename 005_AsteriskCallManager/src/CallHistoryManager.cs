@@ -59,9 +59,7 @@ namespace AsteriskCallManager
         /// </summary>
         public async Task SaveToDiskAsync()
         {
-            Result result;
-
-            result = await CallHistoryManagement.SaveCallHistoryToFileAsync(CallHistory);
+            await CallHistoryManagement.SaveCallHistoryToFileAsync(CallHistory);
         }
 
 
