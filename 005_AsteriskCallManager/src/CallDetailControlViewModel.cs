@@ -84,7 +84,7 @@ namespace AsteriskCallManager {
 		public System.Windows.Visibility ClientDetailControlVisibility { get; private set; } = System.Windows.Visibility.Hidden;
 
 		/// <summary>
-		/// The setter is private and is never set in the code shown, so this keeps its default of
+		/// The setter is private and is never set in this class, so this keeps its default of
 		/// false.
 		/// </summary>
 		public bool IsOnRoot { get; private set; }

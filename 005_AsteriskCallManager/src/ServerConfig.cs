@@ -13,7 +13,7 @@ namespace AsteriskCallManager
         /// </summary>
         public List<AmiServerWithPhones> Servers { get; set; }
         /// <summary>
-        /// These flags mirror the ServerManager properties but nothing shown copies them across.
+        /// These flags mirror the ServerManager properties but nothing copies them across.
         /// </summary>
         public bool PreventAdding { get; set; }
         public bool PreventAutoUpdate { get; set; }
