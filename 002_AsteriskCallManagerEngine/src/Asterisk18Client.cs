@@ -1029,7 +1029,7 @@ Ringinuse: Yes*/
         {
         }
 
-        public override void AgentcallbacklogIn(AMIMessage message)
+        public override void AgentCallbackLogin(AMIMessage message)
         {
         }
 

@@ -28,10 +28,10 @@ namespace AsteriskCallManagerEngine
                 switch (m["Event"])
                 {
                     // Literal labels are used where the event name differs from the handler name,
-                    // e.g. "Agentcallbacklogin" goes to AgentcallbacklogIn and "Hangup" goes to
+                    // e.g. "Agentcallbacklogin" goes to AgentCallbackLogin and "Hangup" goes to
                     // HangUp.
                     case "Agentcallbacklogin":
-                        AgentcallbacklogIn(a.Message);
+                        AgentCallbackLogin(a.Message);
                         break;
 
                     case "Agentcallbacklogoff":
@@ -293,7 +293,7 @@ namespace AsteriskCallManagerEngine
 
         public abstract void AgentCallbackLogOff(AMIMessage message);
 
-        public abstract void AgentcallbacklogIn(AMIMessage message);
+        public abstract void AgentCallbackLogin(AMIMessage message);
 
         public abstract void HangUp(AMIMessage m);
 

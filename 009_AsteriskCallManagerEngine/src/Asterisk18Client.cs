@@ -1546,7 +1546,7 @@ namespace  AsteriskCallManagerEngine
         /// When the agent logs in via the callback procedure.
         /// </summary>
         /// <param name="message"></param>
-        public override void AgentcallbacklogIn(AMIMessage message)
+        public override void AgentCallbackLogin(AMIMessage message)
         {
             // The message queue is cleared and then refilled with only the four callback login
             // fields.

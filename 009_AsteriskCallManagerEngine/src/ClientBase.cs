@@ -40,7 +40,7 @@ namespace AsteriskCallManagerEngine
         public abstract void AgentComplete(AMIMessage message);
         public abstract void AgentCalled(AMIMessage message);
         public abstract void AgentCallbackLogOff(AMIMessage message);
-        public abstract void AgentcallbacklogIn(AMIMessage message);
+        public abstract void AgentCallbackLogin(AMIMessage message);
         public abstract void HangUp(AMIMessage m);
         public abstract void NewExten(AMIMessage m);
         public abstract void NewChannel(AMIMessage m);
@@ -70,7 +70,7 @@ namespace AsteriskCallManagerEngine
 
     /// <summary>
     /// Names of the events the handlers cover. Several differ in case from their handler (Hangup
-    /// and HangUp, Newstate and NewState, Agentcallbacklogin and AgentcallbacklogIn), so pairing a
+    /// and HangUp, Newstate and NewState, Agentcallbacklogin and AgentCallbackLogin), so pairing a
     /// name with a handler by text needs a case-insensitive match.
     /// </summary>
     public enum AMIMessageEventNames
