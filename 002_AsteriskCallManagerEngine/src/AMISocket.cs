@@ -202,9 +202,9 @@ namespace AsteriskCallManagerEngine
 
         public async void ProcessCommandsAsync(CancellationToken ct)
         {
-            var message = new byte[100];
+            var buffer = new byte[100];
             var decoder = Encoding.UTF8.GetDecoder();
-            var characters = new char[Encoding.UTF8.GetMaxCharCount(message.Length)];
+            var characters = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
             var disconnectReason = string.Empty;
             var tcpClient = _tcpClient;
             var networkStream = _tcpClient.GetStream();
@@ -212,9 +212,9 @@ namespace AsteriskCallManagerEngine
             // Reading stops when IsConnected turns false, on cancellation, on a read error, or
             // when the server closes the stream (a zero-byte read).
             while (IsConnected) {
-                int i;
+                int bytesRead;
                 try {
-                    i = await networkStream.ReadAsync(message, 0, 100, ct);
+                    bytesRead = await networkStream.ReadAsync(buffer, 0, 100, ct);
                 } catch (OperationCanceledException) {
                     disconnectReason = "Application shutting down";
                     break;
@@ -225,14 +225,14 @@ namespace AsteriskCallManagerEngine
                     break;
                 }
 
-                if (i == 0) {
+                if (bytesRead == 0) {
                     disconnectReason = "Server closed connection";
                     break;
                 }
 
                 // The decoder keeps the first bytes of a multi-byte UTF-8 character split across
                 // two reads until the rest arrives.
-                var dataSegment = new string(characters, 0, decoder.GetChars(message, 0, i, characters, 0));
+                var dataSegment = new string(characters, 0, decoder.GetChars(buffer, 0, bytesRead, characters, 0));
                 incomingDataBuffer.Append(dataSegment);
                 var incomingData = incomingDataBuffer.ToString();
                 incomingDataBuffer.Clear();
@@ -241,20 +241,20 @@ namespace AsteriskCallManagerEngine
                 // terminators, and the earlier of the two found wins.
                 while (incomingData.IndexOf("\r\n\r\n", StringComparison.Ordinal) > -1 ||
                        incomingData.IndexOf("\n\r\n", StringComparison.Ordinal) > -1) {
-                    var index1 = incomingData.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                    var index2 = incomingData.IndexOf("\n\r\n", StringComparison.Ordinal);
+                    var crlfCrlfIndex = incomingData.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                    var lfCrlfIndex = incomingData.IndexOf("\n\r\n", StringComparison.Ordinal);
                     int index;
-                    if (index1 != -1 && index2 != -1) {
-                        index = Math.Min(index1, index2);
+                    if (crlfCrlfIndex != -1 && lfCrlfIndex != -1) {
+                        index = Math.Min(crlfCrlfIndex, lfCrlfIndex);
                     } else {
-                        index = Math.Max(index1, index2);
+                        index = Math.Max(crlfCrlfIndex, lfCrlfIndex);
                     }
 
                     // The cut keeps the terminator: 3 characters for "\n\r\n", 4 for "\r\n\r\n".
                     // For "A: 1\r\n\r\nB" the first message is "A: 1\r\n\r\n" and "B" is carried
                     // over.
                     var amiMessage = new AMIMessage(
-                        incomingData.Substring(0, index + (index2 == index ? 3 : 4)));
+                        incomingData.Substring(0, index + (lfCrlfIndex == index ? 3 : 4)));
 
                     // Messages without an ActionID go to general listeners; those with one go only
                     // to the handler registered for that id, and replies for ids nobody registered
@@ -263,11 +263,11 @@ namespace AsteriskCallManagerEngine
                         OnIncomingMessage(this, new MessageEventArgs(amiMessage));
                     } else if (_actionIdKeys.ContainsKey(amiMessage.ActionId)) {
                         var key = _actionIdKeys[amiMessage.ActionId];
-                        var invoke = ActionIdHandlerList[key] as ActionIdEventHandler;
-                        invoke?.Invoke(this, new MessageEventArgs(amiMessage));
+                        var handler = ActionIdHandlerList[key] as ActionIdEventHandler;
+                        handler?.Invoke(this, new MessageEventArgs(amiMessage));
                     }
 
-                    incomingData = incomingData.Remove(0, index + (index2 == index ? 3 : 4));
+                    incomingData = incomingData.Remove(0, index + (lfCrlfIndex == index ? 3 : 4));
                 }
 
                 // Any trailing partial message is kept for the next read, so a message split
@@ -306,9 +306,9 @@ namespace AsteriskCallManagerEngine
                 var messageBytes = Encoding.UTF8.GetBytes(message.ToString());
                 await networkStream.WriteAsync(messageBytes, 0, messageBytes.Length, ct);
             } catch (Exception e) {
-                var message2 = string.IsNullOrEmpty(e.Message) ? "Error connecting" : e.Message;
-                Disconnect(message2);
-                return Result.FromError(message2);
+                var errorMessage = string.IsNullOrEmpty(e.Message) ? "Error connecting" : e.Message;
+                Disconnect(errorMessage);
+                return Result.FromError(errorMessage);
             }
 
             return Result.FromSuccess();
