@@ -332,15 +332,15 @@ namespace AsteriskCallManagerEngine
             }
         }
 
-        private async Task<Result<string>> PauseResumeQueueMember(string interface_, string queueName, bool paused, CancellationToken ct, string reason = null)
+        private async Task<Result<string>> PauseResumeQueueMember(string @interface, string queueName, bool paused, CancellationToken ct, string reason = null)
         {
             if (!IsAuthenticated) return Result<string>.FromError("Not Authenticated");
 
-            // The Me methods pass our own membership, MyQueueInterface, as interface_.
+            // The Me methods pass our own membership, MyQueueInterface, as @interface.
             AMIMessage m = new AMIMessage
             {
                 {"Action", "QueuePause"},
-                {"Interface", interface_ ?? string.Empty},
+                {"Interface", @interface ?? string.Empty},
                 {"Paused", paused.ToString()},
             };
             if (reason != null) m.Add("Reason", reason);
@@ -463,11 +463,11 @@ namespace AsteriskCallManagerEngine
                 UniqueId = m.TryGetValue<string>("Uniqueid", null),
                 State = CallStates.Ringing
             };
-            var tmpExten = m.TryGetValue<string>("Exten", null);
-            call.CallerIdNum = tmpExten != null && IsValidCallerIdNumber(tmpExten) ? tmpExten : call.CallerIdNum;
+            var exten = m.TryGetValue<string>("Exten", null);
+            call.CallerIdNum = exten != null && IsValidCallerIdNumber(exten) ? exten : call.CallerIdNum;
             // A dialled feature code, e.g. *97 for voicemail, is marked so it is not looked up as a caller.
-            call.IsFeatureCode = tmpExten != null && (ActiveServer?.FeatureCodes?.Any(f => !string.IsNullOrEmpty(f.Code) &&
-                (f.ExactMatch ? tmpExten == f.Code : tmpExten.StartsWith(f.Code))) ?? false);
+            call.IsFeatureCode = exten != null && (ActiveServer?.FeatureCodes?.Any(f => !string.IsNullOrEmpty(f.Code) &&
+                (f.ExactMatch ? exten == f.Code : exten.StartsWith(f.Code))) ?? false);
             AddActiveCall(call);
         }
 
@@ -633,12 +633,12 @@ namespace AsteriskCallManagerEngine
 
             foreach (var conferenceCall in ConferenceCalls)
             {
-                var findCall = conferenceCall.Participants.FirstOrDefault(o => o.UniqueId == uId);
-                if (findCall != null)
+                var participant = conferenceCall.Participants.FirstOrDefault(o => o.UniqueId == uId);
+                if (participant != null)
                 {
                     if (m.ContainsKey("ChannelState"))
                     {
-                        if (CallStates.StatesById.ContainsKey(state)) findCall.State = CallStates.StatesById[state];
+                        if (CallStates.StatesById.ContainsKey(state)) participant.State = CallStates.StatesById[state];
                     }
                 }
             }
@@ -811,8 +811,8 @@ namespace AsteriskCallManagerEngine
 
         private ConferenceCaller CreateConferenceCaller(AMIMessage m)
         {
-            var tmpEx = m.TryGetValue<string>("Exten", null);
-            var tmpId = m.TryGetValue<string>("CallerIDNum", null);
+            var exten = m.TryGetValue<string>("Exten", null);
+            var callerIdNum = m.TryGetValue<string>("CallerIDNum", null);
             var conferenceCaller = new ConferenceCaller(this)
             {
                 IsAdmin = m.TryGetValue<string>("Admin", null) == "Yes",
@@ -820,7 +820,7 @@ namespace AsteriskCallManagerEngine
                 State = CallStates.Up,
                 Channel = m.TryGetValue<string>("Channel", null),
                 UniqueId = m.TryGetValue<string>("Uniqueid", null),
-                CallerIdNum = IsValidCallerIdNumber(tmpId) ? tmpId : tmpEx,
+                CallerIdNum = IsValidCallerIdNumber(callerIdNum) ? callerIdNum : exten,
                 CallerIdName = ValidateCallerIdName("", m.TryGetValue<string>("CallerIDName", null))
             };
             conferenceCaller.IsMyPhone = IsMyChannel(m);
@@ -1072,9 +1072,8 @@ Ringinuse: Yes*/
             };
 
             IEnumerable<AMIMessage> response = await QueryActionMessageAsync(m, msg => msg.TryGetValue<string>("Event", null) == "StatusComplete");
-            var messages = response as AMIMessage[] ?? response.ToArray();
 
-            FindCalls(messages.ToList());
+            FindCalls(response);
 
         }
 
@@ -1128,28 +1127,28 @@ Ringinuse: Yes*/
                     }
                     else
                     {
-                        var newConnected = message.TryGetValue<string>("ConnectedLineNum", null);
+                        var connectedLineNum = message.TryGetValue<string>("ConnectedLineNum", null);
                         asteriskCall = new Call(this)
                         {
                             CallerIdName = ValidateCallerIdName("", message.TryGetValue<string>("ConnectedLineName", null)),
-                            CallerIdNum = IsValidCallerIdNumber(newConnected) ? newConnected : IsValidCallerIdNumber(message.TryGetValue<string>("DNID", null)) ? message.TryGetValue<string>("DNID", null) : ""
+                            CallerIdNum = IsValidCallerIdNumber(connectedLineNum) ? connectedLineNum : IsValidCallerIdNumber(message.TryGetValue<string>("DNID", null)) ? message.TryGetValue<string>("DNID", null) : ""
                         };
                     }
 
                     asteriskCall.UniqueId = uId;
                     asteriskCall.Channel = message.TryGetValue<string>("Channel", null);
-                    var secs = message.TryGetValue("Seconds", 0);
+                    var seconds = message.TryGetValue("Seconds", 0);
                     // Derives the start time from elapsed seconds. For example, Seconds = 90 puts
                     // BeginTime 1.5 minutes before now. A missing Seconds value gives a start time
                     // of now.
-                    asteriskCall.BeginTime = DateTime.Now.Subtract(new TimeSpan(0, 0, secs));
-                    var tmpChanState = message.TryGetValue("ChannelState", -1);
+                    asteriskCall.BeginTime = DateTime.Now.Subtract(new TimeSpan(0, 0, seconds));
+                    var channelState = message.TryGetValue("ChannelState", -1);
                     // A missing ChannelState reads as -1 and state 0 is also skipped. Both, and
                     // any id not in StatesById, fall back to Up, since a channel listed in Status
                     // is taken as live.
-                    asteriskCall.State = tmpChanState > 0 && CallStates.StatesById.ContainsKey(tmpChanState) ? CallStates.StatesById[tmpChanState] : CallStates.Up;
+                    asteriskCall.State = channelState > 0 && CallStates.StatesById.ContainsKey(channelState) ? CallStates.StatesById[channelState] : CallStates.Up;
 
-                    if (asteriskCall is Call callTemp)
+                    if (asteriskCall is Call call)
                     {
                         var linkedId = message.TryGetValue<string>("Linkedid", null);
                         // A call whose Uniqueid differs from its Linkedid was linked to by another
@@ -1157,23 +1156,23 @@ Ringinuse: Yes*/
                         // is looked up in the same status batch.
                         if (uId != linkedId)
                         {
-                            callTemp.BridgedUniqueId = linkedId;
-                            var bridgedTemp = amiMessages.FirstOrDefault(o => o.ContainsKey("Uniqueid") && o["Uniqueid"] == callTemp.BridgedUniqueId);
-                            callTemp.BridgedChannel = bridgedTemp?.TryGetValue<string>("Channel", null) ?? string.Empty;
+                            call.BridgedUniqueId = linkedId;
+                            var bridgedMessage = amiMessages.FirstOrDefault(o => o.ContainsKey("Uniqueid") && o["Uniqueid"] == call.BridgedUniqueId);
+                            call.BridgedChannel = bridgedMessage?.TryGetValue<string>("Channel", null) ?? string.Empty;
                         }
                         else if (uId == linkedId)
                         {
                             // The call is the one that started the link, so the peer is the
                             // message whose Linkedid equals this call's Uniqueid. With no such
                             // message, both bridge fields become empty strings rather than null.
-                            var bridgedTemp = amiMessages.FirstOrDefault(o => o.ContainsKey("Linkedid") && o["Linkedid"] == message["Uniqueid"]);
-                            callTemp.BridgedChannel = bridgedTemp?.TryGetValue<string>("Channel", null) ?? string.Empty;
-                            callTemp.BridgedUniqueId = bridgedTemp?.TryGetValue<string>("Uniqueid", null) ?? string.Empty;
+                            var bridgedMessage = amiMessages.FirstOrDefault(o => o.ContainsKey("Linkedid") && o["Linkedid"] == message["Uniqueid"]);
+                            call.BridgedChannel = bridgedMessage?.TryGetValue<string>("Channel", null) ?? string.Empty;
+                            call.BridgedUniqueId = bridgedMessage?.TryGetValue<string>("Uniqueid", null) ?? string.Empty;
                         }
                     }
-                    if (asteriskCall is ConferenceCall conferenceTemp)
+                    if (asteriskCall is ConferenceCall conferenceCall)
                     {
-                        PopulateConferenceAsync(conferenceTemp);
+                        PopulateConferenceAsync(conferenceCall);
                     }
 
                     AddActiveCall(asteriskCall);
@@ -1196,18 +1195,18 @@ Ringinuse: Yes*/
                 IConferenceCaller participantCaller = FindConferenceCaller(participant.TryGetValue<string>("Uniqueid", null));
                 if (participantCaller == null)
                 {
-                    var tmpTime = participant.TryGetValue("AnsweredTime", 0);
-                    var tmpExt = participant.TryGetValue<string>("Exten", null);
-                    var tmpNum = participant.TryGetValue<string>("CallerIDNum", null);
+                    var answeredTime = participant.TryGetValue("AnsweredTime", 0);
+                    var exten = participant.TryGetValue<string>("Exten", null);
+                    var callerIdNum = participant.TryGetValue<string>("CallerIDNum", null);
                     var uId = participant.TryGetValue<string>("Uniqueid", null);
 
                     participantCaller = new ConferenceCaller(this)
                     {
                         UniqueId = uId,
                         Channel = participant.TryGetValue<string>("Channel", null),
-                        CallerIdNum = IsValidCallerIdNumber(tmpNum) ? tmpNum : tmpExt,
+                        CallerIdNum = IsValidCallerIdNumber(callerIdNum) ? callerIdNum : exten,
                         State = CallStates.Up,
-                        BeginTime = DateTime.Now.Subtract(new TimeSpan(0, 0, tmpTime))
+                        BeginTime = DateTime.Now.Subtract(new TimeSpan(0, 0, answeredTime))
                     };
                     participantCaller.CallerIdName = ValidateCallerIdName("", participant.TryGetValue<string>("CallerIDName", null));
                     // A participant without a unique id is still shown in this room, but it cannot
@@ -1256,15 +1255,15 @@ Ringinuse: Yes*/
                 conferenceCaller.State = CallStates.Down;
                 foreach (var conferenceCall in ConferenceCalls)
                 {
-                    var call = conferenceCall.Participants.FirstOrDefault(o => o.UniqueId == uId);
-                    if (call != null)
+                    var participant = conferenceCall.Participants.FirstOrDefault(o => o.UniqueId == uId);
+                    if (participant != null)
                     {
                         conferenceCall.RemoveParticipant(conferenceCaller);
                         // The room-count check runs after RemoveParticipant, so a count of 1 or
                         // less means the caller is at most in one other room. The index entry is
                         // dropped then.
-                        if (call.UniqueId != null && call.ConferenceCalls.Count <= 1 && _conferenceParticipantsByUniqueId.Contains(call.UniqueId))
-                            _conferenceParticipantsByUniqueId.Remove(call.UniqueId);
+                        if (participant.UniqueId != null && participant.ConferenceCalls.Count <= 1 && _conferenceParticipantsByUniqueId.Contains(participant.UniqueId))
+                            _conferenceParticipantsByUniqueId.Remove(participant.UniqueId);
                     }
                 }
             }
