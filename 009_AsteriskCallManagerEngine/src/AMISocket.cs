@@ -117,7 +117,7 @@ namespace AsteriskCallManagerEngine
     public async void ProcessCommandsAsync(CancellationToken ct)
     {
       // The byte buffer
-      byte[] result = new byte[8192];
+      byte[] buffer = new byte[8192];
 
       // Incoming data must be sent once, so ensure here, that we can handle incoming data in a structured way
       StringBuilder sb = new StringBuilder();
@@ -138,7 +138,7 @@ namespace AsteriskCallManagerEngine
         int length;
         try
         {
-          length = await stream.ReadAsync(result, 0, result.Length, ct);
+          length = await stream.ReadAsync(buffer, 0, buffer.Length, ct);
         }
         catch (Exception)
         {
@@ -154,7 +154,7 @@ namespace AsteriskCallManagerEngine
         ActiveServer.ActiveLogger.Log($"read {length} characters from", AsteriskCallManager.Plugin.VerboseLevel.AmiRead, null, ActivePhone.Extension.ExtenNumber, ActivePhone);
 
         // Append the received bytes to the string builder
-        sb.Append(Encoding.UTF8.GetString(result, 0, length));
+        sb.Append(Encoding.UTF8.GetString(buffer, 0, length));
 
         #region Message
 
@@ -425,10 +425,10 @@ namespace AsteriskCallManagerEngine
 
         // Produce two packet send commands, the first one sends the appetizer,
         // the second one sends the main meal
-        Result result1 = await SendMessageAsync(AMIMessage.Create("Action", "Logoff", ActivePhone), CancellationToken.None);
-        Result result2 = await SendMessageAsync(AMIMessage.Create("Action", "Close", ActivePhone), CancellationToken.None);
+        Result logoffResult = await SendMessageAsync(AMIMessage.Create("Action", "Logoff", ActivePhone), CancellationToken.None);
+        Result closeResult = await SendMessageAsync(AMIMessage.Create("Action", "Close", ActivePhone), CancellationToken.None);
 
-        ActiveServer.ActiveLogger.Log($"Network/Disconnect: Logout attempt with Result1: {result1.IsOK} & Result2: {result2.IsOK}", AsteriskCallManager.Plugin.VerboseLevel.ApiDebug, null, ActivePhone.Extension.ExtenNumber, ActivePhone);
+        ActiveServer.ActiveLogger.Log($"Network/Disconnect: Logout attempt with Result1: {logoffResult.IsOK} & Result2: {closeResult.IsOK}", AsteriskCallManager.Plugin.VerboseLevel.ApiDebug, null, ActivePhone.Extension.ExtenNumber, ActivePhone);
       }
       catch (Exception ex)
       {

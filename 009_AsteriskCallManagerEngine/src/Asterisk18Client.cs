@@ -176,7 +176,7 @@ namespace  AsteriskCallManagerEngine
 
             // The feature code goes through the originate variables, so the dialplan on that
             // extension decides whether this is a login or a logout.
-            var response = await AddOriginateVarBasedCallAsync(this.LocalChannel, "channel",
+            await AddOriginateVarBasedCallAsync(this.LocalChannel, "channel",
                 queueExten.Data,
                 Config.Context, 1, 30000, featureCode, null,
                 "Abandon", true, ct).ConfigureAwait(false);
@@ -188,8 +188,7 @@ namespace  AsteriskCallManagerEngine
 
         public async Task<Result> AddMeToQueue(string queueName, int penalty, CancellationToken ct)
         {
-            var r = await AddToQueue(LocalChannel, queueName, penalty, ct).ConfigureAwait(false);
-            return r;
+            return await AddToQueue(LocalChannel, queueName, penalty, ct).ConfigureAwait(false);
         }
 
         public async Task<Result> AddToQueue(string @interface, string queueName, int penalty, CancellationToken ct)
@@ -203,32 +202,27 @@ namespace  AsteriskCallManagerEngine
 
         public async Task<Result> RemoveMeFromQueue(string queueName, CancellationToken ct)
         {
-            var r = await this.RemoveFromQueue(LocalChannel, queueName, ct).ConfigureAwait(false);
-            return r;
+            return await this.RemoveFromQueue(LocalChannel, queueName, ct).ConfigureAwait(false);
         }
 
         public async Task<Result> PauseMeInQueue(string queueName, CancellationToken ct, string reason)
         {
-            var r = await PauseQueueMember(LocalChannel, queueName, true, reason, ct).ConfigureAwait(false);
-            return r;
+            return await PauseQueueMember(LocalChannel, queueName, true, reason, ct).ConfigureAwait(false);
         }
 
         public async Task<Result> UnPauseMeInQueue(string queueName, CancellationToken ct)
         {
-            var r = await PauseQueueMember(LocalChannel, queueName, false, null, ct).ConfigureAwait(false);
-            return r;
+            return await PauseQueueMember(LocalChannel, queueName, false, null, ct).ConfigureAwait(false);
         }
 
         public async Task<Result> PauseQueueMember(string @interface, string queueName, CancellationToken ct, string reason)
         {
-            var r = await PauseQueueMember(@interface, queueName, true, reason, ct).ConfigureAwait(false);
-            return r;
+            return await PauseQueueMember(@interface, queueName, true, reason, ct).ConfigureAwait(false);
         }
 
         public async Task<Result> UnPauseQueueMember(string @interface, string queueName, CancellationToken ct)
         {
-            var r = await PauseQueueMember(@interface, queueName, false, null, ct).ConfigureAwait(false);
-            return r;
+            return await PauseQueueMember(@interface, queueName, false, null, ct).ConfigureAwait(false);
         }
 
         public async Task<Result> PauseAllMyQueues(CancellationToken ct, string reason)
@@ -301,7 +295,7 @@ namespace  AsteriskCallManagerEngine
 
             // With autoAnswer the call is tagged "Callback". An empty or null context falls back
             // to the configured context.
-            var response = await AddOriginateVarBasedCallAsync(this.LocalChannel, "channel", numberToCall,
+            await AddOriginateVarBasedCallAsync(this.LocalChannel, "channel", numberToCall,
                 (String.IsNullOrEmpty(context) ? Config.Context : context), 1, 30000, null,
                 outboundCallerId, (autoAnswer ? "Callback" : null), null, ct).ConfigureAwait(false);
 
@@ -400,8 +394,8 @@ namespace  AsteriskCallManagerEngine
 
             // A missing or unreadable Code field is reported as FAIL, and no member list is
             // returned.
-            var codeA = response.ElementFirstOrDefault("Code");
-            if (codeA == null || !Enum.TryParse<Result.ResultCodes>(codeA, true, out var resultCode))
+            var code = response.ElementFirstOrDefault("Code");
+            if (code == null || !Enum.TryParse<Result.ResultCodes>(code, true, out var resultCode))
             {
                 return new Result<List<QueueMember>>(Result.FAIL);
             }
@@ -497,16 +491,16 @@ namespace  AsteriskCallManagerEngine
             // Only events for this user's own channel create or update calls.
             if (IsMyChannel(m))
             {
-                IAsteriskCall acps = null;
+                IAsteriskCall call = null;
                 DeviceState ds = DeviceState.Down;
                 switch (state)
                 {
                     case "Ringing":
-                        acps = FindCall(m.UniqueId);
-                        if (acps != null)
+                        call = FindCall(m.UniqueId);
+                        if (call != null)
                         {
                             // A Ringing state on the user's own channel marks an outgoing call.
-                            acps.CallerId = "(Outgoing Call)";
+                            call.CallerId = "(Outgoing Call)";
                         }
 
                         break;
@@ -520,35 +514,35 @@ namespace  AsteriskCallManagerEngine
                         if (_videoInbound)
                             break;
 
-                        acps = FindCall(m.UniqueId);
-                        if (acps == null)
+                        call = FindCall(m.UniqueId);
+                        if (call == null)
                         {
                             lock (_callLock)
                             {
-                                acps = new AsteriskCall(m.UniqueId, this.LocalChannel, m["Priority"],
+                                call = new AsteriskCall(m.UniqueId, this.LocalChannel, m["Priority"],
                                     m["CallerIDNum"], m.GetRealCallerId(), m["ConnectedLineNum"], DateTime.Now,
                                     false, ds);
-                                _calls.Add(acps);
+                                _calls.Add(call);
                             }
                         }
                         else
-                            ds = acps.DeviceState;
+                            ds = call.DeviceState;
 
                         break;
                     case "Rsrvd":
-                        acps = FindCall(m.UniqueId);
-                        if (acps == null)
+                        call = FindCall(m.UniqueId);
+                        if (call == null)
                         {
                             lock (_callLock)
                             {
-                                acps = new AsteriskCall(m.UniqueId, this.LocalChannel, m["Priority"], m["CallerIDNum"],
+                                call = new AsteriskCall(m.UniqueId, this.LocalChannel, m["Priority"], m["CallerIDNum"],
                                     m.GetRealCallerId(),
                                     m["ConnectedLineNum"], DateTime.Now, false, ds);
-                                _calls.Add(acps);
+                                _calls.Add(call);
                             }
                         }
                         else
-                            ds = acps.DeviceState;
+                            ds = call.DeviceState;
 
                         break;
                     case "Ring":
@@ -556,16 +550,16 @@ namespace  AsteriskCallManagerEngine
                         // a second call; it only reports Ringing.
                         if (_lastMessage == null || _lastMessage.UniqueId != m.UniqueId)
                         {
-                            acps = FindCall(m.UniqueId);
-                            if (acps == null)
+                            call = FindCall(m.UniqueId);
+                            if (call == null)
                             {
                                 lock (_callLock)
                                 {
-                                    acps = new AsteriskCall(m.UniqueId, this.LocalChannel, m["Priority"],
+                                    call = new AsteriskCall(m.UniqueId, this.LocalChannel, m["Priority"],
                                         m["CallerIDNum"], m.GetRealCallerId(), m["ConnectedLineNum"], DateTime.Now,
                                         false, ds);
-                                    _calls.Add(acps);
-                                    FriendlyName = acps.CallerIDNum;
+                                    _calls.Add(call);
+                                    FriendlyName = call.CallerIDNum;
                                     RefreshCallSubscriptions();
 
                                     //This is required for to find the new channel during dial.
@@ -574,24 +568,24 @@ namespace  AsteriskCallManagerEngine
                                 }
                             }
                             else
-                                ds = acps.DeviceState;
+                                ds = call.DeviceState;
                         }
                         else
                             ds = DeviceState.Ringing;
 
                         break;
                     case "Up":
-                        acps = FindCall(m.UniqueId);
-                        if (acps == null)
+                        call = FindCall(m.UniqueId);
+                        if (call == null)
                         {
                             //this scenario might happen if an in bound call came in and forked
                             lock (_callLock)
                             {
-                                acps = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
+                                call = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
                                     m.GetRealCallerId(),
                                     m["ConnectedLineNum"], DateTime.Now, false, DeviceState.Up);
-                                _calls.Add(acps);
-                                FriendlyName = acps.CallerIDNum;
+                                _calls.Add(call);
+                                FriendlyName = call.CallerIDNum;
                                 RefreshCallSubscriptions();
                                 ManualResetEvent(0);
                             }
@@ -603,12 +597,12 @@ namespace  AsteriskCallManagerEngine
 
                 // Whatever the branch did, the reported state comes from the tracked call when one
                 // exists, so values set in the switch are overridden.
-                if (acps == null)
-                    acps = FindCall(m.UniqueId);
-                if (acps != null)
-                    ds = acps.DeviceState;
+                if (call == null)
+                    call = FindCall(m.UniqueId);
+                if (call != null)
+                    ds = call.DeviceState;
 
-                OnCallChanged(new CallChangedEventArgs(acps, null, ds, m));
+                OnCallChanged(new CallChangedEventArgs(call, null, ds, m));
             }
         }
 
@@ -616,9 +610,9 @@ namespace  AsteriskCallManagerEngine
         {
             if (IsMyChannel(m))
             {
-                var acps = FindCall(m.UniqueId);
+                var call = FindCall(m.UniqueId);
 
-                if (acps == null) return;
+                if (call == null) return;
 
                 // An event without CallerIDNum is handled as a caller id change instead.
                 if (m["CallerIDNum"] == null)
@@ -629,27 +623,27 @@ namespace  AsteriskCallManagerEngine
 
                 lock (_callLock)
                 {
-                    if (acps.UniqueId == null) acps.UniqueId = m.UniqueId;
+                    if (call.UniqueId == null) call.UniqueId = m.UniqueId;
 
-                    acps.CallerId = ValidateCallerIdName(m["CallerIDName"], m["CallerIDNum"]);
+                    call.CallerId = ValidateCallerIdName(m["CallerIDName"], m["CallerIDNum"]);
 
                     // For inbound calls the other party is the sender; for outbound calls it is
                     // the receiver. Other call types keep their sender and receiver unchanged.
-                    if (acps.Type == "Inbound")
+                    if (call.Type == "Inbound")
                     {
-                        acps.Sender = acps.CallerId;
-                        acps.Receiver = m["ConnectedLineNum"];
+                        call.Sender = call.CallerId;
+                        call.Receiver = m["ConnectedLineNum"];
                     }
-                    else if (acps.Type == "Outbound")
+                    else if (call.Type == "Outbound")
                     {
-                        acps.Receiver = acps.CallerId;
-                        acps.Sender = m["ConnectedLineNum"];
+                        call.Receiver = call.CallerId;
+                        call.Sender = m["ConnectedLineNum"];
                     }
 
-                    acps.CallerIDNum = m["CallerIDNum"];
-                    acps.TimeStamp = DateTime.Now;
+                    call.CallerIDNum = m["CallerIDNum"];
+                    call.TimeStamp = DateTime.Now;
                     // Always reported as Ringing, whatever the call's real state is.
-                    OnCallChanged(new CallChangedEventArgs(acps, null, DeviceState.Ringing, m));
+                    OnCallChanged(new CallChangedEventArgs(call, null, DeviceState.Ringing, m));
                 }
             }
         }
@@ -664,32 +658,32 @@ namespace  AsteriskCallManagerEngine
         {
             if (IsMyChannel(m))
             {
-                var acps = FindCall(m.UniqueId);
+                var call = FindCall(m.UniqueId);
 
-                if (acps == null) return;
+                if (call == null) return;
 
                 lock (_callLock)
                 {
-                    if (acps.UniqueId == null) acps.UniqueId = m.UniqueId;
+                    if (call.UniqueId == null) call.UniqueId = m.UniqueId;
 
-                    acps.CallerId = ValidateCallerIdName(m["CallerIDName"], m["CallerIDNum"]);
+                    call.CallerId = ValidateCallerIdName(m["CallerIDName"], m["CallerIDNum"]);
 
-                    if (acps.Type == "Inbound")
+                    if (call.Type == "Inbound")
                     {
-                        acps.Sender = acps.CallerId;
+                        call.Sender = call.CallerId;
                         // Unlike NewConnectedLine, the other end here is taken from CallerIDNum
                         // rather than ConnectedLineNum.
-                        acps.Receiver = m["CallerIDNum"];
+                        call.Receiver = m["CallerIDNum"];
                     }
-                    else if (acps.Type == "Outbound")
+                    else if (call.Type == "Outbound")
                     {
-                        acps.Receiver = acps.CallerId;
-                        acps.Sender = m["CallerIDNum"];
+                        call.Receiver = call.CallerId;
+                        call.Sender = m["CallerIDNum"];
                     }
 
-                    acps.CallerIDNum = m["CallerIDNum"];
-                    acps.TimeStamp = DateTime.Now;
-                    OnCallChanged(new CallChangedEventArgs(acps, null, DeviceState.Ringing, m));
+                    call.CallerIDNum = m["CallerIDNum"];
+                    call.TimeStamp = DateTime.Now;
+                    OnCallChanged(new CallChangedEventArgs(call, null, DeviceState.Ringing, m));
                 }
             }
         }
@@ -698,19 +692,19 @@ namespace  AsteriskCallManagerEngine
         {
             if (IsMyChannel(m))
             {
-                IAsteriskCall acps = null;
+                IAsteriskCall call = null;
                 var cc = FindConferenceCaller(m.UniqueId);
-                var cs_code = m["ChannelStateDesc"];
+                var state = m["ChannelStateDesc"];
                 DeviceState ds = DeviceState.Unknown;
-                switch (cs_code)
+                switch (state)
                 {
                     case "Ring":
                         // Channels that belong to a conference caller are not tracked as ordinary
                         // calls.
                         if (cc != null) break;
                         //this is an extension bound call session
-                        acps = FindCall(m.UniqueId);
-                        if (acps == null) //add missing call session
+                        call = FindCall(m.UniqueId);
+                        if (call == null) //add missing call session
                         {
                             // A voicemail account code, while incoming calls are routed to
                             // voicemail retrieval, adds no call.
@@ -723,53 +717,53 @@ namespace  AsteriskCallManagerEngine
                                 lock (_callLock)
                                 {
                                     // Calls found through a status event start as Busy.
-                                    acps = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
+                                    call = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
                                         m.GetRealCallerId(), m["ConnectedLineNum"],
                                         DateTime.Now, false, DeviceState.Busy);
-                                    _calls.Add(acps);
-                                    FriendlyName = acps.CallerIDNum;
+                                    _calls.Add(call);
+                                    FriendlyName = call.CallerIDNum;
                                     RefreshCallSubscriptions();
                                     ManualResetEvent(0);
                                 }
                             }
                         }
                         else
-                            ds = acps.DeviceState;
+                            ds = call.DeviceState;
 
                         break;
                     case "Up":
                         if (cc != null) break;
                         //this is an extension bound call session
-                        acps = FindCall(m.UniqueId);
-                        if (acps == null) //add missing call session
+                        call = FindCall(m.UniqueId);
+                        if (call == null) //add missing call session
                         {
                             lock (_callLock)
                             {
-                                acps = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
+                                call = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
                                     m.GetRealCallerId(), m["ConnectedLineNum"],
                                     DateTime.Now, false, DeviceState.Busy);
-                                _calls.Add(acps);
-                                FriendlyName = acps.CallerIDNum;
+                                _calls.Add(call);
+                                FriendlyName = call.CallerIDNum;
                                 RefreshCallSubscriptions();
                                 ManualResetEvent(0);
                             }
                         }
                         else
-                            ds = acps.DeviceState;
+                            ds = call.DeviceState;
 
                         break;
                     case "Down":
                         if (cc != null) break;
-                        acps = FindCall(m.UniqueId);
-                        if (acps == null)
+                        call = FindCall(m.UniqueId);
+                        if (call == null)
                         {
                             lock (_callLock)
                             {
-                                acps = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
+                                call = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
                                     m.GetRealCallerId(), m["ConnectedLineNum"],
                                     DateTime.Now, false, DeviceState.Down);
-                                _calls.Add(acps);
-                                FriendlyName = acps.CallerIDNum;
+                                _calls.Add(call);
+                                FriendlyName = call.CallerIDNum;
                                 RefreshCallSubscriptions();
                                 ManualResetEvent(0);
                             }
@@ -778,14 +772,14 @@ namespace  AsteriskCallManagerEngine
                         break;
                 }
 
-                if (acps == null)
-                    acps = FindCall(m.UniqueId);
-                if (acps != null)
-                    ds = acps.DeviceState;
+                if (call == null)
+                    call = FindCall(m.UniqueId);
+                if (call != null)
+                    ds = call.DeviceState;
                 else if (cc != null)
                     ds = DeviceState.Busy;
 
-                OnCallChanged(new CallChangedEventArgs(acps, cc, ds, m));
+                OnCallChanged(new CallChangedEventArgs(call, cc, ds, m));
             }
         }
 
@@ -793,13 +787,13 @@ namespace  AsteriskCallManagerEngine
         {
             if (IsMyChannel(m))
             {
-                var acps = FindCall(m.UniqueId);
-                if (acps != null)
-                    acps.AddVariable(m);
+                var call = FindCall(m.UniqueId);
+                if (call != null)
+                    call.AddVariable(m);
 
                 // Reported as Up even when the call is not tracked, in which case the event
                 // carries a null call.
-                OnCallChanged(new CallChangedEventArgs(acps, null, DeviceState.Up, m));
+                OnCallChanged(new CallChangedEventArgs(call, null, DeviceState.Up, m));
             }
         }
 
@@ -807,7 +801,7 @@ namespace  AsteriskCallManagerEngine
         {
             if (IsMyChannel(m))
             {
-                IAsteriskCall acps = null;
+                IAsteriskCall call = null;
                 var cc = FindConferenceCaller(m.UniqueId);
                 DeviceState ds = DeviceState.Unknown;
                 string state = m["ChannelStateDesc"];
@@ -816,67 +810,67 @@ namespace  AsteriskCallManagerEngine
                     case "Ring":
                         if (cc != null) break;
                         //this is an extension bound call session
-                        acps = FindCall(m.UniqueId);
-                        if (acps == null) //add missing call session
+                        call = FindCall(m.UniqueId);
+                        if (call == null) //add missing call session
                         {
                             lock (_callLock)
                             {
                                 // Here the caller id comes from
                                 // FixCallerIDAsteriskBlindTransferBug rather than GetRealCallerId,
                                 // and no connected line number is stored.
-                                acps = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
+                                call = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
                                     m.FixCallerIDAsteriskBlindTransferBug(), null, DateTime.Now, false,
                                     DeviceState.Up);
-                                _calls.Add(acps);
+                                _calls.Add(call);
 
                             }
                         }
                         else
-                            ds = acps.DeviceState;
+                            ds = call.DeviceState;
 
                         break;
                     case "Up":
                         if (cc != null) break;
                         //this is an extension bound call session
-                        acps = FindCall(m.UniqueId);
-                        if (acps == null) //add missing call session
+                        call = FindCall(m.UniqueId);
+                        if (call == null) //add missing call session
                         {
                             lock (_callLock)
                             {
-                                acps = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
+                                call = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
                                     m.FixCallerIDAsteriskBlindTransferBug(), null, DateTime.Now, false,
                                     DeviceState.Up);
-                                _calls.Add(acps);
+                                _calls.Add(call);
                             }
                         }
                         else
-                            ds = acps.DeviceState;
+                            ds = call.DeviceState;
 
                         break;
                     case "Down":
                         if (cc != null) break;
-                        acps = FindCall(m.UniqueId);
-                        if (acps == null)
+                        call = FindCall(m.UniqueId);
+                        if (call == null)
                         {
                             lock (_callLock)
                             {
-                                acps = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
+                                call = new AsteriskCall(m.UniqueId, m["Channel"], m["Priority"], m["CallerIDNum"],
                                     m.FixCallerIDAsteriskBlindTransferBug(), null, DateTime.Now, false,
                                     DeviceState.Down);
-                                _calls.Add(acps);
+                                _calls.Add(call);
                             }
                         }
 
                         break;
                 }
 
-                if (acps == null)
-                    acps = FindCall(m.UniqueId);
-                if (acps != null)
-                    ds = acps.DeviceState;
+                if (call == null)
+                    call = FindCall(m.UniqueId);
+                if (call != null)
+                    ds = call.DeviceState;
                 else if (cc != null)
                     ds = DeviceState.Busy;
-                OnCallChanged(new CallChangedEventArgs(acps, cc, ds, m));
+                OnCallChanged(new CallChangedEventArgs(call, cc, ds, m));
             }
         }
 
@@ -1314,11 +1308,11 @@ namespace  AsteriskCallManagerEngine
                 // Leave events with a zero duration are ignored.
                 if ((message["Duration"] ?? "") != "0.0")
                 {
-                    ConferenceCaller rrc = null;
+                    ConferenceCaller conferenceCaller = null;
                     var privilege = message.ElementFirstOrDefault("Privilege");
                     if (privilege == "dtmf")
                     {
-                        rrc = new ConferenceCaller
+                        conferenceCaller = new ConferenceCaller
                         {
                             Duration = (message["Duration"] ?? ""),
                             State = cs.Hangup,
@@ -1334,17 +1328,17 @@ namespace  AsteriskCallManagerEngine
                             Phone = (message.AsteriskMonkeyPatchOldMessagesDialString() ?? "")
                         };
 
-                        rrc.StateChanged += rrc.DefaultStateChanged;
-                        rrc.NotifyStateChanged(this);
+                        conferenceCaller.StateChanged += conferenceCaller.DefaultStateChanged;
+                        conferenceCaller.NotifyStateChanged(this);
                     }
 
                     // An existing tracker entry is replaced; a non-dtmf leave stores null for it.
                     if (_radarTracker.ContainsKey(message.UniqueId))
                     {
-                        _radarTracker[message.UniqueId] = rrc;
-                        if (rrc != null)
+                        _radarTracker[message.UniqueId] = conferenceCaller;
+                        if (conferenceCaller != null)
                             ((ConferenceCaller)_radarTracker[message.UniqueId]).Duration =
-                                rrc.Duration;
+                                conferenceCaller.Duration;
                     }
                 }
             }
@@ -1630,27 +1624,27 @@ namespace  AsteriskCallManagerEngine
 
         public async Task MuteAllConferenceUser(string confRoom)
         {
-            var response = await SendAMIMessageAsync(new ConfBridgeMuteCommand(confRoom)).ConfigureAwait(false);
+            await SendAMIMessageAsync(new ConfBridgeMuteCommand(confRoom)).ConfigureAwait(false);
         }
 
         public async Task UnmuteAllConferenceUser(string confRoom)
         {
-            var response = await SendAMIMessageAsync(new ConfBridgeUnMuteCommand(confRoom)).ConfigureAwait(false);
+            await SendAMIMessageAsync(new ConfBridgeUnMuteCommand(confRoom)).ConfigureAwait(false);
         }
 
         public async Task MuteConferenceUser(string channel, string confRoom)
         {
-            var response = await SendAMIMessageAsync(new ConfBridgeMuteCommand(channel, confRoom)).ConfigureAwait(false);
+            await SendAMIMessageAsync(new ConfBridgeMuteCommand(channel, confRoom)).ConfigureAwait(false);
         }
 
         public async Task UnmuteConferenceUser(string channel, string confRoom)
         {
-            var response = await SendAMIMessageAsync(new ConfBridgeUnMuteCommand(channel, confRoom)).ConfigureAwait(false);
+            await SendAMIMessageAsync(new ConfBridgeUnMuteCommand(channel, confRoom)).ConfigureAwait(false);
         }
 
         public async Task KickAsync(IConferenceCaller conferenceCaller)
         {
-            var response = await SendAMIMessageAsync(new ConfBridgeKickCommand
+            await SendAMIMessageAsync(new ConfBridgeKickCommand
             {
                 UniqueId = conferenceCaller.UniqueId,
                 Channel = conferenceCaller.Channel,
@@ -1684,7 +1678,7 @@ namespace  AsteriskCallManagerEngine
 
         public async Task HangupAsync(IAsteriskCall call)
         {
-            var response = await SendAMIMessageAsync(new HangupCommand(call.LocalChannel)).ConfigureAwait(false);
+            await SendAMIMessageAsync(new HangupCommand(call.LocalChannel)).ConfigureAwait(false);
         }
 
         public async Task IgnoreCallAsync(IAsteriskCall call)
@@ -1697,14 +1691,14 @@ namespace  AsteriskCallManagerEngine
         {
             // Answering is done by dialing the answer code for the configured country on the
             // call's channel, with LocalChannel passed in as the caller id argument.
-            var response = await AddOriginateVarBasedCallAsync(call.LocalChannel, "channel",
+            await AddOriginateVarBasedCallAsync(call.LocalChannel, "channel",
                 PhoneConstants.GetAnswerCode(Config.CC),
                 "acm-do-not-autoanswer", 1, 30000, null, LocalChannel, null, null).ConfigureAwait(false);
         }
 
         public async Task AnswerCallYealinkAsync(ICall call)
         {
-            var response = await SendAMIMessageAsync(new PhoneActionXmlCommand
+            await SendAMIMessageAsync(new PhoneActionXmlCommand
             {
                 XmlString =
                      "<YealinkIPPhoneExecute>" +
@@ -1720,10 +1714,10 @@ namespace  AsteriskCallManagerEngine
         {
             // The phone is first told to answer through the AlertInfo header, then the answer code
             // is dialed as in AnswerCallAsync.
-            var response = await SendAMIMessageAsync(new PhoneActionCommand(call.CallerIDNum, "AlertInfo", "ring-answer"))
+            await SendAMIMessageAsync(new PhoneActionCommand(call.CallerIDNum, "AlertInfo", "ring-answer"))
                 .ConfigureAwait(false);
 
-            response = await AddOriginateVarBasedCallAsync(call.LocalChannel, "channel",
+            await AddOriginateVarBasedCallAsync(call.LocalChannel, "channel",
                 PhoneConstants.GetAnswerCode(Config.CC),
                 "acm-do-not-autoanswer", 1, 30000, null,
                 LocalChannel, null, null).ConfigureAwait(false);
@@ -1733,7 +1727,7 @@ namespace  AsteriskCallManagerEngine
         {
             // The asAdmin value is not passed on, and as an async void method any error here
             // cannot be awaited by the caller.
-            var response = await AddOriginateVarBasedCallAsync(targetCall.LocalChannel, "channel",
+            await AddOriginateVarBasedCallAsync(targetCall.LocalChannel, "channel",
                                                                roomNumber, Config.Context, 1, 30000, null, null, null,
                                                                true)
                 .ConfigureAwait(false);
