@@ -1073,7 +1073,7 @@ Ringinuse: Yes*/
 
             IEnumerable<AMIMessage> response = await QueryActionMessageAsync(m, msg => msg.TryGetValue<string>("Event", null) == "StatusComplete");
 
-            FindCalls(response);
+            AddCallsFromStatus(response);
 
         }
 
@@ -1097,7 +1097,7 @@ Ringinuse: Yes*/
         }
 
 
-        private void FindCalls(IEnumerable<AMIMessage> statusMessages)
+        private void AddCallsFromStatus(IEnumerable<AMIMessage> statusMessages)
         {
             var amiMessages = statusMessages.ToList();
 
