@@ -91,7 +91,7 @@ namespace DockingWindow
             IntPtr systemMenu = NativeMethods.GetSystemMenu(windowInteroper.Handle, false);
             // Separator and item are inserted by position 5 and 6 in the system menu.
             NativeMethods.InsertMenu(systemMenu, 5, NativeMethods.MfByposition | NativeMethods.MfSeparator, UIntPtr.Zero, string.Empty);
-            NativeMethods.InsertMenu(systemMenu, 6, NativeMethods.MfByposition, (UIntPtr)DockMenuId, "Dock");
+            NativeMethods.InsertMenu(systemMenu, NativeMethods.DockMenuPosition, NativeMethods.MfByposition, (UIntPtr)DockMenuId, "Dock");
             // Sets the item text to match the current DockedEdge.
             ModifyDockMenuNames();
         }
@@ -116,7 +116,7 @@ namespace DockingWindow
             var windowInteroper = new WindowInteropHelper(this);
             IntPtr systemMenu = NativeMethods.GetSystemMenu(windowInteroper.Handle, false);
             NativeMethods.ModifyMenu(systemMenu,
-               NativeMethods.McfByposition,
+               NativeMethods.DockMenuPosition,
                NativeMethods.MfByposition | NativeMethods.MfString,
                (UIntPtr)DockMenuId,
                DockedEdge == Edge.None ? "Dock" : "Undock");

@@ -13,9 +13,9 @@ namespace DockingWindow
         public const uint MfSeparator = 0x800;
 
         /// <summary>
-        /// Position of the Dock item, which InsertMenu puts at position 6.
+        /// Position of the Dock item in the system menu, by which it is inserted and renamed.
         /// </summary>
-        public const uint McfByposition = 6;
+        public const uint DockMenuPosition = 6;
 
         [DllImport("user32.dll")]
         public static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
