@@ -248,8 +248,7 @@ namespace DockingWindow
 
             // Asks the shell for a rectangle on this monitor, then sizes it to the window's
             // height.
-            var rectDock = FindDockingPosition(this, edge);
-            appbarData.rc = rectDock;
+            appbarData.rc = FindDockingPosition(this, edge);
 
             // The shell may trim the rectangle again; the window is placed from what it returns in
             // rc.

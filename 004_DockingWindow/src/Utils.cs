@@ -66,15 +66,13 @@ namespace DockingWindow
             {
                 System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(window).Handle);
 
-                var rect = new WindowMessaging.RECT()
+                return new WindowMessaging.RECT()
                 {
                     left = screen.WorkingArea.X,
                     top = screen.WorkingArea.Y,
                     right = screen.WorkingArea.X + screen.WorkingArea.Width,
                     bottom = screen.WorkingArea.Y + screen.WorkingArea.Height
                 };
-
-                return rect;
             }
 
             /// <summary>
@@ -82,15 +80,13 @@ namespace DockingWindow
             /// </summary>
             public static RECT GetMonitorRect(System.Windows.Forms.Screen monitor)
             {
-                var rect = new WindowMessaging.RECT()
+                return new WindowMessaging.RECT()
                 {
                     left = monitor.Bounds.X,
                     top = monitor.Bounds.Y,
                     right = monitor.Bounds.X + monitor.Bounds.Width,
                     bottom = monitor.Bounds.Y + monitor.Bounds.Height
                 };
-
-                return rect;
             }
 
             /// <summary>
@@ -99,15 +95,13 @@ namespace DockingWindow
             public static RECT GetRect(System.Windows.Window window)
             {
                 var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(window);
-                var rect = new WindowMessaging.RECT()
+                return new WindowMessaging.RECT()
                 {
                     top = (int)(window.Top * dpi.DpiScaleY),
                     left = (int)(window.Left * dpi.DpiScaleX),
                     bottom = (int)((window.Top + window.ActualHeight) * dpi.DpiScaleY),
                     right = (int)((window.Left + window.ActualWidth) * dpi.DpiScaleX)
                 };
-
-                return rect;
             }
         }
     }
