@@ -51,7 +51,7 @@ namespace OutlookIntegrationPlugin
             {
                 if (!setting.Value.IsError)
                 {
-                    var outlookPluginSetting = (OutlookPluginSettings)setting.Value.Payload;
+                    var outlookPluginSetting = setting.Value.Payload;
                     SyncEvery = outlookPluginSetting.SyncEvery;
                 }
             }
@@ -59,7 +59,7 @@ namespace OutlookIntegrationPlugin
             {
                 SyncEvery = 24;
             }
-            ErrorsChanged += (s, e) => ((DelegateCommand)SaveCommand).IsEnabled = !HasErrors;
+            ErrorsChanged += (s, e) => SaveCommand.IsEnabled = !HasErrors;
         }
 
         public void Log(string logEntry)
@@ -86,7 +86,7 @@ namespace OutlookIntegrationPlugin
             {
                 if (!setting.Value.IsError)
                 {
-                    var outlookPluginSetting = (OutlookPluginSettings)setting.Value.Payload;
+                    var outlookPluginSetting = setting.Value.Payload;
                     // Uses its own connector, so its IsRunning flag does not guard against a sync
                     // run by the plugin instance.
                     OutlookConnecter dbConn = new OutlookConnecter();
@@ -132,7 +132,7 @@ namespace OutlookIntegrationPlugin
             {
                 if(!setting.Value.IsError)
                 {
-                    var outlookPluginSetting = (OutlookPluginSettings)setting.Value.Payload;
+                    var outlookPluginSetting = setting.Value.Payload;
                     outlookPluginSetting.SyncEvery = SyncEvery;
                     _ = await HelperClass.SaveSettingsObjectAsync(outlookPluginSetting);
                 }
