@@ -20,7 +20,7 @@ namespace OutlookIntegrationPlugin
         /// The plug-in's own settings instance (the one its search reads), or null when there is
         /// no plug-in.
         /// </summary>
-        public static Result<T>? TryLoadPluginSettingsAsync<T>() where T : AppSetting, new()
+        public static Result<T>? TryLoadPluginSettings<T>() where T : AppSetting, new()
             => Plugin == null ? null : Result.Ok(Plugin.GetPluginSetting<T>());
 
         public static Task<AsteriskCallManagerPluginAPI.Result> SaveSettingsObjectAsync(AppSetting setting)

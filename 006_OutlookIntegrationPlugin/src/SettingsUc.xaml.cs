@@ -46,7 +46,7 @@ namespace OutlookIntegrationPlugin
             IsSyncNowEnabled = true;
             // A null result means no settings were loaded, so the default of 24 hours is used; a
             // loaded error leaves SyncEvery at 0.
-            var setting = HelperClass.TryLoadPluginSettingsAsync<OutlookPluginSettings>();
+            var setting = HelperClass.TryLoadPluginSettings<OutlookPluginSettings>();
             if (setting != null)
             {
                 if (!setting.Value.IsError)
@@ -81,7 +81,7 @@ namespace OutlookIntegrationPlugin
             HelperClass.ClearErrors();
 
             IsSyncNowEnabled = false;
-            var setting = HelperClass.TryLoadPluginSettingsAsync<OutlookPluginSettings>();
+            var setting = HelperClass.TryLoadPluginSettings<OutlookPluginSettings>();
             if (setting != null)
             {
                 if (!setting.Value.IsError)
@@ -127,7 +127,7 @@ namespace OutlookIntegrationPlugin
         /// </summary>
         private async Task OnSave()
         {
-            var setting = HelperClass.TryLoadPluginSettingsAsync<OutlookPluginSettings>();
+            var setting = HelperClass.TryLoadPluginSettings<OutlookPluginSettings>();
             if (setting != null)
             {
                 if(!setting.Value.IsError)
