@@ -46,11 +46,11 @@ namespace OutlookIntegrationPlugin
             
             // Hours since the last import; a default LastImportTime makes this very large, so the
             // first start always syncs.
-            var lastSync = (DateTime.Now - settings.LastImportTime).TotalHours;
+            var hoursSinceLastSync = (DateTime.Now - settings.LastImportTime).TotalHours;
 
             // Syncs only when strictly more than SyncEvery hours have passed, e.g. 25 > 24 syncs,
             // 24 does not.
-            if (lastSync > settings.SyncEvery)
+            if (hoursSinceLastSync > settings.SyncEvery)
             {
                 await SyncContactsAsync();
             }

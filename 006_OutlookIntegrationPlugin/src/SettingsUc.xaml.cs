@@ -89,8 +89,8 @@ namespace OutlookIntegrationPlugin
                     var outlookPluginSetting = setting.Value.Payload;
                     // Uses its own connector, so its IsRunning flag does not guard against a sync
                     // run by the plugin instance.
-                    OutlookConnecter dbConn = new OutlookConnecter();
-                    var contacts = await dbConn.SyncContactsAsync();
+                    OutlookConnecter connecter = new OutlookConnecter();
+                    var contacts = await connecter.SyncContactsAsync();
                     if (!contacts.IsError)
                     {
                         Log($"Sync Done");
