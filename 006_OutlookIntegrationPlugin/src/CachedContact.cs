@@ -48,7 +48,7 @@ namespace OutlookIntegrationPlugin
         /// </summary>
         public static implicit operator PersonSearchResult(CachedContact contact)
         {
-            var res = new PersonSearchResult()
+            return new PersonSearchResult()
             {
                 Firstname = contact.Firstname,
                 Email = contact.Email,
@@ -63,8 +63,6 @@ namespace OutlookIntegrationPlugin
                 PhoneNumbers = new ObservableCollectionEx<PhoneNumber>((contact.Numbers ?? new List<CachedContactNumber>())
                     .Select(n => new PhoneNumber { Number = n.Number, SubTitle = n.SubTitle, Type = n.Title, Rank = n.Rank }))
             };
-
-            return res;
         }
     }
 }

@@ -76,7 +76,7 @@ namespace OutlookIntegrationPlugin
         /// </summary>
         public override async Task<IEnumerable<ISearchResult>> SearchContactsAsync(string searchString, PluginSearchSource requestedSearchSource, CancellationToken cancellationToken = default)
         {
-            var res = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var settings = GetPluginSetting<OutlookPluginSettings>();
                 // Each listed field must be non-null, or this throws; no contacts yet finds none.
@@ -88,7 +88,6 @@ namespace OutlookIntegrationPlugin
                     .Select(element => (PersonSearchResult)element)
                     .ToList();
             });
-            return res;
         }
         #endregion Search
 
