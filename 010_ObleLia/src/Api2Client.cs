@@ -67,7 +67,7 @@ namespace ObleLia
 
             // GetResponseAsync throws WebException for most error statuses, so the status check
             // below is reached only for statuses it lets through.
-            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
@@ -105,7 +105,7 @@ namespace ObleLia
             httpRequest.Headers.Add(HttpRequestHeader.Authorization, $"Bearer {token}");
             httpRequest.Headers.Add("X-LGAppName", "CallManager");
 
-            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
@@ -141,7 +141,7 @@ namespace ObleLia
             httpRequest.Headers.Add(HttpRequestHeader.Authorization, $"Bearer {token}");
             httpRequest.Headers.Add("X-LGAppName", "CallManager");
 
-            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
@@ -177,7 +177,7 @@ namespace ObleLia
             httpRequest.Headers.Add(HttpRequestHeader.Authorization, $"Bearer {token}");
             httpRequest.Headers.Add("X-LGAppName", "CallManager");
 
-            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
@@ -213,7 +213,7 @@ namespace ObleLia
             httpRequest.Headers.Add(HttpRequestHeader.Authorization, $"Bearer {token}");
             httpRequest.Headers.Add("X-LGAppName", "CallManager");
 
-            using var httpResponse = (HttpWebResponse)await httpRequest.GetResponseAsync(ct);
+            using var httpResponse = await httpRequest.GetResponseAsync(ct);
 
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {

@@ -78,13 +78,12 @@ namespace ObleLia
                     ValidIssuer = "https://oauth2.callmanager.example/",
                     IssuerSigningKeyResolver = (token, securityToken, keyIdentifier, validationParameters) =>
                     {
-                        return new List<SecurityKey>(new List<RsaSecurityKey>{new RsaSecurityKey(publicKeyProvider)});
+                        return new List<SecurityKey>{new RsaSecurityKey(publicKeyProvider)};
                     },
                     ClockSkew = TimeSpan.FromSeconds(20)
                 };
 
-                var principal = new JwtSecurityTokenHandler {MapInboundClaims = false}.ValidateToken(jwtToken, validationParameters, out _);
-                return principal;
+                return new JwtSecurityTokenHandler {MapInboundClaims = false}.ValidateToken(jwtToken, validationParameters, out _);
             }
             catch (Exception)
             {
@@ -114,7 +113,7 @@ namespace ObleLia
                     await streamWriter.WriteAsync(json);
                 }
 
-                var httpResponse = (HttpWebResponse)await request.GetResponseAsync();
+                var httpResponse = await request.GetResponseAsync();
 
                 using var streamReader = new StreamReader(httpResponse.GetResponseStream());
                 var result = await streamReader.ReadToEndAsync();
