@@ -70,10 +70,7 @@ namespace ObleLia
 
                 string code = request.QueryString["code"];
                 if (code == null) return null;
-                var tokenHttpResponse = RequestAccessToken(code, redirectURI);
-                await tokenHttpResponse;
-                var result = tokenHttpResponse.Result;
-                return result;
+                return await RequestAccessToken(code, redirectURI);
 
             }
             return null;
@@ -94,9 +91,7 @@ namespace ObleLia
                 response = responseTask.Result;
                 using Stream stream = response.GetResponseStream();
                 using StreamReader reader = new StreamReader(stream);
-                Task<string> holder = reader.ReadToEndAsync();
-                await holder;
-                responseString = holder.Result;
+                responseString = await reader.ReadToEndAsync();
             }
 
             // CLOSE THE RESPONSE
