@@ -17,10 +17,10 @@ namespace AsteriskCallManager
         // ctor
         public ConfCallControl()
         {
-            // Loads the XAML, which wires the Border's MouseDown to Grid_MouseDown.
+            // Loads the XAML, which wires the Border's MouseDown to Border_MouseDown.
             this.InitializeComponent();
             // A participant's CallSelected, raised in the items template, is relayed as this control's own.
-            this.AddHandler(ConfCallerControl.CallSelectedEvent, new RoutedEventHandler(this.ConfCallerControlControl_CallSelected));
+            this.AddHandler(ConfCallerControl.CallSelectedEvent, new RoutedEventHandler(this.ConfCallerControl_CallSelected));
         }
 
         // CallSelected
@@ -31,8 +31,8 @@ namespace AsteriskCallManager
             remove { this.RemoveHandler(CallSelectedEvent, value); }
         }
 
-        // Grid_MouseDown
-        private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
+        // Border_MouseDown
+        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Throws if the DataContext is not an ICallViewModel, and fails when it is null.
             var vm = (ICallViewModel)this.DataContext;
@@ -41,8 +41,8 @@ namespace AsteriskCallManager
             this.RaiseEvent(new SelectedCallEventArgs(CallSelectedEvent, vm.IsSelected ? null : vm));
         }
 
-        // ConfCallerControlControl_CallSelected
-        private void ConfCallerControlControl_CallSelected(object sender, RoutedEventArgs e)
+        // ConfCallerControl_CallSelected
+        private void ConfCallerControl_CallSelected(object sender, RoutedEventArgs e)
         {
             // Relays a participant's selection as this control's own CallSelected event, keeping
             // its view model, which may be null.
