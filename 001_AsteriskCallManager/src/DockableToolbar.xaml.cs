@@ -12,7 +12,7 @@ namespace AsteriskCallManager
     /// </summary>
     public partial class DockableToolbar : AppBarWindow
     {
-        bool _cancelingMaximize;
+        bool _cancelingMinimize;
 
         public DockableToolbar()
         {
@@ -113,14 +113,14 @@ namespace AsteriskCallManager
 
             if (this.WindowState == System.Windows.WindowState.Minimized)
             {
-                _cancelingMaximize = true;
+                _cancelingMinimize = true;
                 this.WindowState = System.Windows.WindowState.Normal;
             }
 
             // Only the minimize path re-docks; a cancelled maximize just returns to normal.
-            if (!_cancelingMaximize)
+            if (!_cancelingMinimize)
                 return;
-            _cancelingMaximize = false;
+            _cancelingMinimize = false;
 
             this.Dock(this.NearestVerticalEdge);
         }
