@@ -36,7 +36,7 @@ namespace AsteriskCallManager
 
             HangupCallCommand = new DelegateParameterCommand<Call>((Call c) =>
             {
-                ((AsteriskCall)c)?.HangupAsync();
+                c?.HangupAsync();
             });
 
             // Evaluated before subscribing so the first render is correct even if no event ever
