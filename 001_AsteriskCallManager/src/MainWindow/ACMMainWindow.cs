@@ -101,7 +101,7 @@ namespace AsteriskCallManager.MainWindow
 
         public DelegateParameterCommand<Window> OpenPluginManagerWindowCommand { get; private set; }
 
-        public DelegateParameterCommand<Window> OpenManageSeversWindowCommand { get; private set; }
+        public DelegateParameterCommand<Window> OpenManageServersWindowCommand { get; private set; }
 
         public DelegateParameterCommand<Window> OpenAboutWindowCommand { get; private set; }
 
@@ -175,7 +175,7 @@ namespace AsteriskCallManager.MainWindow
 
             // The server list can only be edited while disconnected and while the phone manager
             // allows adding. AMIClient_PropertyChanged re-raises this when IsConnected flips.
-            OpenManageSeversWindowCommand = new DelegateParameterCommand<Window>((window) =>
+            OpenManageServersWindowCommand = new DelegateParameterCommand<Window>((window) =>
             {
                 return !amiClient.IsConnected && !phoneManager.PreventAdding;
             }, (window) =>
@@ -339,7 +339,7 @@ namespace AsteriskCallManager.MainWindow
                 {
                     ConnectCommand.RaiseCanExecuteChanged();
                     DisconnectCommand.RaiseCanExecuteChanged();
-                    OpenManageSeversWindowCommand.RaiseCanExecuteChanged();
+                    OpenManageServersWindowCommand.RaiseCanExecuteChanged();
                     // App.CallCommand's CanExecute reads IsConnected.
                     CommandManager.InvalidateRequerySuggested();
                 });

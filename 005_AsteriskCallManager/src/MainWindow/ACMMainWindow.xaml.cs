@@ -72,7 +72,7 @@ namespace AsteriskCallManager.MainWindow
 		public DelegateCommand DisconnectCommand { get; }
 		public DelegateCommand OpenRolodexToolbarCommand { get; }
 		public DelegateParameterCommand<Window> OpenPluginManagerWindowCommand { get; }
-		public DelegateParameterCommand<Window> OpenManageSeversWindowCommand { get; }
+		public DelegateParameterCommand<Window> OpenManageServersWindowCommand { get; }
 		public DelegateParameterCommand<Window> OpenAboutWindowCommand { get; }
 		public DelegateParameterCommand<Window> OpenOptionsWindowCommand { get; }
 
@@ -164,7 +164,7 @@ namespace AsteriskCallManager.MainWindow
 			// using the injected WindowManager property.
 			OpenRolodexToolbarCommand = new DelegateCommand(() => UnityContainer.Resolve<IWindowManager>().ShowRolodex());
 			OpenPluginManagerWindowCommand = new DelegateParameterCommand<Window>((window) => UnityContainer.Resolve<IWindowManager>().ShowPluginManager(window));
-			OpenManageSeversWindowCommand = new DelegateParameterCommand<Window>((window) => UnityContainer.Resolve<IWindowManager>().ShowManageServers(window));
+			OpenManageServersWindowCommand = new DelegateParameterCommand<Window>((window) => UnityContainer.Resolve<IWindowManager>().ShowManageServers(window));
 			OpenAboutWindowCommand = new DelegateParameterCommand<Window>((window) => UnityContainer.Resolve<IWindowManager>().ShowAbout(window));
 			OpenOptionsWindowCommand = new DelegateParameterCommand<Window>((window) => UnityContainer.Resolve<IWindowManager>().ShowOptions(window));
 		}
