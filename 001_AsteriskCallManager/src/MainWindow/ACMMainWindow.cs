@@ -54,10 +54,10 @@ namespace AsteriskCallManager.MainWindow
 
         /// <summary>
         /// The control that will be placed within our center ContentControl
-        /// which will have a CallDetailUserControl sub control
+        /// which will have a CallDetailControl sub control
         /// Includes all elements related to Call messages/options
         /// </summary>
-        public MainTabControlViewModel CallDetailUserControlViewModel { get; set; }
+        public MainTabControlViewModel MainTabControlViewModel { get; set; }
 
         /// <summary>
         /// The user control to show when we're connecting to the server
@@ -125,7 +125,7 @@ namespace AsteriskCallManager.MainWindow
 
             UnityContainer = unityContainer;
 
-            CallDetailUserControlViewModel = unityContainer.Resolve<MainTabControlViewModel>();
+            MainTabControlViewModel = unityContainer.Resolve<MainTabControlViewModel>();
             ConnectingUserControlViewModel = unityContainer.Resolve<ConnectingUserControlViewModel>();
             AutoRetryConnectUserControlViewModel = unityContainer.Resolve<AutoRetryConnectUserControlViewModel>();
             QueuePauseButtonViewModel = new QueuePauseButtonViewModel(amiClient, windowManager);
@@ -277,7 +277,7 @@ namespace AsteriskCallManager.MainWindow
 
         public void OnDeactivated()
         {
-            CallDetailUserControlViewModel.IsTransferOpen = false;
+            MainTabControlViewModel.IsTransferOpen = false;
         }
 
         /// <summary>

@@ -38,11 +38,11 @@ namespace AsteriskCallManager.MainWindow
 		public INotificationManager NotificationManager { get; }
 		public IApplicationUpdater ApplicationUpdater { get; }
 
-		private MainTabControlViewModel _callDetailUserControlViewModel;
-		public MainTabControlViewModel CallDetailUserControlViewModel
+		private MainTabControlViewModel _mainTabControlViewModel;
+		public MainTabControlViewModel MainTabControlViewModel
 		{
-			get { return _callDetailUserControlViewModel; }
-			set { SetProperty(ref _callDetailUserControlViewModel, value); }
+			get { return _mainTabControlViewModel; }
+			set { SetProperty(ref _mainTabControlViewModel, value); }
 		}
 
 		private ConnectingUserControlViewModel _connectingUserControlViewModel;
@@ -132,7 +132,7 @@ namespace AsteriskCallManager.MainWindow
 		
 			NotificationManager = unityContainer.Resolve<INotificationManager>();
 
-			CallDetailUserControlViewModel = unityContainer.Resolve<MainTabControlViewModel>();
+			MainTabControlViewModel = unityContainer.Resolve<MainTabControlViewModel>();
 			ConnectingUserControlViewModel = unityContainer.Resolve<ConnectingUserControlViewModel>();
 			AutoRetryConnectUserControlViewModel = unityContainer.Resolve<AutoRetryConnectUserControlViewModel>();
 
