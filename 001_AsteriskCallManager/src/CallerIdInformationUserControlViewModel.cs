@@ -63,14 +63,12 @@ namespace AsteriskCallManager
                 // SelectedIndex on this view model.
                 if (_call != null)
                 {
-                    ((IAsteriskCall)_call).PropertyChanged -= _call_PropertyChanged;
+                    _call.PropertyChanged -= _call_PropertyChanged;
                 }
 
-                // The cast assumes every assigned call also implements IAsteriskCall; any other
-                // ICall throws here.
                 if (value != null)
                 {
-                    ((IAsteriskCall)value).PropertyChanged += _call_PropertyChanged;
+                    value.PropertyChanged += _call_PropertyChanged;
                 }
 
                 SetField(ref _call, value);

@@ -52,8 +52,8 @@ namespace AsteriskCallManager
             // every other call gets a CallControlViewModel. IsSelected is seeded as for history.
             this.ActiveCalls = new MappedObservableCollection<IAsteriskCall, ICallViewModel>(
                 o => {
-                    if (o is IConferenceCall conferenceCallViewModel)
-                        return new ConfCallControlViewModel(conferenceCallViewModel) { IsSelected = conferenceCallViewModel == SelectedCall?.Call };
+                    if (o is IConferenceCall conferenceCall)
+                        return new ConfCallControlViewModel(conferenceCall) { IsSelected = conferenceCall == SelectedCall?.Call };
                     return new CallControlViewModel(o) { IsSelected = o == SelectedCall?.Call };
                 },
                 this.AMIClient.ActiveCalls)
@@ -241,9 +241,9 @@ namespace AsteriskCallManager
             foreach (ICallViewModel call in this.ActiveCalls)
             {
                 call.IsSelected = call.Call == selectedCall;
-                if (call is ConfCallControlViewModel)
+                if (call is ConfCallControlViewModel confCallViewModel)
                 {
-                    foreach (ConfCallerControlViewModel caller in ((ConfCallControlViewModel)call).ConferenceCallerViewModels)
+                    foreach (ConfCallerControlViewModel caller in confCallViewModel.ConferenceCallerViewModels)
                     {
                         caller.IsSelected = caller.Call == selectedCall;
                     }
@@ -265,7 +265,7 @@ namespace AsteriskCallManager
         {
             // ToList takes a snapshot first; each existing call goes through the same path as a
             // newly added one.
-            this.AMIClient.Calls.ToList().ForEach(o => Client_OnCallAdded(this, new CallEventArgs(o as IAsteriskCall)));
+            this.AMIClient.Calls.ToList().ForEach(o => Client_OnCallAdded(this, new CallEventArgs(o)));
         }
         #endregion
 

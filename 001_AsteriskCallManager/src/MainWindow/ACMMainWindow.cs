@@ -135,10 +135,9 @@ namespace AsteriskCallManager.MainWindow
             {
                 // Enabled only when no active call is the voicemail call (caller ID "*97" or a
                 // title containing "voicemail"), every ordinary call is on hold, and no conference
-                // call is present. The cast assumes each ICall here is also an IAsteriskCall; any
-                // other kind throws.
+                // call is present.
                 return !this.AMIClient.ActiveCalls.OfType<ICall>()
-                .Any(c => c.CallerIdNum == "*97" || c.Title.ToLower().Contains("voicemail") || ((IAsteriskCall)c).State != CallStates.Hold)
+                .Any(c => c.CallerIdNum == "*97" || c.Title.ToLower().Contains("voicemail") || c.State != CallStates.Hold)
                 && !this.AMIClient.ActiveCalls.OfType<IConferenceCall>()
                 .Any(c => c != null);
             }, async () =>
@@ -288,7 +287,7 @@ namespace AsteriskCallManager.MainWindow
         /// </summary>
         public async void Loaded(object sender, RoutedEventArgs _e)
         {
-            var ACM = (ACMMainWindow)sender;
+            var mainWindow = (ACMMainWindow)sender;
 
             // Each is detached first, so a Loaded without an Unloaded in between does not attach
             // it twice.
@@ -304,7 +303,7 @@ namespace AsteriskCallManager.MainWindow
                 // Cleared before the awaited connect, so a second Loaded arriving while that
                 // connect is pending does not start another.
                 _initialLoad = false;
-                NotificationManager.RegisterNotificationContainer(ACM.NotificationContainer);
+                NotificationManager.RegisterNotificationContainer(mainWindow.NotificationContainer);
 
                 // Only the first phone flagged AutoConnect is used; any others with the flag are
                 // ignored. With none flagged, startup stays disconnected.
