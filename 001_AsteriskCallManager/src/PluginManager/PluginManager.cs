@@ -54,11 +54,11 @@ namespace AsteriskCallManager.PluginManager
 
 			if (e.Call is AsteriskCallManagerPluginAPI.ConferenceCall cf)
 			{
-				cf.Participants.CollectionChanged += ConferenceCalls_CollectionChanged;
+				cf.Participants.CollectionChanged += Participants_CollectionChanged;
 			}
 		}
 
-		private void ConferenceCalls_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		private void Participants_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
 			if (e.NewItems != null)
 			{
@@ -72,9 +72,9 @@ namespace AsteriskCallManager.PluginManager
 			}
 			if (e.OldItems != null)
 			{
-				foreach (ConferenceCaller oldItems in e.OldItems)
+				foreach (ConferenceCaller oldItem in e.OldItems)
 				{
-					oldItems.PropertyChanged -= Call_PropertyChanged;
+					oldItem.PropertyChanged -= Call_PropertyChanged;
 				}
 			}
 		}
@@ -88,7 +88,7 @@ namespace AsteriskCallManager.PluginManager
 
 			if (e.Call is AsteriskCallManagerPluginAPI.ConferenceCall cf)
 			{
-				cf.Participants.CollectionChanged -= ConferenceCalls_CollectionChanged;
+				cf.Participants.CollectionChanged -= Participants_CollectionChanged;
 			}
 		}
 
@@ -110,8 +110,7 @@ namespace AsteriskCallManager.PluginManager
 			var pluginFiles = Directory.EnumerateFiles("Plugins", "*.dll", SearchOption.AllDirectories).Where(o => !o.Contains("ref")).ToList();
 			// Every type implementing IPlugin needs a constructor taking (IAMIClient,
 			// IAsteriskCallManagerGUI), or Activator throws and loading stops.
-			var dlls = pluginFiles.SelectMany(pluginPath => CreatePlugins(LoadPlugin(pluginPath), client, acmGui)).ToList();
-			_plugins = dlls.AsEnumerable();
+			_plugins = pluginFiles.SelectMany(pluginPath => CreatePlugins(LoadPlugin(pluginPath), client, acmGui)).ToList();
 
 			var settings = await AppSetting.LoadSettingAsync<PluginSettings>();
 			if (_plugins is null)
@@ -127,8 +126,8 @@ namespace AsteriskCallManager.PluginManager
 				// Saved settings win. A plugin with no saved entry falls back to its own default,
 				// and a search source with no saved entry is enabled.
 				p.IsEnabled = foundSettings?.IsEnabled ?? p.IsEnabledByDefault;
-				foreach (var searchSources in p.PluginSearchSources)
-					searchSources.Enabled = foundSettings?.PluginSearchSources.FirstOrDefault(o => o.Id == searchSources.Id)?.Enabled ?? true;
+				foreach (var searchSource in p.PluginSearchSources)
+					searchSource.Enabled = foundSettings?.PluginSearchSources.FirstOrDefault(o => o.Id == searchSource.Id)?.Enabled ?? true;
 
 				// Every plugin gets the handler once; it passes numbers on while the plugin is
 				// enabled, at startup or later through EnablePlugin, which copies the numbers the
@@ -184,8 +183,8 @@ namespace AsteriskCallManager.PluginManager
 
 		private void RemoveCallerIds(Guid pluginId)
 		{
-			foreach (var oBE in OutboundCallerIdNumbers.Where(o => o.PluginId == pluginId).ToList())
-				OutboundCallerIdNumbers.Remove(oBE);
+			foreach (var number in OutboundCallerIdNumbers.Where(o => o.PluginId == pluginId).ToList())
+				OutboundCallerIdNumbers.Remove(number);
 		}
 
 		static Assembly LoadPlugin(string relativePath)
