@@ -143,11 +143,11 @@ namespace AsteriskCallManager
             // leaving the conference.
             KickCallCommand = new DelegateParameterCommand<IAsteriskCall>((asteriskCall) =>
             {
-                if (asteriskCall is IConferenceCaller conferenceCall)
+                if (asteriskCall is IConferenceCaller conferenceCaller)
                 {
-                    if (conferenceCall.ConferenceCalls.Any(o => o.YouAreAdmin))
+                    if (conferenceCaller.ConferenceCalls.Any(o => o.YouAreAdmin))
                     {
-                        conferenceCall?.KickAsync();
+                        conferenceCaller?.KickAsync();
 
                         // Cleared right after starting the kick without awaiting it, so the panel
                         // does not wait for the kick to finish.
@@ -162,25 +162,25 @@ namespace AsteriskCallManager
             // sent.
             MuteCallCommand = new DelegateParameterCommand<IAsteriskCall>((asteriskCall) =>
             {
-                if (asteriskCall is IConferenceCaller conferenceCall && conferenceCall.Channel != null)
+                if (asteriskCall is IConferenceCaller conferenceCaller && conferenceCaller.Channel != null)
                 {
-                    if (conferenceCall.ConferenceCalls.Any(o => o.YouAreAdmin))
+                    if (conferenceCaller.ConferenceCalls.Any(o => o.YouAreAdmin))
                     {
                         // The room number is taken from the first conference in the list, even
                         // when the admin check passed on a later one.
-                        string roomNumber = conferenceCall.ConferenceCalls.FirstOrDefault()?.RoomNumber;
+                        string roomNumber = conferenceCaller.ConferenceCalls.FirstOrDefault()?.RoomNumber;
                         if(roomNumber == null)
                         {
                             return;
                         }
 
-                        if (conferenceCall.IsMuted)
+                        if (conferenceCaller.IsMuted)
                         {
-                            _amiClient.UnmuteConferenceUser(conferenceCall.Channel, roomNumber);
+                            _amiClient.UnmuteConferenceUser(conferenceCaller.Channel, roomNumber);
                         }
                         else
                         {
-                            _amiClient.MuteConferenceUser(conferenceCall.Channel, roomNumber);
+                            _amiClient.MuteConferenceUser(conferenceCaller.Channel, roomNumber);
                         }
                     }
                 }

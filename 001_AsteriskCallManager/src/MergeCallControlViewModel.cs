@@ -23,9 +23,9 @@ namespace AsteriskCallManager
             MergeCallCommand = new AsteriskCallManager.Commands.DelegateParameterCommand<IAsteriskCall>(asteriskCall =>
             {
                 // Does nothing unless both the selected call and the target are ICall.
-                if (SelectedCall?.Call is ICall call && asteriskCall is ICall call1)
+                if (SelectedCall?.Call is ICall call && asteriskCall is ICall target)
                 {
-                    client.CreateDynamicConference(call, call1);
+                    client.CreateDynamicConference(call, target);
                 }
             });
             Client = client;

@@ -37,11 +37,11 @@ namespace AsteriskCallManager
         }
         public async Task SaveToDiskAsync()
         {
-            var servers = new ServerSettings();
+            var serverSettings = new ServerSettings();
             // Plugin servers are rebuilt at runtime, so only user and config servers are
             // persisted.
-            servers.Servers.AddRange(Servers.Where(o => !o.IsProvidedByPlugin).Select(o => (ServerSetting)o));
-            await servers.SaveToDiskAsync();
+            serverSettings.Servers.AddRange(Servers.Where(o => !o.IsProvidedByPlugin).Select(o => (ServerSetting)o));
+            await serverSettings.SaveToDiskAsync();
         }
 
         public async Task LoadFromConfigurationAsync(IPhoneManager phoneManager)
