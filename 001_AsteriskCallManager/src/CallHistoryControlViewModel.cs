@@ -38,8 +38,8 @@ namespace AsteriskCallManager
 
         public bool IsSelected { get => _isSelected; set => SetField(ref _isSelected, value); }
         public ICommand MouseDownCommand { get => _mouseDownCommand; set => SetField(ref _mouseDownCommand, value); }
-        public Visibility IsHangUpVisible => Visibility.Collapsed;
-        public Visibility KickButtonVisiblity => Visibility.Collapsed;
+        public Visibility HangUpButtonVisibility => Visibility.Collapsed;
+        public Visibility KickButtonVisibility => Visibility.Collapsed;
         public Visibility MuteButtonVisibility => Visibility.Collapsed;
     }
 }

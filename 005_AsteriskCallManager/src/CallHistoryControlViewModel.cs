@@ -35,9 +35,9 @@ namespace AsteriskCallManager
         public ICommand? MouseDownCommand { get; set; }
 
 
-        public Visibility IsHangUpVisible { get; }
+        public Visibility HangUpButtonVisibility { get; }
 
-        public Visibility KickButtonVisiblity { get; }
+        public Visibility KickButtonVisibility { get; }
 
         public Visibility MuteButtonVisibility { get; }
     }
