@@ -10,14 +10,11 @@ namespace AsteriskCallManager.Security
     {
         [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
         private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, IntPtr pWVTData);
-    }
 
-    /// <summary>
-    /// Names the Authenticode policy: WINTRUST_ACTION_GENERIC_VERIFY_V2.
-    /// </summary>
-    internal sealed class SignerOrderer
-    {
-        public Guid ActionId { get; } = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+        /// <summary>
+        /// The Authenticode policy that WinVerifyTrust applies.
+        /// </summary>
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
     }
 
     internal enum TrustError { Success = 0 }

@@ -14,9 +14,8 @@ namespace AsteriskCallManager.Security {
 		public static bool IsTrusted(string fileName) {
 			try {
 #pragma warning disable CA1416 // Validate platform compatibility
-				// No known subject is given in the file info; the ActionId selects the policy for
-				// WinVerifyTrust.
-				var orderer = new SignerOrderer();
+				// No known subject is given in the file info; WINTRUST_ACTION_GENERIC_VERIFY_V2
+				// selects the policy for WinVerifyTrust.
 				using WINTRUST_FILE_INFO info = new WINTRUST_FILE_INFO(fileName, Guid.Empty);
 				using WINTRUST_DATA data = new WINTRUST_DATA(info);
 				// WINTRUST_DATA is copied to unmanaged memory so that WinVerifyTrust gets a
@@ -25,7 +24,7 @@ namespace AsteriskCallManager.Security {
 				int result;
 				try {
 					Marshal.StructureToPtr(data, dataPtr, false);
-					result = WinVerifyTrust(IntPtr.Zero, orderer.ActionId, dataPtr);
+					result = WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, dataPtr);
 				}
 				finally {
 					Marshal.FreeHGlobal(dataPtr);
