@@ -62,9 +62,9 @@ namespace AsteriskCallManager
                     // The oldest BeginTime is removed, not simply the last item; with ties, the
                     // first match in list order goes. Example: cap 100, the 101st add drops the
                     // single oldest call.
-                    IAsteriskCall first =
+                    IAsteriskCall oldest =
                         CallHistory.First(c => c.BeginTime == CallHistory.Min(o => o.BeginTime));
-                    CallHistory.Remove(first);
+                    CallHistory.Remove(oldest);
                 }
 
                 await SaveToDiskAsync();

@@ -558,7 +558,7 @@ namespace AsteriskCallManager.MainWindow
             }, phoneManager.Phones).TargetCollection;
 
             AddPhoneCommand = new DelegateParameterCommand<DependencyObject>(
-            (window) =>
+            (dependencyObject) =>
             {
                 return !phoneManager.PreventAdding;
             },

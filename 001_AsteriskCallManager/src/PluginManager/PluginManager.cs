@@ -399,9 +399,9 @@ namespace AsteriskCallManager.PluginManager
 			{
 				// This wait takes no token, so after the initial delay a cancelled search keeps
 				// waiting for every plugin task.
-				var completedNumberSearch = await Task.WhenAny(results);
-				results.Remove(completedNumberSearch);
-				foreach (var contact in await completedNumberSearch)
+				var completedContactSearch = await Task.WhenAny(results);
+				results.Remove(completedContactSearch);
+				foreach (var contact in await completedContactSearch)
 					yield return contact;
 			}
 		}
