@@ -1728,8 +1728,8 @@ namespace  AsteriskCallManagerEngine
             // The asAdmin value is not passed on, and as an async void method any error here
             // cannot be awaited by the caller.
             await AddOriginateVarBasedCallAsync(targetCall.LocalChannel, "channel",
-                                                               roomNumber, Config.Context, 1, 30000, null, null, null,
-                                                               true)
+                                                roomNumber, Config.Context, 1, 30000, null, null, null,
+                                                true)
                 .ConfigureAwait(false);
         }
     }
